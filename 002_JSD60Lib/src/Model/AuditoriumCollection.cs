@@ -1,0 +1,56 @@
+using System;
+using System.Windows;
+using System.Collections.ObjectModel;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Text.RegularExpressions;
+namespace JSD60Lib.Model
+{
+    /// <summary>
+    /// The list of auditoriums; CreateDefault adds the common area first, then one screen.
+    /// </summary>
+    public class AuditoriumCollection : ObservableCollection<Auditorium>, ICloneable
+	{
+		[NonSerialized]
+		private ListCollectionView _defaultView;
+		public AuditoriumCollection()
+			: base()
+		{
+			_defaultView = CollectionViewSource.GetDefaultView(this) as ListCollectionView;
+		}
+		// this is called before anything else
+		public void CreateDefault(Group overviewGroup)
+		{
+			//Common Area
+			this.Add(Auditorium.CreateOverview(overviewGroup));
+
+			//Screen 1
+			this.Add(new Auditorium("Screen 1", null));
+		}
+
+		public object Clone()
+		{
+			// Each auditorium is cloned, but the copy shares this collection's view instead of its
+			// own.
+			var curr = this as AuditoriumCollection;
+			var n = new AuditoriumCollection();
+			foreach (var a in curr)
+				n.Add(a.Clone() as Auditorium);
+
+			n.DefaultView = curr.DefaultView;
+			return n;
+		}
+
+		public ListCollectionView DefaultView
+		{
+			get { return _defaultView; }
+			internal set
+			{
+				if (value != _defaultView)
+				{
+					_defaultView = value;
+				}
+			}
+		}
+	}
+}

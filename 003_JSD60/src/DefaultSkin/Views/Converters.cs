@@ -1,0 +1,514 @@
+using System;
+using System.Text;
+
+using System.Windows;
+using System.Windows.Data;
+using JSD60Lib;
+using System.Globalization;
+using System.Windows.Controls;
+using System.Resources;
+using System.Reflection;
+
+using JSD60Lib.Model;
+
+namespace JSD60.DefaultSkin.Views
+{ 
+    //--------------------------------------------------------------
+    // To Convert a format type to its display name
+    //--------------------------------------------------------------
+
+    public class FormatNameConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A null value, or a string still sitting in the binding (for example before the real
+            // value arrives), gives null, so the label stays empty instead of failing the enum
+            // cast below.
+            if (value == null || value.GetType() == typeof(string))
+            {
+                return null;
+            }
+
+            // A new ResourceManager is built on every call. The base name must match the embedded
+            // resources of this assembly, or GetString throws MissingManifestResourceException.
+            ResourceManager rsrcMgr = new ResourceManager("JSD60.Properties.Resources", this.GetType().Assembly);
+
+            switch ((Format.Formats)value)
+            {
+                case Format.Formats.DIG_1: return rsrcMgr.GetString("DigFormat1");
+                case Format.Formats.DIG_2: return rsrcMgr.GetString("DigFormat2");
+                case Format.Formats.DIG_3: return rsrcMgr.GetString("DigFormat3");
+                case Format.Formats.DIG_SRR: return rsrcMgr.GetString("DigFormat4");
+                case Format.Formats.ANA_1: return rsrcMgr.GetString("AnalogFormat1");
+                case Format.Formats.ANA_2: return rsrcMgr.GetString("AnalogFormat2");
+                case Format.Formats.ANA_3: return rsrcMgr.GetString("AnalogFormat3");
+                case Format.Formats.LAST_USED: return rsrcMgr.GetString("LastSelected");
+                // An unknown format shows this text instead of throwing, unlike the other name
+                // converters in this file.
+                default: return "Format Name Converter Error!";
+            }
+            
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // ConvertBack always throws, so this converter only works in OneWay bindings.
+            throw new Exception("Unable to ConvertBack (FormatNameConverter)");
+        }
+
+    } // FormatNameConverter
+
+    //------------------------------------------------------------------
+    // To Convert Source/Analog (0) to "Analog"
+    //------------------------------------------------------------------
+
+    public class InputSourceNameConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null || value.GetType() == typeof(string))
+            {
+                return null;
+            }
+
+            ResourceManager rsrcMgr = new ResourceManager("JSD60.Properties.Resources", this.GetType().Assembly);
+
+            switch ((Format.InputSources)value)
+            {
+                case Format.InputSources.Analog: return rsrcMgr.GetString("InputSource1");
+                case Format.InputSources.AESA: return rsrcMgr.GetString("InputSource2");
+                case Format.InputSources.AESB: return rsrcMgr.GetString("InputSource3");
+                case Format.InputSources.S248: return rsrcMgr.GetString("InputSource4");
+                case Format.InputSources.DANTE1: return rsrcMgr.GetString("InputSource5");
+                case Format.InputSources.DANTE2: return rsrcMgr.GetString("InputSource6");
+                case Format.InputSources.MOA: return rsrcMgr.GetString("InputSource8");
+                // An input source not listed here throws, so every new InputSources value needs
+                // its own case and resource key.
+                default : throw new Exception("Failed to Convert (InputNameConverter)");
+            }            
+
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (InputNameConverter)");
+        }
+    } //InputSourceNameConverter
+
+    //---------------------------------------------
+    // To Convert a filter type to its name
+    //---------------------------------------------
+
+    public class ChannelFilterNameConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null || value.GetType() == typeof(string))
+            {
+                return null;
+            }
+
+            switch ((ChannelFilter.FilterTypes)value)
+            {
+                case ChannelFilter.FilterTypes.LPF: return "Low Pass";
+                case ChannelFilter.FilterTypes.HPF: return "High Pass";
+                case ChannelFilter.FilterTypes.NOTCH: return "Notch";
+                case ChannelFilter.FilterTypes.BPF: return "Band Pass";
+                case ChannelFilter.FilterTypes.LFE: return "SMPTE LFE";
+                case ChannelFilter.FilterTypes.Off: return "Off";
+                // Filter labels are fixed English text, not resources, so they are not localized.
+                default: throw new Exception("Failed to Convert (ChannelFilterNameConverter)");
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (ChannelFilterNameConverter)");
+        }
+    } // ChannelFilterNameConverter
+
+    //---------------------------------------------
+    // Visibility of an Lc/Rc source for a format
+    //---------------------------------------------
+
+    public class LcRcSourceAvailConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Both casts assume the binding order: values[0] must be a boxed LcRcSources, or the
+            // unboxing throws InvalidCastException. values[1] becomes null if it is not a Format.
+            Format.LcRcSources nSource = (Format.LcRcSources)values[0];
+            Format format = values[1] as Format;
+
+            // None is always hidden, whatever the format. Because this check comes before format
+            // is read, a null format does not throw for None. Any other source with a null format
+            // throws NullReferenceException at the switch.
+            if(nSource == Format.LcRcSources.None)
+            {
+                return Visibility.Collapsed;
+            }
+
+            switch(format.FormatType)
+            {
+                case Format.Formats.DIG_1:
+                case Format.Formats.DIG_2:
+                case Format.Formats.DIG_3:
+                case Format.Formats.DIG_SRR:
+                    return Visibility.Visible;
+                case Format.Formats.ANA_1:
+                    return Visibility.Visible;
+                case Format.Formats.ANA_2:
+                case Format.Formats.ANA_3:
+                    // On the ANA_2 and ANA_3 formats every Lc/Rc source shows except Discrete.
+                    // ANA_1 and all the digital formats show every source but None.
+                    if(nSource == Format.LcRcSources.Discrete)
+                    {
+                        return Visibility.Collapsed;
+                    }
+                    return Visibility.Visible;
+                default: return Visibility.Collapsed;
+            }
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // ConvertBack always throws, so this converter only works in OneWay bindings.
+            throw new Exception("Unable to ConvertBack (BSAvailConverter)");
+        }
+    } // LcRcSourceAvailConverter
+
+    //---------------------------------------------
+    // Visibility of a BS source for a format
+    //---------------------------------------------
+
+    public class BSAvailConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The binding order is the same as in LcRcSourceAvailConverter. Here format is read
+            // for every source, so a null values[1] always throws.
+            Format.BSSources nSource = (Format.BSSources)values[0];
+            Format format = values[1] as Format;
+
+            // Unlike the Lc/Rc converter, None is shown here on every listed format. DIG_SRR shows
+            // every source, and ANA_1 also allows Phantom. Formats not listed fall through to
+            // Collapsed, as do sources rejected by a case's break.
+            switch (format.FormatType)
+            {
+                case Format.Formats.DIG_1:
+                case Format.Formats.DIG_2:
+                case Format.Formats.DIG_3:
+                case Format.Formats.ANA_2:
+                case Format.Formats.ANA_3:
+                    if(nSource == Format.BSSources.Analog || nSource == Format.BSSources.None)
+                    {
+                        return Visibility.Visible;
+                    }
+                    break;
+                case Format.Formats.DIG_SRR: 
+                    return Visibility.Visible;
+                case Format.Formats.ANA_1: 
+                    if (nSource == Format.BSSources.Analog || nSource == Format.BSSources.None || nSource == Format.BSSources.Phantom)
+                    {
+                        return Visibility.Visible;
+                    }
+                    break;
+                   
+                
+            }
+            return Visibility.Collapsed;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (BSAvailConverter)");
+        }
+    } // BSAvailConverter
+
+    //---------------------------------------------
+    // Visibility of an input source
+    //---------------------------------------------
+
+    public class MicOverAesAvailConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            Format.InputSources nSource = (Format.InputSources)values[0];
+            Format format = values[1] as Format;
+
+            // Only MOA depends on the format. Every other listed source shows whatever the format
+            // is. Format is read only in the MOA case, so a null format throws only there.
+            switch (nSource)
+            {
+                case Format.InputSources.Analog:
+                    return Visibility.Visible;
+                case Format.InputSources.AESA:
+                    return Visibility.Visible;
+                case Format.InputSources.AESB:
+                    return Visibility.Visible;
+                case Format.InputSources.S248:
+                    return Visibility.Visible;
+                case Format.InputSources.DANTE1:
+                    return Visibility.Visible;
+                case Format.InputSources.DANTE2:
+                    return Visibility.Visible;
+                case Format.InputSources.MOA:
+                    if(format.MicOverAesAvail)
+                    {
+                        return Visibility.Visible;
+                    }
+                    return Visibility.Collapsed;
+
+                default: return Visibility.Collapsed;
+            }
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (AudioDecodeAvailConverter)");
+        }
+    } // MicOverAesAvailConverter
+
+    //--------------------------------------------------------------
+    // Visibility of an audio decode mode
+    //--------------------------------------------------------------
+
+    public class AudioDecodeAvailConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            Format.AudioDecodes AudioDecode = (Format.AudioDecodes)values[0];
+            Format format = values[1] as Format;
+
+            // Only ActiveMatrix depends on hardware and needs DI84Installed. The other decode
+            // modes always show. Values outside the enum are hidden rather than raising an error.
+            switch (AudioDecode)
+            {
+                case Format.AudioDecodes.LeftRight:
+                    return Visibility.Visible;
+                case Format.AudioDecodes.LeftCenterRight:
+                    return Visibility.Visible;
+                case Format.AudioDecodes.SimpleMatrix:
+                    return Visibility.Visible;
+                case Format.AudioDecodes.ActiveMatrix:
+                    if(format.DI84Installed)
+                    {
+                        return Visibility.Visible;
+                    }
+                    return Visibility.Collapsed;
+
+                default : return Visibility.Collapsed;
+            }
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (AudioDecodeAvailConverter)");
+        }
+    } // AudioDecodeAvailConverter
+
+    public class AudioDecodeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null || value.GetType() == typeof(string))
+            {
+                return null;
+            }
+
+            switch((Format.AudioDecodes)value)
+            {
+                case (Format.AudioDecodes.LeftRight) : return "Left-Right";
+                case (Format.AudioDecodes.LeftCenterRight) : return "Left-Center-Right";
+                case (Format.AudioDecodes.SimpleMatrix) : return  "Simple Matrix";
+                case (Format.AudioDecodes.ActiveMatrix) : return  "Active Matrix";
+                default : throw new Exception("Failed to Convert (AudioDecodeConverter)");
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (AudioDecodeConverter)");
+        }
+        
+    } //AudioDecodeConverter
+
+    // Band Labels
+
+    public class BandLabelConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // There is no null or string guard here. A null value throws NullReferenceException
+            // when it is unboxed, and a value of another type throws InvalidCastException.
+            switch ((EQBand.Bands)value)
+            {
+                case (EQBand.Bands.Bass):
+                    return "Bass";
+                case (EQBand.Bands.B40):
+                    return "40";
+                case (EQBand.Bands.B50):
+                    return "50";
+                case (EQBand.Bands.B63):
+                    return "63";
+                case (EQBand.Bands.B80):
+                    return "80";
+                case (EQBand.Bands.B100):
+                    return "100";
+                case (EQBand.Bands.B125):
+                    return "125";
+                case (EQBand.Bands.B160):
+                    return "160";
+                case (EQBand.Bands.B200):
+                    return "200";
+                case (EQBand.Bands.B250):
+                    return "250";
+                case (EQBand.Bands.B315):
+                    return "315";
+                case (EQBand.Bands.B400):
+                    return "400";
+                case (EQBand.Bands.B500):
+                    return "500";
+                case (EQBand.Bands.B630):
+                    return "630";
+                case (EQBand.Bands.B800):
+                    return "800";
+                case (EQBand.Bands.B1k):
+                    return "1k";
+                case (EQBand.Bands.B1_25k):
+                    return "1.25";
+                case (EQBand.Bands.B1_6k):
+                    return "1.6k";
+                case (EQBand.Bands.B2k):
+                    return "2k";
+                case (EQBand.Bands.B2_5k):
+                    return "2.5k";
+                case (EQBand.Bands.B3_15k):
+                    return "3.15";
+                case (EQBand.Bands.B4k):
+                    return "4k";
+                case (EQBand.Bands.B5k):
+                    return "5k";
+                case (EQBand.Bands.B6_3k):
+                    return "6.3k";
+                case (EQBand.Bands.B8k):
+                    return "8k";
+                case (EQBand.Bands.B10k):
+                    return "10k";
+                case (EQBand.Bands.B12_5k):
+                    return "12.5";
+                case (EQBand.Bands.B16k):
+                    return "16k";
+                case (EQBand.Bands.Treble):
+                    return "Treble";
+
+                // A band missing from this list throws, so every new Bands value needs a label
+                // here.
+                default: throw new Exception("Failed to Convert (BandLabelConverter)");
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new Exception("Unable to ConvertBack (BandLabelConverter)");
+        }
+    } //BandLabelConverter
+
+    //------------------------
+    //ON/OFF Label and Value
+    //------------------------
+
+    public class BooleanToOnOffConverter: IValueConverter
+    {
+
+        /// <summary>
+        /// Boolean to "On"/"Off" converter
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A null or non-bool value throws here. The text is fixed English, so ConvertBack must
+            // accept the same words.
+            bool b = (bool)value;          
+
+            if (b == false)
+                return "Off";
+            else
+                return "On";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+
+            string s = (string)value;
+            // The comparison ignores case, so "ON" and "on" both give true. Every other string,
+            // including "Off", gives false. A null string also gives false, because Compare treats
+            // null as less than "on".
+            return (string.Compare(s, "on", true) == 0);
+        }
+    } // BooleanToOnOffConverter
+
+    //---------------------------------------------
+    // Double to string with two decimals and back
+    //---------------------------------------------
+
+    public class DoubleToStringConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            double val = (double)value;
+            // F2 always gives two decimals and rounds, e.g. 3.14159 becomes "3.14" and 2 becomes
+            // "2.00". It uses the current thread culture, so the decimal separator can be a comma.
+            string sVal = val.ToString("F2");
+            return sVal;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string sVal = (string)value;
+            // An empty box is read as zero, so clearing the field sets the value to 0.
+            if (sVal.Length == 0)
+            {
+                sVal = "0.0";
+            }
+
+            double d;
+            // TryParse also uses the current culture, which keeps the round trip with Convert
+            // consistent. Text that fails to parse silently becomes 0.0 instead of raising a
+            // validation error.
+            if (!Double.TryParse(sVal, out d))
+            {
+                d = 0.0;
+            }
+
+            return d;
+        }
+    }// DoubleToStringConverter
+
+    //---------------------------------------------
+    // LogScaleConverter
+    //---------------------------------------------
+
+    public class LogScaleConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The source must be a boxed int, or the cast throws. The value is widened unchanged,
+            // e.g. 5 becomes 5.0.
+            double dVal = (int)value;
+
+            return dVal;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+
+            // The value comes back as the same double it arrived as, e.g. 2.5 stays 2.5.
+            double d = (double)value;
+
+            Math.Log(d);
+
+            return d;
+        }
+        
+    }
+}
