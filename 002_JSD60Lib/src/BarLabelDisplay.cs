@@ -1,6 +1,5 @@
 using JSD60Lib.Model;
-using Sonic;
-using JSD60Lib.Model.Config;
+using static JSD60Lib.Model.Config;
 
 namespace JSD60Lib
 {

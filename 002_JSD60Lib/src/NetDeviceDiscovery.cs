@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Sonic;
 using System.Linq;
 
 namespace JSD60Lib

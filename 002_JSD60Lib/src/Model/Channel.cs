@@ -4,10 +4,8 @@ using System.Windows;
 
 
 using JSD60Lib;
-using JSD60Lib.Interfaces;
 using JSD60Lib.Model;
 using System.Collections.Generic;
-using JSD60Lib.Connection;
 using JSD60Lib.Properties;
 
 namespace JSD60Lib.Model

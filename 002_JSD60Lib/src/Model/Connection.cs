@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.ComponentModel;
-using Sonic.Net;
 
 namespace JSD60Lib.Model
 {

@@ -5,9 +5,7 @@ using System.Windows;
 
 
 using JSD60Lib;
-using JSD60Lib.Interfaces;
 using JSD60Lib.Model;
-using JSD60Lib.Text;
 using JSD60Lib.Properties;
 
 	namespace JSD60Lib.Model

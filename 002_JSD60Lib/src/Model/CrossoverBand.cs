@@ -1,6 +1,5 @@
 using System;
 using JSD60Lib.Properties;
-using Crossover = JSD60Lib.Model.CrossoverCollection.Crossover;
 namespace JSD60Lib.Model {
 	[Serializable]
 	public class CrossoverBand : BindableObject {

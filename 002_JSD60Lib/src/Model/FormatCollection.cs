@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 
 using JSD60Lib;
-using JSD60Lib.Interfaces;
 using JSD60Lib.Model;
 using JSD60Lib.Properties;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 
-using JSDModel;
-using JSDScripting;
 
 namespace JSD60Lib.Model
 {

@@ -6,8 +6,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Timers;
 
-using JSDModel;
-using JSDScripting;
 
 namespace JSD60Lib.Model
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using Sonic;
 
 namespace JSD60Lib.Model
 {
