@@ -267,7 +267,7 @@ namespace JSD60Lib.Model
             }
         }
 
-        public void ShowStatusMessage(string message, System.Drawing.Bitmap image, long timeout)
+        public void ShowStatusMessage(string message, System.Drawing.Bitmap image, long timeout = -1)
         {
             StatusMessage = message;
             StatusIcon = ImageHelpers.BmpFrameFromBmp(image);

@@ -77,6 +77,20 @@ namespace JSD60Lib.Model
             HI,
             VN
         }
+
+        /// <summary>
+        /// Channel numbers used in config files, in the Channels index space; INVALID marks a
+        /// number that could not be read.
+        /// </summary>
+        public enum ChannelIds
+        {
+            INVALID = -1,
+            LFE = 3,
+            LS = 5,
+            RS = 6,
+            BSL = 7,
+            BSR = 8
+        }
         #endregion
 
         #region public methods

@@ -1341,7 +1341,7 @@ namespace JSD60Lib.Model
             {
                 var selectedXover = CollectionViewSource.GetDefaultView(_channels) as ListCollectionView;
                 int nChnl = (int)(selectedXover.CurrentItem as Channel).ChannelId;
-                return _crossovers[nChnl].BandCol[(int)Crossover.BandTypes.XOVERLOWBAND];
+                return _crossovers[nChnl].BandCol[(int)Crossover.Bands.Low];
             }
         }
 
@@ -1351,7 +1351,7 @@ namespace JSD60Lib.Model
             {
                 var selectedXover = CollectionViewSource.GetDefaultView(_channels) as ListCollectionView;
                 int nChnl = (int)(selectedXover.CurrentItem as Channel).ChannelId;
-                return _crossovers[nChnl].BandCol[(int)Crossover.BandTypes.XOVERMIDBAND];
+                return _crossovers[nChnl].BandCol[(int)Crossover.Bands.Mid];
             }
         }
 
@@ -1361,7 +1361,7 @@ namespace JSD60Lib.Model
             {
                 var selectedXover = CollectionViewSource.GetDefaultView(_channels) as ListCollectionView;
                 int nChnl = (int)(selectedXover.CurrentItem as Channel).ChannelId;
-                return _crossovers[nChnl].BandCol[(int)Crossover.BandTypes.XOVERHIGHBAND];
+                return _crossovers[nChnl].BandCol[(int)Crossover.Bands.High];
             }
         }
         
@@ -2101,12 +2101,12 @@ namespace JSD60Lib.Model
 
         public void CrossoverCopy(Channel.Channels Source, Channel.Channels Dest)
         {
-            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.BandTypes.XOVERLOWBAND],
-                              _crossovers[(int)Dest].BandCol[(int)Crossover.BandTypes.XOVERLOWBAND]);
-            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.BandTypes.XOVERMIDBAND],
-                              _crossovers[(int)Dest].BandCol[(int)Crossover.BandTypes.XOVERMIDBAND]);  
-            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.BandTypes.XOVERHIGHBAND],
-                              _crossovers[(int)Dest].BandCol[(int)Crossover.BandTypes.XOVERHIGHBAND]);                          
+            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.Bands.Low],
+                              _crossovers[(int)Dest].BandCol[(int)Crossover.Bands.Low]);
+            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.Bands.Mid],
+                              _crossovers[(int)Dest].BandCol[(int)Crossover.Bands.Mid]);  
+            CrossoverBandCopy(_crossovers[(int)Source].BandCol[(int)Crossover.Bands.High],
+                              _crossovers[(int)Dest].BandCol[(int)Crossover.Bands.High]);                          
         }
 
         private void CrossoverBandCopy(CrossoverBand srcBand, CrossoverBand destBand)

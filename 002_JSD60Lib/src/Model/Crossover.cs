@@ -247,7 +247,7 @@ using JSD60Lib.Properties;
                     {
                         foreach (CrossoverBand band in BandCol)
                         {
-                            if (band.Band == CrossoverBand.FilterBands.Low)
+                            if (band.Band == Crossover.Bands.Low)
                                 band.BandActive = true;
                             else
                                 band.BandActive = false;
@@ -269,8 +269,8 @@ using JSD60Lib.Properties;
                     {       
                         if (mode == CrossoverCollection.CrossoverModes.Triamp)
                         {
-                            this._bands[(int)CrossoverBand.FilterBands.Mid].BandActive = true;
-                            this._bands[(int)CrossoverBand.FilterBands.Low].ParametricEnable_2 = false;
+                            this._bands[(int)Crossover.Bands.Mid].BandActive = true;
+                            this._bands[(int)Crossover.Bands.Low].ParametricEnable_2 = false;
                             foreach (CrossoverBand band in BandCol)
                             {
                                 band.CrossoverMode = CrossoverCollection.CrossoverModes.Triamp;
@@ -278,8 +278,8 @@ using JSD60Lib.Properties;
                         }
                         else if (mode == CrossoverCollection.CrossoverModes.Biamp)
                         {
-                            this._bands[(int)CrossoverBand.FilterBands.Mid].BandActive = false;
-                            this._bands[(int)CrossoverBand.FilterBands.Low].ParametricEnable_2 = true;
+                            this._bands[(int)Crossover.Bands.Mid].BandActive = false;
+                            this._bands[(int)Crossover.Bands.Low].ParametricEnable_2 = true;
                             foreach (CrossoverBand band in BandCol)
                             {
                                 band.CrossoverMode = CrossoverCollection.CrossoverModes.Biamp;

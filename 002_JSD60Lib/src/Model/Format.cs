@@ -70,7 +70,23 @@ namespace JSD60Lib.Model
 			/// INVALID marks a reply that the unit-side conversion could not map. It is never
 			/// offered in the selection list.
 			/// </summary>
-			L_R, L_C_R, SIMPLE_MATRIX, ACTIVE_MATRIX, INVALID = -1
+			L_R, L_C_R, SIMPLE_MATRIX, ACTIVE_MATRIX, DPL2, INVALID = -1
+		};
+
+		/// <summary>
+		/// UNKNOWN is the last format index a config file may name (FormatsCol holds 7 formats).
+		/// </summary>
+		public enum AudioFormat
+		{
+			UNKNOWN = 6
+		};
+
+		/// <summary>
+		/// Number of output channels a config file's input mix line may address.
+		/// </summary>
+		public enum ChannelCounts
+		{
+			TEN = 10
 		};
 
 		public enum MixerImages
@@ -259,9 +275,9 @@ namespace JSD60Lib.Model
 
 			UpdateInputTrimAvail();
 			_InputChannelMixes = new InputMixCollection();
-			// One mix per output channel from Left through RightSide2 inclusive, each seeded with
+			// One mix per output channel from Left through VN inclusive, each seeded with
 			// this format's default source and decode.
-			for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.RightSide2; ++i)
+			for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.VN; ++i)
 			{
 				InputMix m = new InputMix(_format, i, _inputSource, _audioDecode);
 				_InputChannelMixes.Add(m);
@@ -478,7 +494,7 @@ namespace JSD60Lib.Model
 		{
 			// get the fader presets
 			JSDCommand cmd;
-			if ((delta & (long)Auditorium.DeltaFlags.UpdateFaderPreset) != 0)
+			if ((delta & (long)Connection.DeltaFlags.FaderPreset) != 0)
 			{
 				cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.fader_preset_enable\t" + ((int)_format).ToString());
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -488,7 +504,7 @@ namespace JSD60Lib.Model
 			}
 
 			// update input trim
-			if ((delta & (long)Auditorium.DeltaFlags.UpdateInputTrim) != 0)
+			if ((delta & (long)Connection.DeltaFlags.InputTrim) != 0)
 			{
 				cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.input_trim\t" + ((int)_format).ToString());
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -498,7 +514,7 @@ namespace JSD60Lib.Model
 			}
 
 			// update fade up/down rate
-			if ((delta & (long)Auditorium.DeltaFlags.UpdateFadeUpFadeDown) != 0)
+			if ((delta & (long)Connection.DeltaFlags.FadeRate) != 0)
 			{
 				cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.fade_up_time\t" + ((int)_format).ToString());
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -513,7 +529,7 @@ namespace JSD60Lib.Model
 			}
 
 			// update input name
-			if ((delta & (long)Auditorium.DeltaFlags.UpdateInputName) != 0)
+			if ((delta & (long)Connection.DeltaFlags.InputModeName) != 0)
 			{
 				cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.input_name\t" + ((int)_format).ToString());
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -523,7 +539,7 @@ namespace JSD60Lib.Model
 			}
 
 			// update sync delay
-			if ((delta & (long)Auditorium.DeltaFlags.UpdateSyncDelay) != 0)
+			if ((delta & (long)Connection.DeltaFlags.SyncDelay) != 0)
 			{
 				cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.sync_delay\t" + ((int)_format).ToString());
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -534,11 +550,11 @@ namespace JSD60Lib.Model
 
 			// A change to either the input source or the decoder config triggers the same full
 			// source/decode/matrix refresh. When both flags are set, the refresh runs twice.
-			if ((delta & (int)Auditorium.DeltaFlags.UpdateInputSource) != 0)
+			if ((delta & (int)Connection.DeltaFlags.InputSource) != 0)
 			{
 				UpdateDeltaChannelMix();
 			}
-			if ((delta & (int)Auditorium.DeltaFlags.UpdateAudioDecoderConfig) != 0) // update audio decode config
+			if ((delta & (int)Connection.DeltaFlags.DecodeMode) != 0) // update audio decode config
 			{
 				UpdateDeltaChannelMix();
 			}
@@ -778,7 +794,7 @@ namespace JSD60Lib.Model
 		/// </summary>
 		public void NotifyChannelConfigurationChange()
 		{
-			if (_auditorium.Config.ChannelConfig == Config.ChannelConfiguration.ChConfig2_0)
+			if (_auditorium.Config.ChannelConfig == Config.ChannelConfiguration.chConfigDriveIn)
 			{
 				AudioDecodeSel = AudioDecodes.L_R;
 			}
@@ -805,7 +821,7 @@ namespace JSD60Lib.Model
 				channel = _auditorium.Config.ChannelConfig;
 			}
 
-			if (channel != Config.ChannelConfiguration.ChConfig2_0)
+			if (channel != Config.ChannelConfiguration.chConfigDriveIn)
 			{
 				switch (_inputSource)
 				{

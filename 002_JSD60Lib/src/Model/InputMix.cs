@@ -128,7 +128,7 @@ namespace JSD60Lib.Model
         /// </summary>
         public void MixerChannelAvail()
         {
-            if(_auditorium.Config.ChannelConfig == Config.ChannelConfiguration.ChConfig7_1)
+            if(_auditorium.Config.ChannelConfig == Config.ChannelConfiguration.chConfigDriveIn)
             {
                 switch (_channel)
                 {
@@ -200,7 +200,7 @@ namespace JSD60Lib.Model
                 switch (_channel)
                 {
                     case Channel.Channels.Left:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             // Center and LFE get no mixer in 7.1, so their content is folded into
                             // Left here: AES3 at 50 and AES4 at 25. Right does the same with AES6
@@ -216,7 +216,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.Right:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes2 = 70;
                             Aes3 = 50;
@@ -229,7 +229,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.Center:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes3 = 100;
                         }
@@ -237,13 +237,13 @@ namespace JSD60Lib.Model
                     case Channel.Channels.LFE1:
                         // LFE1 and LFE2 both take AES4. Under 7.1 both stay silent, in line with
                         // MixerChannelAvail hiding them.
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes4 = 100;
                         }
                         break;
                     case Channel.Channels.LFE2:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes4 = 100;
                         }
@@ -251,7 +251,7 @@ namespace JSD60Lib.Model
                     case Channel.Channels.LS:
                         // In 7.1 the three surround-side outputs (LS, RS and EX1) are renamed and
                         // fed from all six AES inputs: 36 + 36 + 50 + 25 + 18 + 18 = 183.
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                             Aes1 = 36;
@@ -269,7 +269,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.RS:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                             Aes1 = 36;
@@ -286,7 +286,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.EX1:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                             Aes1 = 36;
@@ -344,7 +344,7 @@ namespace JSD60Lib.Model
                 switch (_channel)
                 {
                     case Channel.Channels.Left:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             // The same 7.1 fold-down as the AES_EBU case, scaled to 20 for the
                             // main input: 20, 16, 8, 11.
@@ -360,7 +360,7 @@ namespace JSD60Lib.Model
                         NSMicLeft = 80;
                         break;
                     case Channel.Channels.Right:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes2 = 20;
                             Aes3 = 16;
@@ -374,25 +374,25 @@ namespace JSD60Lib.Model
                         NSMicRight = 80;
                         break;
                     case Channel.Channels.Center:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes3 = 20;
                         }
                         break;
                     case Channel.Channels.LFE1:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes4 = 20;
                         }
                         break;
                     case Channel.Channels.LFE2:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Aes4 = 20;
                         }
                         break;
                     case Channel.Channels.LS:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                             Aes1 = 11;
@@ -409,7 +409,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.RS:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                             Aes1 = 11;
@@ -426,7 +426,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.EX1:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                             Aes1 = 11;
@@ -511,7 +511,7 @@ namespace JSD60Lib.Model
                             Aes4 = 100;
                             break;
                         case Channel.Channels.LS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                                 Aes1 = 50;
@@ -524,7 +524,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.RS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                                 Aes1 = 50;
@@ -537,7 +537,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.EX1:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                                 Aes1 = 50;
@@ -610,7 +610,7 @@ namespace JSD60Lib.Model
                             Aes8 = 50;
                             break;
                         case Channel.Channels.LS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                                 Aes7 = 50;
@@ -626,7 +626,7 @@ namespace JSD60Lib.Model
 	                        }
                             break;
                         case Channel.Channels.RS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                                 Aes7 = 50;
@@ -640,7 +640,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.EX1:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                                 Aes7 = 50;
@@ -694,7 +694,7 @@ namespace JSD60Lib.Model
                             Aes8 = 100;
                             break;
                         case Channel.Channels.LS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                                 Aes7 = 50;
@@ -708,7 +708,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.RS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                                 Aes7 = 50;
@@ -722,7 +722,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.EX1:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                                 Aes7 = 50;
@@ -788,7 +788,7 @@ namespace JSD60Lib.Model
                             Aes8 = 50;
                             break;
                         case Channel.Channels.LS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                                 Aes7 = 50;
@@ -802,7 +802,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.RS:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                                 Aes7 = 50;
@@ -816,7 +816,7 @@ namespace JSD60Lib.Model
                             }
                             break;
                         case Channel.Channels.EX1:
-                            if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                            if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                             {
                                 ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                                 Aes7 = 50;
@@ -868,7 +868,7 @@ namespace JSD60Lib.Model
                 switch (_channel)
                 {
                     case Channel.Channels.Left:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Analog1 = 70;
                             Analog3 = 50;
@@ -881,7 +881,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.Right:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Analog2 = 70;
                             Analog3 = 50;
@@ -894,20 +894,20 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.Center:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Analog3 = 100;
                         }
                         break;
                     case Channel.Channels.LFE1:
                     case Channel.Channels.LFE2:
-                        if (chnlConfig != Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig != Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             Analog4 = 100;
                         }
                         break;
                     case Channel.Channels.LS:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                             Analog1 = 36;
@@ -927,7 +927,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.RS:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                             Analog1 = 36;
@@ -944,7 +944,7 @@ namespace JSD60Lib.Model
                         }
                         break;
                     case Channel.Channels.EX1:
-                        if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                        if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                         {
                             ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                             Analog1 = 36;
@@ -1027,7 +1027,7 @@ namespace JSD60Lib.Model
                     ChannelName = _channelNames[(int)_channel];
                     break;
                 case Channel.Channels.LS:
-                    if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                    if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                     {
                         ChannelName = JSD60Lib.Properties.Resources.ChannelNameField;
                     }
@@ -1037,7 +1037,7 @@ namespace JSD60Lib.Model
                     }
                     break;
                 case Channel.Channels.RS:
-                    if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                    if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                     {
                         ChannelName = JSD60Lib.Properties.Resources.ChannelNameSBar;
                     }
@@ -1047,7 +1047,7 @@ namespace JSD60Lib.Model
                     }
                     break;
                 case Channel.Channels.EX1:
-                    if (chnlConfig == Config.ChannelConfiguration.ChConfig7_1)
+                    if (chnlConfig == Config.ChannelConfiguration.chConfigDriveIn)
                     {
                         ChannelName = JSD60Lib.Properties.Resources.ChannelNameMonitor;
                     }
