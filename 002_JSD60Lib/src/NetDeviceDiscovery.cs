@@ -56,7 +56,7 @@ namespace JSD60Lib
 				_udpClient.EnableBroadcast = true;
 				_udpClient.MulticastLoopback = false;
 
-				_udpClient.Send(_discoverMsg, _discoverMsg.Length, new IPEndPoint(IPAddress.Parse("255.255.255.255"), 30303));
+				_udpClient.Send(_discoverMsg, _discoverMsg.Length, new IPEndPoint(IPAddress.Parse(_discoveryAddress), 30303));
 				var netDevs = from netdevice in _list where !netdevice.AutoDetected select netdevice;
 				// Manually entered devices are reached by unicast; DNS entries are used only
 				// through their resolved address.
@@ -231,6 +231,9 @@ namespace JSD60Lib
 
 		// Private Properties
 		private byte[] _discoverMsg = Encoding.ASCII.GetBytes("Discovery: Who is out there?");
+		// Where the query is broadcast; the setting JSD60_DISCOVERY_ADDRESS (an environment
+		// variable) points it elsewhere, e.g. at 127.0.0.1 for a unit stand-in on this machine.
+		private static readonly string _discoveryAddress = Environment.GetEnvironmentVariable("JSD60_DISCOVERY_ADDRESS") ?? "255.255.255.255";
 		private List<NetDevice> _detected = new List<NetDevice>();
 		private Timer _autoDetectTimer;
 		private Timer _evaluateDetectDevicesTimer;
