@@ -57,6 +57,7 @@ namespace JSD60
         // Diagnostics
         public static readonly RoutedCommand SetDateTime    = new RoutedCommand();
         public static readonly RoutedCommand SetNtpAddress  = new RoutedCommand();
+        public static readonly RoutedCommand AESStatus      = new RoutedCommand();
         public static readonly RoutedCommand GraphicEqualization    = new RoutedCommand();
         public static readonly RoutedCommand ParametricEqualization = new RoutedCommand();
         public static readonly RoutedCommand MicCalibration         = new RoutedCommand();

@@ -1,8 +1,9 @@
+extern alias SetIP;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows.Controls;
-using JSD60SetIP;
+using SetIP::JSD60SetIP;
 using Xunit;
 
 namespace JSD60.Tests

@@ -127,7 +127,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat1_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format1);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatDig1);
         }
 
         public bool ChangeFormat2_CanExecute
@@ -137,7 +137,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat2_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format2);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatDig2);
         }
 
         public bool ChangeFormat3_CanExecute
@@ -147,7 +147,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat3_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format3);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatDig3);
         }
 
         public bool ChangeFormat4_CanExecute
@@ -157,7 +157,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat4_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format4);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatDig4);
         }
 
         public bool ChangeFormat5_CanExecute
@@ -167,7 +167,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat5_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format5);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatAnalog1);
         }
 
         public bool ChangeFormat6_CanExecute
@@ -177,7 +177,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat6_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format6);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatAnalog2);
         }
 
         public bool ChangeFormat7_CanExecute
@@ -187,7 +187,7 @@ namespace JSD60.Controllers
 
         public void ChangeFormat7_Executed()
         {
-            _auditorium.Config.SetCurrentFormat(Format.Formats.Format7);
+            _auditorium.Config.SetCurrentFormat(Format.Formats.FormatAnalog3);
         }
 
         public bool SystemMuteToggle_CanExecute
@@ -468,8 +468,8 @@ namespace JSD60.Controllers
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
                     // EQ on Coaxial or Optical outs, ignore.
-                    if (selectedChannel.ChannelId == Channel.Channels.Coaxial) return false;
-                    if (selectedChannel.ChannelId == Channel.Channels.Optical) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
 
                 return true;
@@ -509,8 +509,8 @@ namespace JSD60.Controllers
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
                     // EQ on Coaxial or Optical outs, ignore.
-                    if (selectedChannel.ChannelId == Channel.Channels.Coaxial) return false;
-                    if (selectedChannel.ChannelId == Channel.Channels.Optical) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
 
                 return true;
@@ -553,8 +553,8 @@ namespace JSD60.Controllers
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
                     // EQ on Coaxial or Optical outs, ignore.
-                    if (selectedChannel.ChannelId == Channel.Channels.Coaxial) return false;
-                    if (selectedChannel.ChannelId == Channel.Channels.Optical) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
 
                 return true;
@@ -644,8 +644,8 @@ namespace JSD60.Controllers
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
                     // EQ on Coaxial or Optical outs, ignore.
-                    if (selectedChannel.ChannelId == Channel.Channels.Coaxial) return false;
-                    if (selectedChannel.ChannelId == Channel.Channels.Optical) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
+                    if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
 
                 }
 

@@ -1965,6 +1965,12 @@ namespace JSD60.Properties {
             }
         }
         
+        internal static string SpeakerFolderWelvitec {
+            get {
+                return ResourceManager.GetString("SpeakerFolderWelvitec", resourceCulture);
+            }
+        }
+        
         internal static string SpeakerLibraryAssignTo {
             get {
                 return ResourceManager.GetString("SpeakerLibraryAssignTo", resourceCulture);

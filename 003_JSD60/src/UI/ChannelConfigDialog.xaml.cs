@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using JSD60.DefaultSkin.Views;
 using JSD60Lib.Model;
-using JSD60Lib.Model.Config;
+using static JSD60Lib.Model.Config;
 
 namespace JSD60.UI
 {
@@ -51,12 +51,12 @@ namespace JSD60.UI
         /// </summary>
         public bool ChannelsDiveIn
         {
-            get { return _channelConfig == ChannelConfiguration.DiveIn; }
+            get { return _channelConfig == ChannelConfiguration.chConfigDriveIn; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.DiveIn;
+                    _channelConfig = ChannelConfiguration.chConfigDriveIn;
                     UpdateMenuSelection();
                 }
             }
@@ -64,12 +64,12 @@ namespace JSD60.UI
 
         public bool Channels5_1
         {
-            get { return _channelConfig == ChannelConfiguration.Channels5_1; }
+            get { return _channelConfig == ChannelConfiguration.ChConfig5_1; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.Channels5_1;
+                    _channelConfig = ChannelConfiguration.ChConfig5_1;
                     UpdateMenuSelection();
                 }
             }
@@ -77,12 +77,12 @@ namespace JSD60.UI
 
         public bool Channels5_1Biamp
         {
-            get { return _channelConfig == ChannelConfiguration.Channels5_1Biamp; }
+            get { return _channelConfig == ChannelConfiguration.ChConfig5_1Biamp; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.Channels5_1Biamp;
+                    _channelConfig = ChannelConfiguration.ChConfig5_1Biamp;
                     UpdateMenuSelection();
                 }
             }
@@ -90,12 +90,12 @@ namespace JSD60.UI
 
         public bool Channels7_1SDDS
         {
-            get { return _channelConfig == ChannelConfiguration.Channels7_1SDDS; }
+            get { return _channelConfig == ChannelConfiguration.ChConfig7_1SDDS; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.Channels7_1SDDS;
+                    _channelConfig = ChannelConfiguration.ChConfig7_1SDDS;
                     UpdateMenuSelection();
                 }
             }
@@ -103,24 +103,24 @@ namespace JSD60.UI
 
         public bool Channels7_1DS
         {
-            get { return _channelConfig == ChannelConfiguration.Channels7_1DS; ; }
+            get { return _channelConfig == ChannelConfiguration.ChConfig7_1DS; ; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.Channels7_1DS;
+                    _channelConfig = ChannelConfiguration.ChConfig7_1DS;
                     UpdateMenuSelection();
                 }
             }
         }
         public bool Channels7_1DSBiamp
         {
-            get { return _channelConfig == ChannelConfiguration.Channels7_1DSBiamp; }
+            get { return _channelConfig == ChannelConfiguration.chConfig7_1DSBiamp; }
             set
             {
                 if (value)
                 {
-                    _channelConfig = ChannelConfiguration.Channels7_1DSBiamp;
+                    _channelConfig = ChannelConfiguration.chConfig7_1DSBiamp;
                     UpdateMenuSelection();
                 }
             }
@@ -141,16 +141,14 @@ namespace JSD60.UI
         }
         #endregion
         /// <summary>
-        /// Shown for any of the four Analog8 board variants.
+        /// Shown for either Analog8 board, plain or with crossover (BiAmp).
         /// </summary>
         public Visibility Analog8_Present
         {
             get
             {
                 if (_auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8 ||
-                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CobraNetInput ||
-                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CrossOver ||
-                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CobraNetInput_CrossOver)
+                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.BiAmp)
                 {
                     return Visibility.Visible;
                 }
@@ -158,15 +156,13 @@ namespace JSD60.UI
             }
         }
         /// <summary>
-        /// Same as Analog8_Present except that the plain Analog8 board is left out.
+        /// Same as Analog8_Present except that the plain Analog8 board is left out, leaving BiAmp.
         /// </summary>
         public Visibility Xcrossover_Present
         {
             get
             {
-                if (_auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CobraNetInput ||
-                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CrossOver ||
-                    _auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.Analog8_CobraNetInput_CrossOver)
+                if (_auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.BiAmp)
                 {
                     return Visibility.Visible;
                 }

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JSD60.DefaultSkin.Mediators;
 using JSD60.Properties;
-using JSD60.Widgets;
 using JSD60Lib.Model;
 
 namespace JSD60.UI

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JSD60Lib.Utils;
 using JSD60.Properties;
 using JSD60Lib.Model;
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
-using JSD60.DefaultSkin.Converters;
 using JSD60.DefaultSkin.Adoners;
 
 namespace JSD60.DefaultSkin.Adoners

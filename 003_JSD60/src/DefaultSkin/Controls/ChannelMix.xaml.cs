@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using JSD60Lib.Model.Fader;
 
 namespace JSD60.DefaultSkin.Controls
 {

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using JSD60.DefaultSkin.Views.Dialogs;
-using JSD60.Widgets;
 using JSD60Lib;
 using JSD60Lib.Model;
 using Size = System.Windows.Size;

@@ -8,7 +8,6 @@ using LineCharts;
 using JSD60Lib;
 using LineChartControl;
 using System.Windows.Threading;
-using JSD60.Models;
 
 
 namespace JSD60.DefaultSkin.Controls
@@ -59,9 +58,9 @@ namespace JSD60.DefaultSkin.Controls
             myLineChart.DataCollection.DataList.Clear();
             //Zero Magnitude at all frequencies
             double[] magResponse = new double[PLOT_POINTS];
-            // FilterTypes.NONE gives the flat, zero magnitude response shown while the filter is
+            // FilterTypes.None gives the flat, zero magnitude response shown while the filter is
             // off. It does not depend on any LP or HP value.
-            fltrPlot.GetFilterPlotData(JSD60Lib.Model.ChannelFilter.FilterTypes.NONE, PLOT_POINTS, out magResponse);
+            fltrPlot.GetFilterPlotData(JSD60Lib.Model.ChannelFilter.FilterTypes.None, PLOT_POINTS, out magResponse);
             //Add Data to Plot
             DataSeries filterDataSeries = new DataSeries();
             filterDataSeries.SeriesName = "Channel Filter";
@@ -182,15 +181,15 @@ namespace JSD60.DefaultSkin.Controls
             }
             // Low cut is built from the LP values and high cut from the HP values. Band pass and
             // notch use both sets.
-            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LO_CUT)
+            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
             {
                 mycontrol.fltrPlot.BuildLowPassFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HI_CUT)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HPF)
             {
                 mycontrol.fltrPlot.BuildHighPassFilter(mycontrol.HPGain, mycontrol.HPQ, mycontrol.HPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BAND_PASS)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BPF)
             {
                 // Band pass has one overall gain, the sum of the two stage gains. For example,
                 // LPGain -3 and HPGain 2 give bpGain -1. The Q and frequency values are passed per
@@ -245,15 +244,15 @@ namespace JSD60.DefaultSkin.Controls
             {
                 mycontrol.fltrPlot.BuildLfeFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LO_CUT)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
             {
                 mycontrol.fltrPlot.BuildLowPassFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HI_CUT)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HPF)
             {
                 mycontrol.fltrPlot.BuildHighPassFilter(mycontrol.HPGain, mycontrol.HPQ, mycontrol.HPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BAND_PASS)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BPF)
             {
                 double bpGain = mycontrol.LPGain + mycontrol.HPGain;//Combined Gain for BandPass Filter
                 mycontrol.fltrPlot.BuildBandPassFilter(bpGain, mycontrol.LPQ, mycontrol.LPFreq, mycontrol.HPQ, mycontrol.HPFreq);
@@ -326,11 +325,11 @@ namespace JSD60.DefaultSkin.Controls
             {
                 mycontrol.fltrPlot.BuildLfeFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LO_CUT)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
             {
                 mycontrol.fltrPlot.BuildLowPassFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BAND_PASS)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BPF)
             {
                 double bpGain = mycontrol.LPGain + mycontrol.HPGain;//Combined Gain for BandPass Filter
                 mycontrol.fltrPlot.BuildBandPassFilter(bpGain, mycontrol.LPQ, mycontrol.LPFreq, mycontrol.HPQ, mycontrol.HPFreq);
@@ -398,11 +397,11 @@ namespace JSD60.DefaultSkin.Controls
                 mycontrol.ClearPlotData();
                 return;
             }
-            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HI_CUT)
+            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.HPF)
             {
                 mycontrol.fltrPlot.BuildHighPassFilter(mycontrol.HPGain, mycontrol.HPQ, mycontrol.HPFreq);
             }
-            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BAND_PASS)
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.BPF)
             {
                 double bpGain = mycontrol.LPGain + mycontrol.HPGain;//Combined Gain for BandPass Filter
                 mycontrol.fltrPlot.BuildBandPassFilter(bpGain, mycontrol.LPQ, mycontrol.LPFreq, mycontrol.HPQ, mycontrol.HPFreq);

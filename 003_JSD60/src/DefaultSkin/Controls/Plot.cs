@@ -1,6 +1,6 @@
 using System;
 using ComplexMath;
-using JSD60Lib.Model.Channel;
+using static JSD60Lib.Model.Channel;
 
 namespace JSD60.DefaultSkin.Controls
 {
@@ -220,7 +220,7 @@ namespace JSD60.DefaultSkin.Controls
             for (int j = 0; j < (numSteps - 1); ++j)
                 plotDatatmp[j] = -80;
 
-            if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.BandPass_B)
+            if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
             {
                 for (i = 0; i < m_pfltLowBand.Length; ++i)
                 {
@@ -234,7 +234,7 @@ namespace JSD60.DefaultSkin.Controls
                         break;
                 }
             }
-            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.BandPass_A)
+            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.LFE)
             {
                 for (i = 0; i < m_pfltLowBand.Length; ++i)
                 {
@@ -246,7 +246,7 @@ namespace JSD60.DefaultSkin.Controls
                         break;
                 }
             }
-            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.HighPass)
+            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.HPF)
             {
                 for (i = 0; i < m_pfltHighBand.Length; ++i)
                 {
@@ -258,7 +258,7 @@ namespace JSD60.DefaultSkin.Controls
                         break;
                 }
             }
-            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.Notch)
+            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.NOTCH)
             {
                 for (i = 0; i < m_pfltMidBand.Length; ++i)
                 {
@@ -270,7 +270,7 @@ namespace JSD60.DefaultSkin.Controls
                         break;
                 }
             }
-            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.AllPass)
+            else if (filter == JSD60Lib.Model.ChannelFilter.FilterTypes.BPF)
             {
                 for (i = 0; i < m_pfltMidBand.Length; ++i)
                 {
@@ -320,7 +320,7 @@ namespace JSD60.DefaultSkin.Controls
 
             // Surround left and right read the mid band from index 1, and every other channel from
             // index 0. This shifts their curves by one semitone.
-            if (channel == Channels.CHNL_5POINT1_SURROUND_LEFT || channel == Channels.CHNL_5POINT1_SURROUND_RIGHT)
+            if (channel == Channels.LS || channel == Channels.RS)
                 arrayIncr = 1;
             else
                 arrayIncr = 0;
@@ -343,7 +343,7 @@ namespace JSD60.DefaultSkin.Controls
             for (int k = 0; k < (numSteps - 1); ++k)
                 plotDatatmp2[k] = -60;
 
-            if (channel == Channels.CHNL_5POINT1_SURROUND_LEFT || channel == Channels.CHNL_5POINT1_SURROUND_RIGHT)
+            if (channel == Channels.LS || channel == Channels.RS)
                 arrayIncr = 1;
             else
                 arrayIncr = 0;

@@ -68,7 +68,7 @@ namespace JSD60.DefaultSkin.Views
 
 
         private void OutputAssignmentDataGrid_BeginningEdit(object sender,
-                                                            Microsoft.Windows.Controls.DataGridBeginningEditEventArgs e)
+                                                            System.Windows.Controls.DataGridBeginningEditEventArgs e)
         {
             OutputAssignment_InEditMode = true;
             if (OutPutAssignmentValueTimer != null)
@@ -94,7 +94,7 @@ namespace JSD60.DefaultSkin.Views
         }
 
         private void OutputAssignmentDataGrid_CellEditEnding(object sender,
-                                                             Microsoft.Windows.Controls.
+                                                             System.Windows.Controls.
                                                                  DataGridCellEditEndingEventArgs e)
         {
             // Any exception while ending an edit is swallowed so the grid stays usable.
@@ -103,7 +103,7 @@ namespace JSD60.DefaultSkin.Views
 
             try
             {
-                var dataGrid = sender as Microsoft.Windows.Controls.DataGrid;
+                var dataGrid = sender as System.Windows.Controls.DataGrid;
 
                 if (dataGrid != null)
                     if (dataGrid.CurrentItem != null)
@@ -139,7 +139,7 @@ namespace JSD60.DefaultSkin.Views
 
 
         private void MonitorSlotAssignmentDataGrid_BeginningEdit(object sender,
-                                                                 Microsoft.Windows.Controls.
+                                                                 System.Windows.Controls.
                                                                      DataGridBeginningEditEventArgs e)
         {
             // Only the "Slot" column is auto-committed; other columns still enter edit mode but
@@ -175,7 +175,7 @@ namespace JSD60.DefaultSkin.Views
         }
 
         private void MonitorSlotAssignmentDataGrid_CellEditEnding(object sender,
-                                                                  Microsoft.Windows.Controls.
+                                                                  System.Windows.Controls.
                                                                       DataGridCellEditEndingEventArgs e)
         {
             if (sender == null)
@@ -183,7 +183,7 @@ namespace JSD60.DefaultSkin.Views
 
             try
             {
-                var dataGrid = sender as Microsoft.Windows.Controls.DataGrid;
+                var dataGrid = sender as System.Windows.Controls.DataGrid;
                 if (dataGrid != null)
                     if (dataGrid.CurrentItem != null)
                         if (MonitorSlotAssignment_InEditMode == true)

@@ -35,14 +35,14 @@ namespace JSD60.DefaultSkin.Views
 
             switch ((Format.Formats)value)
             {
-                case Format.Formats.DIG_1: return rsrcMgr.GetString("DigFormat1");
-                case Format.Formats.DIG_2: return rsrcMgr.GetString("DigFormat2");
-                case Format.Formats.DIG_3: return rsrcMgr.GetString("DigFormat3");
-                case Format.Formats.DIG_SRR: return rsrcMgr.GetString("DigFormat4");
-                case Format.Formats.ANA_1: return rsrcMgr.GetString("AnalogFormat1");
-                case Format.Formats.ANA_2: return rsrcMgr.GetString("AnalogFormat2");
-                case Format.Formats.ANA_3: return rsrcMgr.GetString("AnalogFormat3");
-                case Format.Formats.LAST_USED: return rsrcMgr.GetString("LastSelected");
+                case Format.Formats.FormatDig1: return rsrcMgr.GetString("DigFormat1");
+                case Format.Formats.FormatDig2: return rsrcMgr.GetString("DigFormat2");
+                case Format.Formats.FormatDig3: return rsrcMgr.GetString("DigFormat3");
+                case Format.Formats.FormatDig4: return rsrcMgr.GetString("DigFormat4");
+                case Format.Formats.FormatAnalog1: return rsrcMgr.GetString("AnalogFormat1");
+                case Format.Formats.FormatAnalog2: return rsrcMgr.GetString("AnalogFormat2");
+                case Format.Formats.FormatAnalog3: return rsrcMgr.GetString("AnalogFormat3");
+                case Format.Formats.LastSelected: return rsrcMgr.GetString("LastSelected");
                 // An unknown format shows this text instead of throwing, unlike the other name
                 // converters in this file.
                 default: return "Format Name Converter Error!";
@@ -75,13 +75,13 @@ namespace JSD60.DefaultSkin.Views
 
             switch ((Format.InputSources)value)
             {
-                case Format.InputSources.Analog: return rsrcMgr.GetString("InputSource1");
-                case Format.InputSources.AESA: return rsrcMgr.GetString("InputSource2");
-                case Format.InputSources.AESB: return rsrcMgr.GetString("InputSource3");
-                case Format.InputSources.S248: return rsrcMgr.GetString("InputSource4");
-                case Format.InputSources.DANTE1: return rsrcMgr.GetString("InputSource5");
-                case Format.InputSources.DANTE2: return rsrcMgr.GetString("InputSource6");
-                case Format.InputSources.MOA: return rsrcMgr.GetString("InputSource8");
+                case Format.InputSources.AES_EBU: return rsrcMgr.GetString("InputSource1");
+                case Format.InputSources.COAX: return rsrcMgr.GetString("InputSource2");
+                case Format.InputSources.TOSLINK: return rsrcMgr.GetString("InputSource3");
+                case Format.InputSources.ANALOG: return rsrcMgr.GetString("InputSource4");
+                case Format.InputSources.NONSYNC: return rsrcMgr.GetString("InputSource5");
+                case Format.InputSources.MIC: return rsrcMgr.GetString("InputSource6");
+                case Format.InputSources.MIC_AES: return rsrcMgr.GetString("InputSource8");
                 // An input source not listed here throws, so every new InputSources value needs
                 // its own case and resource key.
                 default : throw new Exception("Failed to Convert (InputNameConverter)");
@@ -115,7 +115,7 @@ namespace JSD60.DefaultSkin.Views
                 case ChannelFilter.FilterTypes.NOTCH: return "Notch";
                 case ChannelFilter.FilterTypes.BPF: return "Band Pass";
                 case ChannelFilter.FilterTypes.LFE: return "SMPTE LFE";
-                case ChannelFilter.FilterTypes.Off: return "Off";
+                case ChannelFilter.FilterTypes.None: return "Off";
                 // Filter labels are fixed English text, not resources, so they are not localized.
                 default: throw new Exception("Failed to Convert (ChannelFilterNameConverter)");
             }
@@ -143,25 +143,25 @@ namespace JSD60.DefaultSkin.Views
             // None is always hidden, whatever the format. Because this check comes before format
             // is read, a null format does not throw for None. Any other source with a null format
             // throws NullReferenceException at the switch.
-            if(nSource == Format.LcRcSources.None)
+            if(nSource == Format.LcRcSources.Silent)
             {
                 return Visibility.Collapsed;
             }
 
             switch(format.FormatType)
             {
-                case Format.Formats.DIG_1:
-                case Format.Formats.DIG_2:
-                case Format.Formats.DIG_3:
-                case Format.Formats.DIG_SRR:
+                case Format.Formats.FormatDig1:
+                case Format.Formats.FormatDig2:
+                case Format.Formats.FormatDig3:
+                case Format.Formats.FormatDig4:
                     return Visibility.Visible;
-                case Format.Formats.ANA_1:
+                case Format.Formats.FormatAnalog1:
                     return Visibility.Visible;
-                case Format.Formats.ANA_2:
-                case Format.Formats.ANA_3:
+                case Format.Formats.FormatAnalog2:
+                case Format.Formats.FormatAnalog3:
                     // On the ANA_2 and ANA_3 formats every Lc/Rc source shows except Discrete.
                     // ANA_1 and all the digital formats show every source but None.
-                    if(nSource == Format.LcRcSources.Discrete)
+                    if(nSource == Format.LcRcSources.CH_7_8)
                     {
                         return Visibility.Collapsed;
                     }
@@ -195,20 +195,20 @@ namespace JSD60.DefaultSkin.Views
             // Collapsed, as do sources rejected by a case's break.
             switch (format.FormatType)
             {
-                case Format.Formats.DIG_1:
-                case Format.Formats.DIG_2:
-                case Format.Formats.DIG_3:
-                case Format.Formats.ANA_2:
-                case Format.Formats.ANA_3:
-                    if(nSource == Format.BSSources.Analog || nSource == Format.BSSources.None)
+                case Format.Formats.FormatDig1:
+                case Format.Formats.FormatDig2:
+                case Format.Formats.FormatDig3:
+                case Format.Formats.FormatAnalog2:
+                case Format.Formats.FormatAnalog3:
+                    if(nSource == Format.BSSources.CH_7_8 || nSource == Format.BSSources.LS_RS)
                     {
                         return Visibility.Visible;
                     }
                     break;
-                case Format.Formats.DIG_SRR: 
+                case Format.Formats.FormatDig4: 
                     return Visibility.Visible;
-                case Format.Formats.ANA_1: 
-                    if (nSource == Format.BSSources.Analog || nSource == Format.BSSources.None || nSource == Format.BSSources.Phantom)
+                case Format.Formats.FormatAnalog1: 
+                    if (nSource == Format.BSSources.CH_7_8 || nSource == Format.BSSources.LS_RS || nSource == Format.BSSources.EX)
                     {
                         return Visibility.Visible;
                     }
@@ -240,19 +240,19 @@ namespace JSD60.DefaultSkin.Views
             // is. Format is read only in the MOA case, so a null format throws only there.
             switch (nSource)
             {
-                case Format.InputSources.Analog:
+                case Format.InputSources.AES_EBU:
                     return Visibility.Visible;
-                case Format.InputSources.AESA:
+                case Format.InputSources.COAX:
                     return Visibility.Visible;
-                case Format.InputSources.AESB:
+                case Format.InputSources.TOSLINK:
                     return Visibility.Visible;
-                case Format.InputSources.S248:
+                case Format.InputSources.ANALOG:
                     return Visibility.Visible;
-                case Format.InputSources.DANTE1:
+                case Format.InputSources.NONSYNC:
                     return Visibility.Visible;
-                case Format.InputSources.DANTE2:
+                case Format.InputSources.MIC:
                     return Visibility.Visible;
-                case Format.InputSources.MOA:
+                case Format.InputSources.MIC_AES:
                     if(format.MicOverAesAvail)
                     {
                         return Visibility.Visible;
@@ -284,13 +284,13 @@ namespace JSD60.DefaultSkin.Views
             // modes always show. Values outside the enum are hidden rather than raising an error.
             switch (AudioDecode)
             {
-                case Format.AudioDecodes.LeftRight:
+                case Format.AudioDecodes.L_R:
                     return Visibility.Visible;
-                case Format.AudioDecodes.LeftCenterRight:
+                case Format.AudioDecodes.L_C_R:
                     return Visibility.Visible;
-                case Format.AudioDecodes.SimpleMatrix:
+                case Format.AudioDecodes.SIMPLE_MATRIX:
                     return Visibility.Visible;
-                case Format.AudioDecodes.ActiveMatrix:
+                case Format.AudioDecodes.ACTIVE_MATRIX:
                     if(format.DI84Installed)
                     {
                         return Visibility.Visible;
@@ -318,10 +318,10 @@ namespace JSD60.DefaultSkin.Views
 
             switch((Format.AudioDecodes)value)
             {
-                case (Format.AudioDecodes.LeftRight) : return "Left-Right";
-                case (Format.AudioDecodes.LeftCenterRight) : return "Left-Center-Right";
-                case (Format.AudioDecodes.SimpleMatrix) : return  "Simple Matrix";
-                case (Format.AudioDecodes.ActiveMatrix) : return  "Active Matrix";
+                case (Format.AudioDecodes.L_R) : return "Left-Right";
+                case (Format.AudioDecodes.L_C_R) : return "Left-Center-Right";
+                case (Format.AudioDecodes.SIMPLE_MATRIX) : return  "Simple Matrix";
+                case (Format.AudioDecodes.ACTIVE_MATRIX) : return  "Active Matrix";
                 default : throw new Exception("Failed to Convert (AudioDecodeConverter)");
             }
         }
@@ -343,63 +343,63 @@ namespace JSD60.DefaultSkin.Views
             // when it is unboxed, and a value of another type throws InvalidCastException.
             switch ((EQBand.Bands)value)
             {
-                case (EQBand.Bands.Bass):
+                case (EQBand.Bands._Bass):
                     return "Bass";
-                case (EQBand.Bands.B40):
+                case (EQBand.Bands._40):
                     return "40";
-                case (EQBand.Bands.B50):
+                case (EQBand.Bands._50):
                     return "50";
-                case (EQBand.Bands.B63):
+                case (EQBand.Bands._63):
                     return "63";
-                case (EQBand.Bands.B80):
+                case (EQBand.Bands._80):
                     return "80";
-                case (EQBand.Bands.B100):
+                case (EQBand.Bands._100):
                     return "100";
-                case (EQBand.Bands.B125):
+                case (EQBand.Bands._125):
                     return "125";
-                case (EQBand.Bands.B160):
+                case (EQBand.Bands._160):
                     return "160";
-                case (EQBand.Bands.B200):
+                case (EQBand.Bands._200):
                     return "200";
-                case (EQBand.Bands.B250):
+                case (EQBand.Bands._250):
                     return "250";
-                case (EQBand.Bands.B315):
+                case (EQBand.Bands._315):
                     return "315";
-                case (EQBand.Bands.B400):
+                case (EQBand.Bands._400):
                     return "400";
-                case (EQBand.Bands.B500):
+                case (EQBand.Bands._500):
                     return "500";
-                case (EQBand.Bands.B630):
+                case (EQBand.Bands._630):
                     return "630";
-                case (EQBand.Bands.B800):
+                case (EQBand.Bands._800):
                     return "800";
-                case (EQBand.Bands.B1k):
+                case (EQBand.Bands._1000):
                     return "1k";
-                case (EQBand.Bands.B1_25k):
+                case (EQBand.Bands._1250):
                     return "1.25";
-                case (EQBand.Bands.B1_6k):
+                case (EQBand.Bands._1600):
                     return "1.6k";
-                case (EQBand.Bands.B2k):
+                case (EQBand.Bands._2000):
                     return "2k";
-                case (EQBand.Bands.B2_5k):
+                case (EQBand.Bands._2500):
                     return "2.5k";
-                case (EQBand.Bands.B3_15k):
+                case (EQBand.Bands._3150):
                     return "3.15";
-                case (EQBand.Bands.B4k):
+                case (EQBand.Bands._4000):
                     return "4k";
-                case (EQBand.Bands.B5k):
+                case (EQBand.Bands._5000):
                     return "5k";
-                case (EQBand.Bands.B6_3k):
+                case (EQBand.Bands._6300):
                     return "6.3k";
-                case (EQBand.Bands.B8k):
+                case (EQBand.Bands._8000):
                     return "8k";
-                case (EQBand.Bands.B10k):
+                case (EQBand.Bands._10000):
                     return "10k";
-                case (EQBand.Bands.B12_5k):
+                case (EQBand.Bands._12500):
                     return "12.5";
-                case (EQBand.Bands.B16k):
+                case (EQBand.Bands._16000):
                     return "16k";
-                case (EQBand.Bands.Treble):
+                case (EQBand.Bands._Treble):
                     return "Treble";
 
                 // A band missing from this list throws, so every new Bands value needs a label

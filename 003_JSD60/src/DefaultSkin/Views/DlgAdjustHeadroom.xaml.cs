@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using JSD60Lib.Model;
-using JSD60Lib.Model.Headroom;
 
 namespace JSD60.DefaultSkin.Views
 {

@@ -24,7 +24,7 @@ namespace JSD60.DefaultSkin.Views
 		private void DlgCrossoverLoadLoaded(object sender, RoutedEventArgs e)
 		{
             this._config = DataContext as Config;
-		    if (_config.CrossoverCol.CrossoverMode == CrossoverCollection.CrossoverModes.CrossoverBiAmp)
+		    if (_config.CrossoverCol.CrossoverMode == CrossoverCollection.CrossoverModes.Biamp)
 		    {
                 // The resource folder string is appended directly, so it must begin with a path
                 // separator.
@@ -40,11 +40,9 @@ namespace JSD60.DefaultSkin.Views
            
             this.DestinationChnlList.ItemsSource = _config.CrossoverCol;
 
-			// Only channel ids below 5, excluding Surround and Crossover, are preselected, since
-			// the index is used directly as the list position.
-			if (chnlid != Channel.Channels.Surround &&
-				chnlid != Channel.Channels.Crossover &&
-				(int) chnlid < 5)
+			// Only channel ids below 5 (Left to LFE2, the channels with a crossover) are
+			// preselected, since the index is used directly as the list position.
+			if ((int) chnlid < 5)
 			{
                 this.DestinationChnlList.SelectedIndex = (int) chnlid;
                 this.OkBtn.IsEnabled = true;
@@ -82,7 +80,7 @@ namespace JSD60.DefaultSkin.Views
 					this._config.CrossoverCol.SpeakerLibReadFile(path, selectedChnl.ChannelName);
 				}
 			}
-			Commands.CloseDialog.Execute(null);
+			Commands.CloseDialog.Execute(null, this);
         }
 
 		/// <summary>
@@ -90,12 +88,12 @@ namespace JSD60.DefaultSkin.Views
 		/// </summary>
 		private void OpenFile_OnClick(object sender, RoutedEventArgs e)
 		{
-            Commands.SpeakerLibrary.Execute(null);
+            Commands.SpeakerLibrary.Execute(null, this);
         }
 
 		private void OnCloseBtn(object sender, RoutedEventArgs e)
 		{
-            Commands.CloseDialog.Execute(null);
+            Commands.CloseDialog.Execute(null, this);
         }
    }
 }

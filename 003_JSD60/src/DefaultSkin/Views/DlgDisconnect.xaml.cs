@@ -40,7 +40,7 @@ namespace JSD60.DefaultSkin.Views
                 auditorium.Config.SaveUnitSettings(true, false);
             }
 
-            Commands.CloseDialog.Execute(null);
+            Commands.CloseDialog.Execute(null, this);
         }
 
         private void no_Click(object sender, RoutedEventArgs e)
@@ -53,7 +53,7 @@ namespace JSD60.DefaultSkin.Views
             auditorium.Connection.PollStatus = false;
             auditorium.Connection.Disconnect();
 
-            Commands.CloseDialog.Execute(null);
+            Commands.CloseDialog.Execute(null, this);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace JSD60.DefaultSkin.Views
         /// </summary>
         private void remain_Click(object sender, RoutedEventArgs e)
         {
-            Commands.CloseDialog.Execute(null);
+            Commands.CloseDialog.Execute(null, this);
         }
     }
 }

@@ -74,11 +74,11 @@ namespace JSD60.DefaultSkin.Views
             // Both lists hold fresh Channel objects, so toggling Active here greys out an entry
             // without touching the live channels in the config.
             _filterCopySourceChannels = new ChannelCollection();
-            for (Channel.Channels i = Channel.Channels.Ch1; i <= Channel.Channels.Ch9; i++)
+            for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
                 Channel channch = new Channel(i);
                 // Ch4 and Ch5 are always shown inactive, whatever their state in the config.
-                if (i == Channel.Channels.Ch4 || i == Channel.Channels.Ch5)
+                if (i == Channel.Channels.LFE1 || i == Channel.Channels.LFE2)
                     channch.Active = false;
                 else
                     channch.Active = _config.ChannelsCol[(int)i].Active;
@@ -86,7 +86,7 @@ namespace JSD60.DefaultSkin.Views
             }
             // Names are copied in a second pass after all nine entries exist, because the loop
             // indexes the collection by position.
-            for (Channel.Channels i = Channel.Channels.Ch1; i <= Channel.Channels.Ch9; i++)
+            for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
                 _filterCopySourceChannels[(int)i].Name = _config.ChannelsCol[(int)i].Name;
             }
@@ -98,16 +98,16 @@ namespace JSD60.DefaultSkin.Views
             //Create destination filter channel list and it's view to display channel names and active state
             destChannelSelectList.DataContext = this;
             _filterCopyDestChannels = new ChannelCollection();
-            for (Channel.Channels i = Channel.Channels.Ch1; i <= Channel.Channels.Ch9; i++)
+            for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
                 Channel channch = new Channel(i);
-                if (i == Channel.Channels.Ch4 || i == Channel.Channels.Ch5)
+                if (i == Channel.Channels.LFE1 || i == Channel.Channels.LFE2)
                     channch.Active = false;
                 else
                     channch.Active = _config.ChannelsCol[(int)i].Active;
                 _filterCopyDestChannels.Add(channch);
             }
-            for (Channel.Channels i = Channel.Channels.Ch1; i <= Channel.Channels.Ch9; i++)
+            for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
                 _filterCopyDestChannels[(int)i].Name = _config.ChannelsCol[(int)i].Name;
             }
@@ -125,9 +125,9 @@ namespace JSD60.DefaultSkin.Views
         {
             // Active is recomputed from the config on every call, so the channel that was the
             // previous source is enabled again.
-            for (Channel.Channels i = Channel.Channels.Ch1; i <= Channel.Channels.Ch9; i++)
+            for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
-                if (i == Channel.Channels.Ch4 || i == Channel.Channels.Ch5)
+                if (i == Channel.Channels.LFE1 || i == Channel.Channels.LFE2)
                     _filterCopyDestChannels[(int)i].Active = false;
                 else
                     _filterCopyDestChannels[(int)i].Active = _config.ChannelsCol[(int)i].Active;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JSD60.Common;
 using JSD60Lib.Model;
 using System.Windows.Data;
 using System.Threading;

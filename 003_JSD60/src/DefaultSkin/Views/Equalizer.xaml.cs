@@ -1,6 +1,4 @@
 using JSD60.DefaultSkin.Controls;
-using JSD60.Lib.Model.RTA;
-using JSD60.Lib.Model.RTA.Curves;
 using JSD60Lib.Model;
 using System;
 using System.Collections.Generic;

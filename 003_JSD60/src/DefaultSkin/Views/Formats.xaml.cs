@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using JSD60Lib.Model.Format;
+using static JSD60Lib.Model.Format;
 
 namespace JSD60.DefaultSkin.Views
 {

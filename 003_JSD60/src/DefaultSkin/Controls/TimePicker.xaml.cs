@@ -1,0 +1,48 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JSD60.DefaultSkin.Controls
+{
+    /// <summary>
+    /// Interaction logic for TimePicker.xaml: edits a time of day as "hh:mm:ss".
+    /// </summary>
+    public partial class TimePicker : UserControl
+    {
+        /// <summary>
+        /// Binds two-way by default, so a binding on SelectedTime writes the edited time back.
+        /// </summary>
+        public static readonly DependencyProperty SelectedTimeProperty =
+            DependencyProperty.Register("SelectedTime", typeof(TimeSpan), typeof(TimePicker),
+                new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedTimeChanged));
+
+        public static readonly RoutedEvent SelectedTimeChangedEvent =
+            EventManager.RegisterRoutedEvent("SelectedTimeChanged", RoutingStrategy.Bubble, typeof(TimeSelectedChangedEventHandler), typeof(TimePicker));
+
+        public TimePicker()
+        {
+            InitializeComponent();
+        }
+
+        public TimeSpan SelectedTime
+        {
+            get { return (TimeSpan)GetValue(SelectedTimeProperty); }
+            set { SetValue(SelectedTimeProperty, value); }
+        }
+
+        /// <summary>
+        /// Raised each time SelectedTime changes
+        /// </summary>
+        public event TimeSelectedChangedEventHandler SelectedTimeChanged
+        {
+            add { AddHandler(SelectedTimeChangedEvent, value); }
+            remove { RemoveHandler(SelectedTimeChangedEvent, value); }
+        }
+
+        private static void OnSelectedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = (TimePicker)d;
+            picker.RaiseEvent(new TimeSelectedChangedRoutedEventArgs(SelectedTimeChangedEvent, (TimeSpan)e.OldValue, (TimeSpan)e.NewValue));
+        }
+    }
+}
