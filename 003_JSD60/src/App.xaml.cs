@@ -22,6 +22,14 @@ namespace JSD60
             // Registered at startup so UI-thread exceptions are logged instead of ending the
             // process.
             DispatcherUnhandledException += App_DispatcherUnhandledException;
+
+            // The language comes from the start arguments as in the SetIP tool: de-DE, es-ES or
+            // fr-FR, anything else English.
+            AppSettings.selectedLanguage = "en-EN";
+            foreach (string arg in e.Args)
+                if (arg == "de-DE" || arg == "es-ES" || arg == "fr-FR")
+                    AppSettings.selectedLanguage = arg;
+            JSDDataSource.Instance.SetLangauge(AppSettings.selectedLanguage);
         }
 
         /// <summary>
