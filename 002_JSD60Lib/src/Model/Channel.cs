@@ -554,9 +554,7 @@ namespace JSD60Lib.Model
                 if (value != this._channelXoverAvail)
                 {
                     this._channelXoverAvail = value;
-                    // The change event uses the name "CrossoverAvail", which differs from the
-                    // property name.
-                    this.RaisePropertyChanged("CrossoverAvail");
+                    this.RaisePropertyChanged("ChannelXoverAvail");
                 }
             }
         }

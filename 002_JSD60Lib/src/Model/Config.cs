@@ -548,9 +548,9 @@ namespace JSD60Lib.Model
                         // Status polling is stopped here so that it cannot interleave with the
                         // load. This method never turns it back on.
                         auditorium.Connection.PollStatus = false;
-                        byte[] magic = new byte[6];
-                        stream.Read(magic, 0, 6);
-                        if (System.Text.Encoding.Unicode.GetString(magic, 0, 6) == "TORNEVIO")
+                        byte[] magic = new byte[16];
+                        stream.Read(magic, 0, 16);
+                        if (System.Text.Encoding.Unicode.GetString(magic, 0, 16) == "TORNEVIO")
                         {
                             JSDDataSource.Instance.LogSystemMessage("Importing JSD-80 configuration file");
                             config = ImportFromJSD80(stream);
