@@ -158,7 +158,7 @@ namespace JSD60Lib.Model
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
 						string jsCmd = string.Format("jsd60.sys.ip\t{0}", _ipAddress);
-						jsCmd.Replace('.', '\t');
+						jsCmd = jsCmd.Replace('.', '\t');
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}
@@ -176,7 +176,7 @@ namespace JSD60Lib.Model
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
 						string jsCmd = string.Format("jsd60.sys.mask\t{0}", _subnet);
-						jsCmd.Replace('.', '\t');
+						jsCmd = jsCmd.Replace('.', '\t');
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}
@@ -194,7 +194,7 @@ namespace JSD60Lib.Model
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
 						string jsCmd = string.Format("jsd60.sys.gateway\t{0}", _gateway);
-						jsCmd.Replace('.', '\t');
+						jsCmd = jsCmd.Replace('.', '\t');
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}

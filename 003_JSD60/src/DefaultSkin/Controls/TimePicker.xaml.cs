@@ -5,7 +5,8 @@ using System.Windows.Controls;
 namespace JSD60.DefaultSkin.Controls
 {
     /// <summary>
-    /// Interaction logic for TimePicker.xaml: edits a time of day as "hh:mm:ss".
+    /// Interaction logic for TimePicker.xaml: shows a time of day as "hh:mm:ss" and steps its
+    /// hours and minutes.
     /// </summary>
     public partial class TimePicker : UserControl
     {
@@ -37,6 +38,16 @@ namespace JSD60.DefaultSkin.Controls
         {
             add { AddHandler(SelectedTimeChangedEvent, value); }
             remove { RemoveHandler(SelectedTimeChangedEvent, value); }
+        }
+
+        /// <summary>
+        /// Adds the button's Tag to SelectedTime, e.g. "01:00:00" one hour on, "-00:01:00" one
+        /// minute back; the result wraps within one day, so 23:30 plus an hour is 00:30.
+        /// </summary>
+        private void TimeStep_Click(object sender, RoutedEventArgs e)
+        {
+            long ticks = (SelectedTime + TimeSpan.Parse((string)((FrameworkElement)sender).Tag)).Ticks % TimeSpan.TicksPerDay;
+            SelectedTime = new TimeSpan(ticks < 0 ? ticks + TimeSpan.TicksPerDay : ticks);
         }
 
         private static void OnSelectedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -163,7 +163,8 @@ namespace JSD60.DefaultSkin.Views
         {
             JSDDataSource data = JSDDataSource.Instance;
 
-            IEnumerable<Group> grpList = from g in _groups where g.IsRemoved || g.IsNew select g;
+            // IsModified is set on each committed rename (Group.EndEdit).
+            IEnumerable<Group> grpList = from g in _groups where g.IsRemoved || g.IsNew || g.IsModified select g;
 
             foreach (Group grp in grpList)
             {
@@ -175,10 +176,19 @@ namespace JSD60.DefaultSkin.Views
                 {
                     // Single throws unless exactly one live group has this Id.
                     Group entry = data.Groups.Where<Group>(group => group.Id == grp.Id).Single<Group>();
-                    data.Groups.Remove(entry);
+                    if (grp.IsRemoved)
+                    {
+                        // Auditoriums of a removed group are left without a group.
+                        data.UnassignGroup(entry);
+                        data.Groups.Remove(entry);
+                    }
+                    else
+                    {
+                        entry.Name = grp.Name;
+                    }
                 }
             }
-            // The checkbox binding uses UpdateSourceTrigger=Explicit, so GroupingEnabled changes
+            // The checkbox binding uses UpdateSourceTrigger=Explicit, so EnableGrouping changes
             // only here, on OK.
             var binding = enableGrouping.GetBindingExpression(ToggleButton.IsCheckedProperty);
             binding.UpdateSource();
