@@ -398,7 +398,8 @@ namespace JSD60Lib.Model
                     // Cuts the name to 19 characters; a shorter value goes through NotNullEmpty.
                     this._name = (value.Length > Const.MaxChannelName)
                                     ? value.Remove(Const.MaxChannelName) : value.NotNullEmpty();
-                    _auditorium.Config.BluLink.BLUlinkSourceChannelCol[_channelIdCode.FromChannelIdToBluLinkSource()].OutputName = _name;
+                    if (this._auditorium != null)
+                        _auditorium.Config.BluLink.BLUlinkSourceChannelCol[_channelIdCode.FromChannelIdToBluLinkSource()].OutputName = _name;
                     this.RaisePropertyChanged("Name");
 
 

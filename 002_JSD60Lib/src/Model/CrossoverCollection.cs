@@ -137,10 +137,9 @@ namespace JSD60Lib.Model
 
         private void LoadBiampSpeaker(IniParser spkrFile, Channel.Channels channel)
         {
-            // The channel enum is treated as one-based, so its value minus one indexes the
-            // crossover list. The band list is read at slots 0 and 2, so it needs at least three
-            // entries.
-            int ch = (int)channel-1;
+            // The channel's value indexes the crossover list. The band list is read at slots 0
+            // and 2, so it needs at least three entries.
+            int ch = (int)channel;
             // This reads the auditorium's configuration rather than this instance, and it needs
             // _auditorium to have been assigned first.
             Crossover xover = _auditorium.Config.CrossoverCol[ch];

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using JSD60Lib.Model;
 
 namespace JSD60.UI
 {
@@ -8,6 +9,24 @@ namespace JSD60.UI
         public CrossoverCopyDialog()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Copies the source crossover's bands to every selected destination other than the source
+        /// itself.
+        /// </summary>
+        private void CopyBtn_Click(object sender, RoutedEventArgs e)
+        {
+            var config = DataContext as Config;
+            var source = sourceList.SelectedItem as Crossover;
+            if (source == null)
+                return;
+
+            foreach (Crossover dest in destList.SelectedItems)
+            {
+                if (dest != source)
+                    config.CrossoverCopy(source.ChannelName, dest.ChannelName);
+            }
         }
 
         /// <summary>

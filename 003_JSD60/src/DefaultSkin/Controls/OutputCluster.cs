@@ -136,6 +136,18 @@ namespace JSD60.DefaultSkin.Controls {
         }
 
         /// <summary>
+        /// Point the meter at this channel's entry of the unit's output levels (the first nine are the outputs)
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OutputCluster_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+            Channel channel = e.NewValue as Channel;
+            if(channel != null) {
+                level.SetBinding(VuControl.ValueProperty, "Auditorium.UnitControl.OutputLevels[" + (int)channel.ChannelId + "]");
+            }
+        }
+
+        /// <summary>
         /// Strip tab, pipe and slash characters from the comment text box and update its binding source
         /// </summary>
         /// <param name="sender"></param>

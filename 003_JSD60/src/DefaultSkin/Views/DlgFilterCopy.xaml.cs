@@ -70,7 +70,6 @@ namespace JSD60.DefaultSkin.Views
             _channel = _config.SelectedChannel;
 
             //Create source filter channel list and it's view to display channel names and active state
-            sourceChannelSelectList.DataContext = this;
             // Both lists hold fresh Channel objects, so toggling Active here greys out an entry
             // without touching the live channels in the config.
             _filterCopySourceChannels = new ChannelCollection();
@@ -91,12 +90,8 @@ namespace JSD60.DefaultSkin.Views
                 _filterCopySourceChannels[(int)i].Name = _config.ChannelsCol[(int)i].Name;
             }
             _filterCopySourceChannelsView = CollectionViewSource.GetDefaultView(_filterCopySourceChannels) as ListCollectionView;
-            // Preselects the channel currently open in the editor as the copy source; this can
-            // raise SelectionChanged before the destination list is built.
-            sourceChannelSelectList.SelectedIndex = (int)_channel.ChannelId;
 
             //Create destination filter channel list and it's view to display channel names and active state
-            destChannelSelectList.DataContext = this;
             _filterCopyDestChannels = new ChannelCollection();
             for (Channel.Channels i = Channel.Channels.Left; i <= Channel.Channels.EX2; i++)
             {
@@ -112,6 +107,13 @@ namespace JSD60.DefaultSkin.Views
                 _filterCopyDestChannels[(int)i].Name = _config.ChannelsCol[(int)i].Name;
             }
             _filterCopyDestChannelsView = CollectionViewSource.GetDefaultView(_filterCopyDestChannels) as ListCollectionView;
+
+            // The list bindings read the two views when their DataContext is set, so both views
+            // must exist first; the source selection then finds the destination list built.
+            sourceChannelSelectList.DataContext = this;
+            destChannelSelectList.DataContext = this;
+            // Preselects the channel currently open in the editor as the copy source.
+            sourceChannelSelectList.SelectedIndex = (int)_channel.ChannelId;
 
             // Runs once both lists exist, so the current source is disabled as a destination from
             // the start.
