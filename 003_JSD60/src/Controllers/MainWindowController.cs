@@ -467,7 +467,7 @@ namespace JSD60.Controllers
                 if (!_auditorium.UnitControl.SupportsParametricEQ) return false;
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
-                    // EQ on Coaxial or Optical outs, ignore.
+                    // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
                     if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
@@ -508,7 +508,7 @@ namespace JSD60.Controllers
                 if (!_auditorium.UnitControl.SupportsParametricEQ) return false;
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
-                    // EQ on Coaxial or Optical outs, ignore.
+                    // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
                     if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
@@ -552,7 +552,7 @@ namespace JSD60.Controllers
 
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
-                    // EQ on Coaxial or Optical outs, ignore.
+                    // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
                     if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
                 }
@@ -643,7 +643,7 @@ namespace JSD60.Controllers
 
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
                 {
-                    // EQ on Coaxial or Optical outs, ignore.
+                    // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
                     if (selectedChannel.ChannelId == Channel.Channels.VN) return false;
 
