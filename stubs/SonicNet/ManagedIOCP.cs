@@ -78,14 +78,12 @@ namespace Sonic.Net
                 while (!_closed && (_queue.Count == 0 || _activeThreads >= _concurrentThreads))
                 {
                     int left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-                    if (left <= 0 || !Monitor.Wait(_lock, left))
+                    if (left <= 0)
                     {
-                        if (_queue.Count == 0 || _activeThreads >= _concurrentThreads)
-                        {
-                            timedOut = !_closed;
-                            return null;
-                        }
+                        timedOut = true;
+                        return null;
                     }
+                    Monitor.Wait(_lock, left);
                 }
                 timedOut = false;
                 if (_closed)
