@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -24,11 +25,14 @@ namespace JSD60
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 
             // The language comes from the start arguments as in the SetIP tool: de-DE, es-ES or
-            // fr-FR, anything else English.
+            // fr-FR, anything else English. The texts read in code follow it too.
             AppSettings.selectedLanguage = "en-EN";
             foreach (string arg in e.Args)
                 if (arg == "de-DE" || arg == "es-ES" || arg == "fr-FR")
+                {
                     AppSettings.selectedLanguage = arg;
+                    JSD60.Properties.Resources.Culture = new CultureInfo(arg);
+                }
             JSDDataSource.Instance.SetLangauge(AppSettings.selectedLanguage);
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for a third-party line chart control: only the members FilterPlot calls. On RefreshChart
 // each DataSeries polyline of DataCollection.DataList is drawn across the control's width, its Y
-// values scaled between Ymin (bottom edge) and the top (0, or the highest point if above 0).
+// values scaled between Ymin (bottom edge) and the top (0, or the highest point if above 0). A change
+// of size redraws them.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -20,6 +21,7 @@ namespace LineChartControl
         {
             _plotArea.ClipToBounds = true;
             Content = _plotArea;
+            SizeChanged += (sender, e) => RefreshChart();
         }
 
         public DataCollection DataCollection

@@ -112,6 +112,13 @@ namespace JSD60Lib.Model
             finally
             {
                 chnl.GeneratorActive = false;
+                // A run that ended by itself releases the toggle; one that AutoEqStop ended, or
+                // that a newer run replaced, is left to the setter.
+                JSDDataSource.Instance.SyncContext.Post(delegate
+                {
+                    if (_stop == stop)
+                        _auditorium.UnitControl.AutoEqEnded();
+                }, null);
             }
         }
 

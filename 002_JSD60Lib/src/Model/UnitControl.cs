@@ -1357,6 +1357,21 @@ namespace JSD60Lib.Model
             }
         }
 
+        /// <summary>
+        /// A run has ended by itself: the toggle shows stopped and the generator frequency controls
+        /// unlock, as the AutoEqRun setter's stop branch does, keeping the run's own message.
+        /// </summary>
+        internal void AutoEqEnded()
+        {
+            if (_autoEqRun == true)
+            {
+                _autoEqRun = false;
+                CalibrationStatus = false;
+                GenFreqAvail = true;
+                RaisePropertyChanged("AutoEqRun");
+            }
+        }
+
         public string AutoEqStatusMessage
         {
             get

@@ -191,7 +191,7 @@ namespace JSD60Lib.Model
 
         public void DownloadLog()
         {
-            _auditorium.ShowAuditoriumMessage(Properties.Resources.DownloadMsg_Download_In_Process, null, -1, true, Properties.Resources.Downlaod_Log_Cancel);
+            _auditorium.ShowAuditoriumMessage(Properties.Resources.DownloadMsg_Download_In_Process, null, -1, true, JSDDataSource.Instance.resourceManager.GetString("Downlaod_Log_Cancel"));
             // The unit's zone is fetched before the thread starts, because ShowLog and the heading
             // use _unitTimeZoneOffset and _unitTimeZoneName.
             GetJsdTimeZoneOffset();
