@@ -29,13 +29,14 @@ namespace JSD60.Tests
             Assert.Equal(-3.5, "-350".FromUnitDoubleString("xofilter"));
             Assert.Equal(40, "4000".FromUnitIntString("geq_filter"));
             Assert.Equal(12, "12".FromIntString("input_name"));
+            Assert.Equal(-70, "-70".FromIntString("channel_mix"));
         }
 
         [Fact]
         public void ChannelIdCodesUseTheChannelsIndexSpace()
         {
             Assert.Equal("3", Channel.Channels.LFE1.ToUnitChannelId());
-            Assert.Equal((int)Channel.ChannelIds.LS, "5".FromChannelIntString("channel_delay"));
+            Assert.Equal((int)Channel.ChannelIds.LS, "4".FromChannelIntString("channel_delay"));
             Assert.Equal(-1, "x".FromUnitChannelId());
         }
 

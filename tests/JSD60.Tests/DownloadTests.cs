@@ -32,11 +32,12 @@ namespace JSD60.Tests
         }
 
         [Theory]
-        [InlineData(":0300300002337A1F")]     // checksum off by one
-        [InlineData("0300300002337A1E")]      // not a record: no leading colon
-        public void MalformedHexFileIsRefused(string badLine)
+        [InlineData(":0300300002337A1E", ":0300300002337A1F", ":00000001FF")]  // checksum off by one
+        [InlineData(":0300300002337A1E", "0300300002337A1E", ":00000001FF")]   // not a record: no leading colon
+        [InlineData("", "  ")]                                                // no record at all
+        public void MalformedHexFileIsRefused(params string[] lines)
         {
-            string file = WriteHexFile(":0300300002337A1E", badLine, ":00000001FF");
+            string file = WriteHexFile(lines);
             try
             {
                 Assert.Throws<FormatException>(() => Download.ReadHexFile(file));

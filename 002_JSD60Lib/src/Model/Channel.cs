@@ -79,17 +79,18 @@ namespace JSD60Lib.Model
         }
 
         /// <summary>
-        /// Channel numbers used in config files, in the Channels index space; INVALID marks a
-        /// number that could not be read.
+        /// Channel numbers used in config files: LS to BSR are those of the surround delays
+        /// (channel_delay 4 to 7), LFE and LS also the two low-only outputs' crossovers; INVALID
+        /// marks a number that could not be read.
         /// </summary>
         public enum ChannelIds
         {
             INVALID = -1,
             LFE = 3,
-            LS = 5,
-            RS = 6,
-            BSL = 7,
-            BSR = 8
+            LS = 4,
+            RS = 5,
+            BSL = 6,
+            BSR = 7
         }
         #endregion
 

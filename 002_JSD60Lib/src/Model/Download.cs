@@ -60,7 +60,7 @@ namespace JSD60Lib.Model
         /// Returns the Intel HEX records of the file, e.g. ":0300300002337A1E", blank lines
         /// skipped. Throws FormatException on a line that is not a record (":" then hex byte
         /// pairs: count, address (2), type, count data bytes, checksum) or whose bytes do not sum
-        /// to 0 modulo 256.
+        /// to 0 modulo 256, and when the file holds no record at all.
         /// </summary>
         internal static List<string> ReadHexFile(string file)
         {
@@ -83,6 +83,8 @@ namespace JSD60Lib.Model
                     throw new FormatException(record);
                 records.Add(record);
             }
+            if (records.Count == 0)
+                throw new FormatException(file);
             return records;
         }
 

@@ -56,12 +56,13 @@ namespace JSD60Lib.Model
 
         /// <summary>
         /// Returns -1, after logging the value with the command name, when the text is not a
-        /// number of 0 or more. Callers treat any negative result as a failure.
+        /// number. Negative numbers are read (mix levels run -100..100); callers that need an
+        /// index refuse any negative result.
         /// </summary>
         public static int FromIntString(this string value, string command)
         {
             int result;
-            if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) || result < 0)
+            if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
             {
                 LogParseFailed(value, command);
                 return -1;

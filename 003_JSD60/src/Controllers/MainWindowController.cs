@@ -244,6 +244,8 @@ namespace JSD60.Controllers
                 if (config != null)
                 {
                     config.AssignAuditorium(_auditorium);
+                    // Save writes the auditorium's config, so the new one is assigned first.
+                    _auditorium.Config = config;
                     config.Save(dialog.FileName);
                 }
             }
