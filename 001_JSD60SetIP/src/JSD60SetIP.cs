@@ -168,22 +168,22 @@ namespace JSD60SetIP
                 switch (AppSettings.selectedLanguage)
                 {
                     case "de-DE":
-                        // The relative path is resolved against the current working directory. The
-                        // base name must match the resource name inside the satellite assembly
-                        // exactly, or lookups fail.
-                        var assemblyGerman = Assembly.LoadFrom("de-DE\\JSD60SetIP.resources.dll");
+                        // The satellite is loaded from the program's own folder, whatever the
+                        // working directory. The base name must match the resource name inside the
+                        // satellite assembly exactly, or lookups fail.
+                        var assemblyGerman = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "de-DE", "JSD60SetIP.resources.dll"));
                         var rmGerman = new ResourceManager("JSD60SetIP.Properties.Resource.de-DE", assemblyGerman);
                         Result = rmGerman.GetString(_resourceKey);
                         break;
 
                     case "es-ES":
-                        var assemblySpanish = Assembly.LoadFrom("es-ES\\JSD60SetIP.resources.dll");
+                        var assemblySpanish = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "es-ES", "JSD60SetIP.resources.dll"));
                         var rmSpanish = new ResourceManager("JSD60SetIP.Properties.Resource.es-ES", assemblySpanish);
                         Result = rmSpanish.GetString(_resourceKey);
                         break;
 
                     case "fr-FR":
-                        var assemblyFrench = Assembly.LoadFrom("fr-FR\\JSD60SetIP.resources.dll");
+                        var assemblyFrench = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fr-FR", "JSD60SetIP.resources.dll"));
                         var rmFrench = new ResourceManager("JSD60SetIP.Properties.Resource.fr-FR", assemblyFrench);
                         Result = rmFrench.GetString(_resourceKey);
                         break;

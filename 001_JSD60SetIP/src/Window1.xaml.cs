@@ -286,9 +286,13 @@ namespace JSD60SetIP
             }
 
             JSD60Lib.Model.UsbDevice device = this.usbDeviceList.SelectedItem as JSD60Lib.Model.UsbDevice;
-            // Connects when selected and the unit is read back at once. Earlier devices are not
-            // disconnected here; only the item selected at close time is disconnected in
+            // Connects when selected and the unit is read back at once. The device selected before
+            // is disconnected here; the item selected at close time is disconnected in
             // Window_Closing.
+            foreach (JSD60Lib.Model.UsbDevice previous in e.RemovedItems)
+            {
+                previous.Disconnect();
+            }
             device.Connect();
             this.UpdateUI();
             this.UsbDeviceNotFoundTxtBlk.Visibility = Visibility.Hidden; // make room for message
@@ -1022,12 +1026,11 @@ namespace JSD60SetIP
                 // again; they come back through usbDeviceList_GotFocus when a device is still
                 // selected.
                 mainWin.Send(timeoutDelegate, null);
-            }
 
-            // Released only after the finally block has posted the completion; if the loop throws,
-            // this line is skipped and the mutex stays owned by an ended thread, so the next
-            // WaitOne on it raises an abandoned-mutex exception.
-            this._cmdResponseMutex.ReleaseMutex();
+                // Released after the completion is posted, and also when the loop throws, so the
+                // next test can take the mutex.
+                this._cmdResponseMutex.ReleaseMutex();
+            }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -2,6 +2,7 @@ extern alias SetIP;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.IO;
 using System.Windows.Controls;
 using SetIP::JSD60SetIP;
 using Xunit;
@@ -53,6 +54,23 @@ namespace JSD60.Tests
             Assert.Equal("First error." + System.Environment.NewLine + "Second error." + System.Environment.NewLine,
                 converter.Convert(errors, typeof(string), null, CultureInfo.InvariantCulture));
             Assert.Equal("", converter.Convert("not errors", typeof(string), null, CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
+        public void ChosenLanguageIsReadFromTheProgramFolderWhateverTheWorkingDirectory()
+        {
+            string workingDirectory = Directory.GetCurrentDirectory();
+            SetIP::JSD60.AppSettings.selectedLanguage = "de-DE";
+            try
+            {
+                Directory.SetCurrentDirectory(Path.GetTempPath());
+                Assert.Equal("Hinzufügen", new SetIP::JSD60SetIP.ResourceStringExtension("Add").ProvideValue(null));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(workingDirectory);
+                SetIP::JSD60.AppSettings.selectedLanguage = null;
+            }
         }
     }
 }
