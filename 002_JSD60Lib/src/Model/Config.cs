@@ -301,7 +301,7 @@ namespace JSD60Lib.Model
         private void Format_CurrentChanged(object sender, EventArgs e)
         {
             RaisePropertyChanged("SelectedEQ");
-            foreach (var chnl in _auditorium.Config.ChannelsCol)
+            foreach (var chnl in _channels)
             {
                 chnl.NotifyFormatChanged();
             }
@@ -1038,6 +1038,7 @@ namespace JSD60Lib.Model
             if (_backupMutex.WaitOne(100))
             {
                 // ensure the mutex is successfully acquired
+                _backupComplete.Reset();
                 var savingThread = new Thread(doBackupToSDCard) { Name = "Backup To SD Card" };
                 savingThread.Start();
                 _backupStart.WaitOne();
@@ -1054,7 +1055,7 @@ namespace JSD60Lib.Model
 
         public void BackupWaitToComplete()
         {
-            while (_backupStart.WaitOne(_saveSettingsTimeout)) ;
+            while (!_backupComplete.WaitOne(_saveSettingsTimeout)) ;
         }
 
         /// <summary>
@@ -1077,11 +1078,12 @@ namespace JSD60Lib.Model
             {
                 int status;
                 // Status codes 0..3 are known, and each is handled in the switch. A value that
-                // fails to parse is logged and shown, and then falls through the switch as status
-                // 0.
+                // fails to parse or is out of range is logged and shown, and then takes the
+                // switch's default.
                 if (!int.TryParse(cmd.Result[0], out status) ||
                     (status < 0) || (status > 3))
                 {
+                    status = -1;
                     JSDDataSource.Instance.LogSystemMessage(string.Format(JSDDataSource.Instance.resourceManager.GetString("ParseResultFailed"), cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
                     JSDDataSource.Instance.LogSystemMessage(string.Format(JSDDataSource.Instance.resourceManager.GetString("ResponseTime"), cmd.Time));
                     _auditorium.ShowStatusMessage(string.Format(JSDDataSource.Instance.resourceManager.GetString("ParseResultFailed"), cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')), Resources.cancel, _auditorium.MessageDisplayTime);
@@ -1715,7 +1717,7 @@ namespace JSD60Lib.Model
             }
             else
             {
-                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.MalformedDeviceResponse, cmd.ToCommandString().TrimEnd('\r')));
             }
         }
 
@@ -1728,7 +1730,7 @@ namespace JSD60Lib.Model
             }
             else
             {
-                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.MalformedDeviceResponse, cmd.ToCommandString().TrimEnd('\r')));
             }
         }
 
@@ -1784,7 +1786,7 @@ namespace JSD60Lib.Model
             }
             else
             {
-                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.MalformedDeviceResponse, cmd.ToCommandString().TrimEnd('\r')));
             }
         }
 
@@ -1817,7 +1819,7 @@ namespace JSD60Lib.Model
             }
             else
             {
-                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.MalformedDeviceResponse, cmd.ToCommandString().TrimEnd('\r')));
             }
         }
 
@@ -1850,7 +1852,7 @@ namespace JSD60Lib.Model
             }
             else
             {
-                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.MalformedDeviceResponse, cmd.ToCommandString().TrimEnd('\r')));
             }
         }
 
