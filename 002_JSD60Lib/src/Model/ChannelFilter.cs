@@ -339,7 +339,7 @@ namespace JSD60Lib.Model
             if (cmd.Result.Count == 1)
             {
                 int num;
-                if (!int.TryParse(cmd.Result[0].Trim(), out num) && (num >= 0) && (num <= 4))
+                if (!int.TryParse(cmd.Result[0].Trim(), out num) || (num < 0) || (num > (int)FilterTypes.LFE))
                 {
                     JSDDataSource.Instance.LogSystemMessage(
                         string.Format(Properties.Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));

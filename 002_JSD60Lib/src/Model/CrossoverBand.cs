@@ -120,7 +120,7 @@ namespace JSD60Lib.Model {
 				else
 					_paramentricEnable_2 = false;
 			} else if (band == Crossover.Bands.Mid) {
-				if (channel == Channel.Channels.LFE1) {
+				if (channel == Channel.Channels.LFE1 || channel == Channel.Channels.LFE2) {
 					_lpFreq = 120;
 					_lpFreqMax = 160;
 					_lpFreqMin = 20;
@@ -796,8 +796,8 @@ namespace JSD60Lib.Model {
 		/// <summary>
 		/// Pushes every value of this band to the unit (send true), or reads every value back from
 		/// it (send false), in the same band selection as the report script. Any exception ends the
-		/// exchange part-way, so values handled before the failure keep their new state and the
-		/// rest keep their old one.
+		/// exchange part-way and is logged, so values handled before the failure keep their new
+		/// state and the rest keep their old one.
 		/// </summary>
 		public void ExchangeDeviceParams(Boolean send) {
 			if (_auditorium.UnitControl.SupportsLFE2 == false && _channel == Channel.Channels.LFE2)
@@ -845,7 +845,7 @@ namespace JSD60Lib.Model {
 						Invert = InvertValue(send);
 					}
 				}
-			} catch (Exception) { }
+			} catch (Exception ex) { JSDDataSource.Instance.LogException(ex); }
 		}
 
 		/// <summary>
@@ -1000,7 +1000,7 @@ namespace JSD60Lib.Model {
 					if (value >= _hpFreqMin && value <= _hpFreqMax) {
 						_hpFreq = value;
 						if (_band == Crossover.Bands.Low)
-							SendBandFilterValue(FilterName.LP, ParameterName.Freq, _hpFreq);
+							SendBandFilterValue(FilterName.HP, ParameterName.Freq, _hpFreq);
 						else
 							SendBandFilterValue(FilterName.HP, ParameterName.Freq, _hpFreq);
 						RaisePropertyChanged("HPFreq");

@@ -167,21 +167,23 @@ namespace JSD60Lib.Model
             for (EQBand.Bands band = EQBand.Bands._40; band < EQBand.Bands._Treble; band++)
             {
                 it.MoveNext();
-                // A value that fails to parse or falls outside -600..600 is logged, but the
-                // assignment below still runs. A failed TryParse leaves val at 0, so the band is
-                // set from 0.
+                // A value that fails to parse or falls outside -600..600 is logged, and that band
+                // keeps its value.
                 if (!long.TryParse(it.Current.Trim(), out val) || val < -600 || val > 600)
                     JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-                _bands[(int)band].Value = val.FromUnitLong();
+                else
+                    _bands[(int)band].Value = val.FromUnitLong();
             }
             it.MoveNext();
             if (!long.TryParse(it.Current.Trim(), out val) || val < -600 || val > 600)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Bass)].Value = val.FromUnitLong();
+            else
+                _bands[(int)(EQBand.Bands._Bass)].Value = val.FromUnitLong();
             it.MoveNext();
             if (!long.TryParse(it.Current.Trim(), out val) || val < -600 || val > 600)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Treble)].Value = val.FromUnitLong();
+            else
+                _bands[(int)(EQBand.Bands._Treble)].Value = val.FromUnitLong();
         }
 
         private void GetEqFreqResp(JSDCommand cmd)
@@ -193,19 +195,22 @@ namespace JSD60Lib.Model
             {
                 it.MoveNext();
                 // Frequency values are accepted from 4000 to 1600000 in device units. As with
-                // gains, a bad value is only logged and is still assigned.
+                // gains, a bad value is logged and that band keeps its value.
                 if (!int.TryParse(it.Current.Trim(), out val) || val < 4000 || val > 1600000)
                     JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-                _bands[(int)band].Freq = val.FromUnitInt();
+                else
+                    _bands[(int)band].Freq = val.FromUnitInt();
             }
             it.MoveNext();
             if (!int.TryParse(it.Current.Trim(), out val) || val < 4000 || val > 1600000)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Bass)].Freq = val.FromUnitInt();
+            else
+                _bands[(int)(EQBand.Bands._Bass)].Freq = val.FromUnitInt();
             it.MoveNext();
             if (!int.TryParse(it.Current.Trim(), out val) || val < 4000 || val > 1600000)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Treble)].Freq = val.FromUnitInt();
+            else
+                _bands[(int)(EQBand.Bands._Treble)].Freq = val.FromUnitInt();
         }
 
         private void GetEqQResp(JSDCommand cmd)
@@ -220,16 +225,19 @@ namespace JSD60Lib.Model
                 // unlike gains.
                 if (!long.TryParse(it.Current.Trim(), out val) || val < 0 || val > 600)
                     JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-                _bands[(int)band].Q = val.FromUnitLong();
+                else
+                    _bands[(int)band].Q = val.FromUnitLong();
             }
             it.MoveNext();
             if (!long.TryParse(it.Current.Trim(), out val) || val < 0 || val > 600)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Bass)].Q = val.FromUnitLong();
+            else
+                _bands[(int)(EQBand.Bands._Bass)].Q = val.FromUnitLong();
             it.MoveNext();
             if (!long.TryParse(it.Current.Trim(), out val) || val < 0 || val > 600)
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, it.Current, cmd.ToCommandString().TrimEnd('\r')));
-            _bands[(int)(EQBand.Bands._Treble)].Q = val.FromUnitLong();
+            else
+                _bands[(int)(EQBand.Bands._Treble)].Q = val.FromUnitLong();
         }
 
         public void BandsEnable()
