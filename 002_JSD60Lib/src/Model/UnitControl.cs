@@ -77,15 +77,15 @@ namespace JSD60Lib.Model
         private long _unitLevel;
         private Timer _timer;
         private DateTime _dateTime;
+        private readonly object _dateTimeLock = new object();
         private string _jsdDate;
         private string _jsdTime;
         private long _unitDateTime;
         private UnitTimeZone _timezone;
         /// <summary>
-        /// Static and recreated by every constructor, so the most recently built instance resets
-        /// the list that Version returns for all instances.
+        /// Per instance, so each unit control's Version shows its own unit's firmware versions.
         /// </summary>
-        public static List<string> Versions;
+        public List<string> Versions;
         private int _mainPicVer;
         private OutputBoards _outputBoard;
         private int _unitChannels;
@@ -224,14 +224,14 @@ namespace JSD60Lib.Model
             _dateTime = new DateTime(DateTime.Now.Ticks);
             // The timer runs on a thread-pool thread and advances the local clock by one second
             // per tick, raising DateTime from that thread. The clock is resynchronised only when
-            // GetTimeResp or the DateTime setter runs.
+            // GetTimeResp or the DateTime setter runs; the lock keeps a tick from undoing that.
             _timer = new Timer((a) =>
             {
-                _dateTime = _dateTime + new TimeSpan(0, 0, 1);  // Add one second.
+                lock (_dateTimeLock) _dateTime = _dateTime + new TimeSpan(0, 0, 1);  // Add one second.
                 RaisePropertyChanged("DateTime");
             }, null, 1000, 1000);
             _jsdDate = _dateTime.ToString("MM/dd/yyyy");
-            _jsdTime = _dateTime.ToString("hh:mm:ss");
+            _jsdTime = _dateTime.ToString("HH:mm:ss");
             _timezone = new UnitTimeZone();
 
             _Bypass = false;
@@ -445,7 +445,7 @@ namespace JSD60Lib.Model
             {
                 if (value != _dateTime)
                 {
-                    _dateTime = value;
+                    lock (_dateTimeLock) _dateTime = value;
                     double s = _dateTime.ToUnixTime();
                     _unitDateTime = (long)s;
                     JsdDate = _dateTime.ToString("MM/dd/yyyy");
@@ -779,6 +779,7 @@ namespace JSD60Lib.Model
                     result = Versions[(int)VersionItem.RearType].ToLower();
                 switch (result)
                 {
+                    case "none":
                     case "None":
                         {
                             _outputBoard = OutputBoards.Analog8;
@@ -875,10 +876,11 @@ namespace JSD60Lib.Model
                 JSDDataSource.Instance.LogSystemMessage(
                     String.Format(Properties.Resources.ParseResultFailed,
                                   cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                return;
             }
 
             _unitDateTime = (long)time;
-            _dateTime = time.ToDateTime();
+            lock (_dateTimeLock) _dateTime = time.ToDateTime();
             JsdDate = _dateTime.ToString("MM/dd/yyyy");
             TimeSpan t = _dateTime.TimeOfDay;
             JsdTime = t.ToString();
@@ -1087,6 +1089,7 @@ namespace JSD60Lib.Model
                 JSDDataSource.Instance.LogSystemMessage(
                     String.Format(Properties.Resources.ParseResultFailed,
                                   cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
+                return;
             }
             RTADecay = l;
         }
