@@ -66,7 +66,7 @@ namespace JSD60Lib
 				{
 					if (netDev.AddressType == UriHostNameType.IPv4)
 						_udpClient.Send(_discoverMsg, _discoverMsg.Length, new IPEndPoint(IPAddress.Parse(netDev.Address), 30303));
-					else if (netDev.AddressType == UriHostNameType.Dns) // if DNS resolved
+					else if (netDev.AddressType == UriHostNameType.Dns && netDev.ResolvedAddress != null) // if DNS resolved
 						_udpClient.Send(_discoverMsg, _discoverMsg.Length, new IPEndPoint(IPAddress.Parse(netDev.ResolvedAddress), 30303));
 				}
 			}
@@ -126,15 +126,17 @@ namespace JSD60Lib
 				if (detectMsg.Count() >= 3)
 				{
 					// The first 11 characters are the leading MAC bytes that identify a supported
-					// unit; a field shorter than 11 characters throws and ends listening for this
-					// socket.
-					var val = detectMsg[1].Substring(0, 11);
+					// unit; a field shorter than 11 characters matches no unit.
+					var val = detectMsg[1].Substring(0, Math.Min(11, detectMsg[1].Length));
 					if (val == "00-23-FC-07" || val == "00-23-A3-07")
 					{
-						if (detectMsg.Count() >= 5) // some firmware does not report this information
-							_detected.Add(new NetDevice(remote.Address.ToString(), detectMsg[1], detectMsg[0], detectMsg[2], detectMsg[3], detectMsg[4], true, true));
-						else // for backwards compatibility with some firmware
-							_detected.Add(new NetDevice(remote.Address.ToString(), detectMsg[1], detectMsg[0], detectMsg[2], "", "", true, true));
+						lock (_detected) // held while the UI thread merges and clears the list
+						{
+							if (detectMsg.Count() >= 5) // some firmware does not report this information
+								_detected.Add(new NetDevice(remote.Address.ToString(), detectMsg[1], detectMsg[0], detectMsg[2], detectMsg[3], detectMsg[4], true, true));
+							else // for backwards compatibility with some firmware
+								_detected.Add(new NetDevice(remote.Address.ToString(), detectMsg[1], detectMsg[0], detectMsg[2], "", "", true, true));
+						}
 					}
 
 					// Any well-formed reply, matched or not, pulls the evaluation forward to one
@@ -147,13 +149,23 @@ namespace JSD60Lib
 			catch (Exception x)
 			{
 				System.Diagnostics.Debug.WriteLine("ResponseCallback(2): " + x.Message);
+				try // a failed receive, e.g. a reset after a unicast query to an unreachable unit, keeps listening; a closed socket stops
+				{
+					if (_udpClient.Client != null)
+						_udpClient.BeginReceive(new AsyncCallback(ResponseCallback), _udpClient);
+				}
+				catch (Exception x2)
+				{
+					System.Diagnostics.Debug.WriteLine("ResponseCallback(3): " + x2.Message);
+				}
 			}
 		}
 
 		private void EvalDetectedDevices() // assigned to the evaluation timeout  
 		{
-			// This sends the merge to the UX thread
-			JSDDataSource.Instance.SyncContext.Send((a) => { MergeDetectedDevices(); }, null);
+			// This sends the merge to the UX thread; replies arriving meanwhile wait for the lock
+			lock (_detected)
+				JSDDataSource.Instance.SyncContext.Send((a) => { MergeDetectedDevices(); }, null);
 		}
 
 		// Find the new and expired devices. Only new and expired in comparison to previous search attempt.

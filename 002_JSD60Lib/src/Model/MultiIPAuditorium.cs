@@ -172,10 +172,9 @@ namespace JSD60Lib.Model {
                         // buffer doesn't change, but socket keeps track of number of bytes sent
                         // poor examples are being perpetuated all over on this part, where the offset is being defined for the send call, and must be reset on retry
                         // for the remaining byte buffer to send
-                        int offset = sendTotal > 0 ? sendTotal - 1 : 0;         // offset includes previous byte sent as a double-check against losing a character in the transmission
-                        // Each retry resends from one byte before the last confirmed byte. After
-                        // 10 of 12 bytes sent, offset is 9 and count is 2, so bytes 9 and 10 go
-                        // out.
+                        int offset = sendTotal;                                 // the remaining bytes start right after the last byte the socket accepted
+                        // Each retry sends the bytes not yet accepted. After 10 of 12 bytes sent,
+                        // offset is 10 and count is 2, so bytes 10 and 11 go out.
                         int byteCount = _sock.Send(buffer, offset, buffer.Length - sendTotal, SocketFlags.None);
                         if (byteCount < 1) { continue; }                     // unlikely but we will attept re-send on 0 bytes
                         sendTotal += byteCount;
@@ -216,8 +215,8 @@ namespace JSD60Lib.Model {
 
             // receive
             bool readResp;
-            // Each timeout uses up one retry; any partial data resets the counter, so a slow but
-            // steady reply is never cut off.
+            // Each timeout, closed connection or full buffer uses up one retry; any partial data
+            // resets the counter, so a slow but steady reply is never cut off.
             int retry = _retryCount;
             while (retry > 0) {
                 try {
@@ -225,7 +224,7 @@ namespace JSD60Lib.Model {
                     if (readResp) {
                         int offset = (rxIdx == 0 ? 0 : rxIdx);              // Defining the offset in receive seems to make a difference, since the internal socket counter is not being reset per receive call
                         int byteCount = _sock.Receive(buffer, offset, buffer.Length - rxIdx, SocketFlags.None);
-                        if (byteCount < 1) { continue; }                     // unlikely but we will attempt re-read on 0 bytes
+                        if (byteCount < 1) { throw new SocketException(rxIdx == buffer.Length ? 10040 : 10054); }   // 0 bytes: the buffer is full (MessageSize) or the peer closed (ConnectionReset)
                         rxIdx += byteCount;
                         // The end check looks only at the last byte of each chunk, so a CR in the
                         // middle of a chunk does not end the reply.
@@ -323,9 +322,9 @@ namespace JSD60Lib.Model {
                 NetDevice nd = ar.AsyncState as NetDevice;
                 IPHostEntry iphe = Dns.EndGetHostEntry(ar);
                 if (iphe != null && iphe.AddressList.Length > 0) {
-                    // Takes the first returned address, which may be IPv6 and would not match the
-                    // IPv4 socket.
-                    nd.ResolvedAddress = iphe.AddressList.GetValue(0).ToString();
+                    // Takes the first IPv4 address, which the IPv4 socket can reach; a name with
+                    // IPv6 addresses only keeps its first address.
+                    nd.ResolvedAddress = (Array.Find(iphe.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? iphe.AddressList.GetValue(0)).ToString();
                 }
             } catch (Exception ex) {
                 string extemp = ex.Message;
