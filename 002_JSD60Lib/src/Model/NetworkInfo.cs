@@ -157,8 +157,7 @@ namespace JSD60Lib.Model
 					RaisePropertyChanged("IPAddress");
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
-						string jsCmd = string.Format("jsd60.sys.ip\t{0}", _ipAddress);
-						jsCmd = jsCmd.Replace('.', '\t');
+						string jsCmd = string.Format("jsd60.sys.ip\t{0}", _ipAddress.Replace('.', '\t'));
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}
@@ -175,8 +174,7 @@ namespace JSD60Lib.Model
 					RaisePropertyChanged("Subnet");
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
-						string jsCmd = string.Format("jsd60.sys.mask\t{0}", _subnet);
-						jsCmd = jsCmd.Replace('.', '\t');
+						string jsCmd = string.Format("jsd60.sys.mask\t{0}", _subnet.Replace('.', '\t'));
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}
@@ -193,8 +191,7 @@ namespace JSD60Lib.Model
 					RaisePropertyChanged("Gateway");
 					if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
 					{
-						string jsCmd = string.Format("jsd60.sys.gateway\t{0}", _gateway);
-						jsCmd = jsCmd.Replace('.', '\t');
+						string jsCmd = string.Format("jsd60.sys.gateway\t{0}", _gateway.Replace('.', '\t'));
 						JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, jsCmd));
 					}
 				}
