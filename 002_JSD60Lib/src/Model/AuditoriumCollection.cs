@@ -30,14 +30,13 @@ namespace JSD60Lib.Model
 
 		public object Clone()
 		{
-			// Each auditorium is cloned, but the copy shares this collection's view instead of its
-			// own.
+			// Each auditorium is cloned, and the copy keeps its own view of its own items.
 			var curr = this as AuditoriumCollection;
 			var n = new AuditoriumCollection();
 			foreach (var a in curr)
 				n.Add(a.Clone() as Auditorium);
 
-			n.DefaultView = curr.DefaultView;
+			n.DefaultView = CollectionViewSource.GetDefaultView(n) as ListCollectionView;
 			return n;
 		}
 

@@ -285,7 +285,7 @@ namespace JSD60Lib.Model
         {
             if (cmd.Result.Count >= 12)
             {
-                for (int i = 0; i < cmd.Result.Count; i++)
+                for (int i = 0; i < _BLUlinkSourceChannelCol.Count; i++)
                 {
                     _BLUlinkSourceChannelCol[i].BlulinkChannel = cmd.Result[i].FromBluLinkUnitValue();
                 }

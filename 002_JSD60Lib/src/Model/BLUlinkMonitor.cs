@@ -33,7 +33,7 @@ namespace JSD60Lib.Model {
                 if (_name != value) {
                     // Names longer than MaxName are cut to MaxName characters, so a 40-character
                     // name keeps its first 29.
-                    _name = (value.Length > Const.MaxName) ? value.Remove(Const.MaxName) : value.NotNullEmpty();
+                    _name = (value != null && value.Length > Const.MaxName) ? value.Remove(Const.MaxName) : value.NotNullEmpty();
                     RaisePropertyChanged("Name");
                     if (_auditorium.Config.DeferUnitUpdate) { return; }       // Do not send to unit if refreshing
                     if (_auditorium.Connection.Connected) {

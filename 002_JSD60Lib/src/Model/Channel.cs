@@ -569,9 +569,8 @@ namespace JSD60Lib.Model
             this._active = true;
             this._name = DefaultName[(int)channel];
             this._advanceEqSettingsAvail = false;
-            // The test here covers all channels up to EX2, which differs from the constructor,
-            // where only Left through LFE2 have a crossover.
-            if ((int)channel <= (int)Channels.EX2)
+            // As in the constructor, only Left through LFE2 have a crossover.
+            if ((int)channel <= (int)Channels.LFE2)
                 this._channelXoverAvail = true;
             else
                 this._channelXoverAvail = false;

@@ -51,9 +51,8 @@ namespace JSD60Lib.Model
       int count = 0;
       foreach (var c in this)
       {
-        // The post-increment with ">" lets UnitChannels + 1 entries through, one more than the
-        // loop in ExchangeDeviceParams allows.
-        if (count++ > _auditorium.UnitControl.UnitChannels)
+        // Only the first UnitChannels entries are reported, as in ExchangeDeviceParams.
+        if (count++ == _auditorium.UnitControl.UnitChannels)
           break;
         result += c.ReportChannelConfiguration();
       }
@@ -123,23 +122,20 @@ namespace JSD60Lib.Model
 
         ds.IOCP.DispatchJSDCommand(cmd);
         // If either reply is missing, no generator state is applied, so channel flags and the mode
-        // are never taken from a half-finished read.
-        if (!cmd.WaitForResponse())
+        // are never taken from a half-finished read; the channels below are still updated.
+        if (cmd.WaitForResponse())
         {
-          return;
+          ds.IOCP.DispatchJSDCommand(cmd2);
+          if (cmd2.WaitForResponse())
+          {
+            // Raising DeferUnitUpdate stops the GenMode setter from sending the value it just read
+            // back to the unit.
+            _auditorium.Config.DeferUnitUpdate = true;
+            GeneratorResp(cmd);
+            GenModeResp(cmd2);
+            _auditorium.Config.DeferUnitUpdate = false;
+          }
         }
-        ds.IOCP.DispatchJSDCommand(cmd2);
-        if (!cmd2.WaitForResponse())
-        {
-          return;
-        }
-
-        // Raising DeferUnitUpdate stops the GenMode setter from sending the value it just read
-        // back to the unit.
-        _auditorium.Config.DeferUnitUpdate = true;
-        GeneratorResp(cmd);
-        GenModeResp(cmd2);
-        _auditorium.Config.DeferUnitUpdate = false;
       }
 
       foreach (var c in this)
@@ -216,9 +212,9 @@ namespace JSD60Lib.Model
     {
       string msg = JSDDataSource.Instance.resourceManager.GetString("GeneratorOnChannels");
 
-      System.Drawing.Icon icon =
+      using System.Drawing.Icon icon =
         new System.Drawing.Icon(System.Drawing.SystemIcons.Exclamation, 40, 40);
-      System.Drawing.Bitmap obitmap = icon.ToBitmap();
+      using System.Drawing.Bitmap obitmap = icon.ToBitmap();
 
       // if any are on, disable them unless the new channel is an LFE channel
       var channel = from c in _auditorium.Config.ChannelsCol

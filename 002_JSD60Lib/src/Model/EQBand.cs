@@ -194,13 +194,14 @@ namespace JSD60Lib.Model
             // Going through the setter would send "eq" and then the "a 0" command below would
             // duplicate it.
             _value = 0;   //dont use the setter because it wont trigger an unit update
+            _unitValue = 0;
             RaisePropertyChanged("Value");  //update the gui binding
             if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
             {
                 //set band to 0
                 int bandIndex = BandCmdIndex(_band);
-                // "a 0" zeroes the band gain on the unit; _unitValue is not reset here, so a later
-                // Value of 0 compares against the old unit value.
+                // "a 0" zeroes the band gain on the unit; _unitValue was reset with _value above, so
+                // setting the old gain again is sent.
                 string s = string.Format("jsd60.sys.geq_filter\t{0}\t{1}\ta\t0", _channel.ChannelIdCode, bandIndex);
 
                 JSDCommand cmd = new JSDCommand(this._auditorium.Connection, s);
@@ -209,6 +210,8 @@ namespace JSD60Lib.Model
                 //set the freq and q to defaults in case they are tweeked
                 if (bandIndex >= 0 && bandIndex <= 7)       //only if geq set to 28 bands with fc>=300
                 {
+                    _freq = DefaultBandFreq[(int)_band];
+                    _q = 4.31;
                     s = string.Format("jsd60.sys.geq_filter\t{0}\t{1}\tf\t{2}", _channel.ChannelIdCode, bandIndex, _freq.ToUnitInt());
                     cmd = new JSDCommand(this._auditorium.Connection, s);
                     JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);

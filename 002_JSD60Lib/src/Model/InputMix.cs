@@ -1261,7 +1261,7 @@ namespace JSD60Lib.Model
             {
                 if (_auditorium.Connection.Connected)
                 {
-                    var cmd = string.Format("jsd60.sys.input_mix\t{0}\t{1}", (int)_format, (int)_channel);
+                    var cmd = string.Format("jsd60.sys.input_mix\t{0}\t{1}", (int)_format, _chId);
                     JSDCommand c = new JSDCommand(_auditorium.Connection, cmd);
                     JSDDataSource.Instance.IOCP.DispatchJSDCommand(c);
                     if (c.WaitForResponse())

@@ -372,6 +372,8 @@ namespace JSD60Lib.Model {
 
             // The log is not serialized, so it is recreated empty on every start.
             _systemLog = new ObservableCollection<string>();
+            // Neither is the resource manager; it starts with the built-in resources.
+            _resourceManager = Resources.ResourceManager;
             _serializedAuditoriums = null;
         }
 
@@ -390,12 +392,15 @@ namespace JSD60Lib.Model {
 
         /// <summary>
         /// The message is added on the captured context so that bound views update on their own
-        /// thread. This throws if no context was captured.
+        /// thread. If no context was captured, it is added on the calling thread.
         /// </summary>
         public void LogSystemMessage(string message)
         {
-            Instance.SyncContext.Post(
-                (_) => { _systemLog.Add(message); }, null);
+            if (Instance.SyncContext == null)
+                _systemLog.Add(message);
+            else
+                Instance.SyncContext.Post(
+                    (_) => { _systemLog.Add(message); }, null);
         }
 
         public void LogException(System.Exception ex)

@@ -281,8 +281,8 @@ namespace JSD60Lib.Model
         {
             this.Gain = 0.0f;
             // This array is indexed by the enum value, not by _bandCmdIndex. Bass (0) takes the
-            // first entry, 300, and band0 (1) takes 40.
-            this.Freq = DefaultGraphicBandFreq[(int)_band];
+            // first entry, 300, and band0 (1) takes 40; treble takes the final entry, 3000.
+            this.Freq = DefaultGraphicBandFreq[_band == peqbands.treble ? DefaultGraphicBandFreq.Length - 1 : (int)_band];
             // The bass band gets a wider Q of 0.5; every other band gets 4.31. Each property
             // setter sends its own value to the unit when the value changes.
             if ((int)_band == 0)
@@ -305,8 +305,9 @@ namespace JSD60Lib.Model
         {
             this._gain = 0.0f;
             this._q = 4.31;
-            // This indexes by command index, so _bandCmdIndex 0 gives 63 and 7 gives 8000.
-            this._freq = DefaultBandFreq[_bandCmdIndex];
+            // This indexes by command index, so _bandCmdIndex 0 gives 63 and 7 gives 8000. Bass
+            // and treble have no entry; as fixed shape filters they keep their frequency.
+            this._freq = HasQF ? DefaultBandFreq[_bandCmdIndex] : this._freq;
 
             RaisePropertyChanged("Gain");
             RaisePropertyChanged("Q");

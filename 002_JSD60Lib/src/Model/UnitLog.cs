@@ -87,22 +87,22 @@ namespace JSD60Lib.Model
                 lr = GetRecord(_dlLogSize - 1);
                 if (lr.RecordNum > -1)
                 {
-                    _dlEnd = _dlStart + 1;
+                    _dlEnd = (_dlStart + 1) % _dlLogSize;
                     _progRate = 100.0 / (double)_dlLogSize;
                 }
                 else
                 {
                     // The ring has never wrapped, so the walk goes from the newest record down to
-                    // slot 0. Progress is scaled by the number of used slots, so a full pass
-                    // reaches about 100.
-                    _dlEnd = 0;
+                    // slot 0 and ends at the empty top slot. Progress is scaled by the number of
+                    // used slots, so a full pass reaches about 100.
+                    _dlEnd = _dlLogSize - 1;
                     _progRate = 100.0 / (double)_dlStart;
                 }
 
             }
             else
             {
-                _dlEnd = _dlStart + 1;
+                _dlEnd = (_dlStart + 1) % _dlLogSize;
                 // The ring is full, so progress is scaled by the ring size: 100 / 15360 per
                 // record.
                 _progRate = 100.0 / (double)_dlLogSize;
