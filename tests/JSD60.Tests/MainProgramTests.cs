@@ -1,6 +1,9 @@
 using System;
 using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Controls;
+using System.Windows.Data;
 using ComplexMath;
 using JSD60.DefaultSkin.Controls;
 using JSD60.DefaultSkin.Views;
@@ -240,6 +243,46 @@ namespace JSD60.Tests
             Assert.Equal(lfe, lowPass);
             Assert.All(highPass, v => Assert.Equal(-80, v));
             Assert.Equal(-80, off[0]);
+        }
+
+        #endregion
+
+        #region Main window commands
+
+        /// <summary>
+        /// The controller's constructor needs the data source (NOTES.md), so it is a bare object
+        /// whose _auditorium is null, as when the auditorium list has no current item.
+        /// </summary>
+        [Fact]
+        public void CommandsThatNeedAnAuditoriumAreDisabledWhileNoneIsSelected()
+        {
+            Type type = typeof(FormatNameConverter).Assembly.GetType("JSD60.Controllers.MainWindowController");
+            object controller = RuntimeHelpers.GetUninitializedObject(type);
+
+            foreach (string command in new[] { "SWUpdateDownload", "UnitLogGetLatest", "UnitLogGetAll", "UnitLogSave", "UnitLogClear", "UnitLogCancel", "SetNtpAddress", "AESStatus", "MicLibraryOpen", "CopyEQ", "CopyFilter", "SpeakerLibrary", "CopyXover", "AdonerCommand" })
+                Assert.False((bool)type.GetProperty(command + "_CanExecute").GetValue(controller), command);
+        }
+
+        /// <summary>
+        /// A bare channel view stands in for an empty channel list: its current item is null.
+        /// </summary>
+        [Fact]
+        public void EqCommandsAreDisabledWhileTheChannelListHasNoCurrentItem()
+        {
+            Type type = typeof(FormatNameConverter).Assembly.GetType("JSD60.Controllers.MainWindowController");
+            object controller = RuntimeHelpers.GetUninitializedObject(type);
+            Auditorium auditorium = (Auditorium)RuntimeHelpers.GetUninitializedObject(typeof(Auditorium));
+            UnitControl unit = (UnitControl)RuntimeHelpers.GetUninitializedObject(typeof(UnitControl));
+            Config config = (Config)RuntimeHelpers.GetUninitializedObject(typeof(Config));
+            ListCollectionView channels = (ListCollectionView)RuntimeHelpers.GetUninitializedObject(typeof(ListCollectionView));
+            typeof(UnitControl).GetField("_supportsParametricEQ", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(unit, true);
+            typeof(Config).GetField("_channelView", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, channels);
+            typeof(Auditorium).GetField("_unitControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(auditorium, unit);
+            typeof(Auditorium).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(auditorium, config);
+            type.GetField("_auditorium", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, auditorium);
+
+            foreach (string command in new[] { "GraphicEqualization", "ParametricEqualization", "FlattenEQ", "OpenCurveFile" })
+                Assert.False((bool)type.GetProperty(command + "_CanExecute").GetValue(controller), command);
         }
 
         #endregion

@@ -117,7 +117,8 @@ namespace JSD60.Controllers
         public void ChannelMixDefault_Executed()
         {
             var format = GetCurrentFormat();
-            format.SetDefaultChannelMix();
+            if (format != null)
+                format.SetDefaultChannelMix();
         }
 
         public bool ChangeFormat1_CanExecute
@@ -275,7 +276,8 @@ namespace JSD60.Controllers
                 var config = Config.Load(dialog.FileName, _auditorium);
                 if (config != null)
                 {
-                    config.SetCurrentFormat(currentFormat.FormatType);
+                    if (currentFormat != null)
+                        config.SetCurrentFormat(currentFormat.FormatType);
                     // The new config replaces the old one only after it loaded; a null result
                     // leaves the current setup untouched.
                     _auditorium.Config = config;
@@ -457,8 +459,8 @@ namespace JSD60.Controllers
 
         /// <summary>
         /// Enabled only when the unit supports parametric EQ and the selected channel is not a
-        /// Coaxial or Optical output. If Channels has no current item, selectedChannel is null and
-        /// the ChannelId check throws.
+        /// Coaxial or Optical output. If Channels has no current item, or it is not a Channel, the
+        /// command is disabled.
         /// </summary>
         public bool GraphicEqualization_CanExecute
         {
@@ -468,6 +470,7 @@ namespace JSD60.Controllers
                 if (_auditorium == null || _auditorium.Config.Channels == null) return false;
                 if (!_auditorium.UnitControl.SupportsParametricEQ) return false;
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
+                if (selectedChannel == null) return false;
                 {
                     // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
@@ -509,6 +512,7 @@ namespace JSD60.Controllers
                 if (_auditorium == null || _auditorium.Config.Channels == null) return false;
                 if (!_auditorium.UnitControl.SupportsParametricEQ) return false;
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
+                if (selectedChannel == null) return false;
                 {
                     // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
@@ -553,6 +557,7 @@ namespace JSD60.Controllers
                 if (_auditorium == null || _auditorium.Config.Channels == null) return false;
 
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
+                if (selectedChannel == null) return false;
                 {
                     // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
@@ -592,7 +597,7 @@ namespace JSD60.Controllers
 
         public bool MicLibraryOpen_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void MicLibraryOpen_Executed()
@@ -616,7 +621,7 @@ namespace JSD60.Controllers
 
         public bool CopyEQ_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void CopyEQ_Executed()
@@ -627,7 +632,7 @@ namespace JSD60.Controllers
 
         public bool CopyFilter_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void CopyFilter_Executed()
@@ -644,6 +649,7 @@ namespace JSD60.Controllers
                 if (_auditorium == null || _auditorium.Config.Channels == null) return false;
 
                 var selectedChannel = _auditorium.Config.Channels.CurrentItem as Channel;
+                if (selectedChannel == null) return false;
                 {
                     // EQ on the HI or VN outs, ignore.
                     if (selectedChannel.ChannelId == Channel.Channels.HI) return false;
@@ -668,7 +674,7 @@ namespace JSD60.Controllers
 
         public bool SpeakerLibrary_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void SpeakerLibrary_Executed()
@@ -679,7 +685,7 @@ namespace JSD60.Controllers
 
         public bool CopyXover_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void CopyXover_Executed()
@@ -689,12 +695,12 @@ namespace JSD60.Controllers
         }
 
         /// <summary>
-        /// Reads _auditorium without a null check, so this throws when no auditorium is selected;
-        /// the same holds for the other CanExecute getters that go straight to _auditorium.
+        /// Disabled when no auditorium is selected, like the other CanExecute getters that read
+        /// _auditorium.
         /// </summary>
         public bool SWUpdateDownload_CanExecute
         {
-            get { return _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Connection.Connected; }
         }
 
         public void SWUpdateDownload_Execute()
@@ -725,7 +731,7 @@ namespace JSD60.Controllers
 
         public bool UnitLogGetLatest_CanExecute
         {
-            get { return _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Connection.Connected; }
         }
 
         public void UnitLogGetLatest_Executed()
@@ -735,7 +741,7 @@ namespace JSD60.Controllers
 
         public bool UnitLogGetAll_CanExecute
         {
-            get { return _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Connection.Connected; }
         }
 
         public void UnitLogGetAll_Executed()
@@ -745,7 +751,7 @@ namespace JSD60.Controllers
 
         public bool UnitLogSave_CanExecute
         {
-            get { return _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Connection.Connected; }
         }
 
         public void UnitLogSave_Executed()
@@ -760,7 +766,7 @@ namespace JSD60.Controllers
 
         public bool UnitLogClear_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void UnitLogClear_Executed()
@@ -770,7 +776,7 @@ namespace JSD60.Controllers
 
         public bool UnitLogCancel_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void UnitLogCancel_Executed()
@@ -783,7 +789,7 @@ namespace JSD60.Controllers
         /// </summary>
         public bool SetNtpAddress_CanExecute
         {
-            get { return _auditorium.Config.NtpEnable && _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Config.NtpEnable && _auditorium.Connection.Connected; }
         }
 
         public void SetNtpAddress_Executed()
@@ -793,7 +799,7 @@ namespace JSD60.Controllers
 
         public bool AESStatus_CanExecute
         {
-            get { return _auditorium.Connection.Connected; }
+            get { return _auditorium != null && _auditorium.Connection.Connected; }
         }
 
         public void AESStatus_Executed()
@@ -803,7 +809,7 @@ namespace JSD60.Controllers
 
         public bool AdonerCommand_CanExecute
         {
-            get { return true; }
+            get { return _auditorium != null; }
         }
 
         public void AdonerCommand_Executed()
