@@ -1,3 +1,4 @@
+using System;
 using JSD60.DefaultSkin.Controls;
 using JSD60Lib.Model;
 using Xunit;
@@ -26,13 +27,33 @@ namespace JSD60.Tests
             plot.GetFilterPlotData(ChannelFilter.FilterTypes.HPF, 146, out highPass);
             plot.GetFilterPlotData(ChannelFilter.FilterTypes.BPF, 146, out bandPass);
 
-            // Point 0 lies far below both corners, point 100 far above them.
-            Assert.Equal(0, lowPass[0], 1);
-            Assert.True(lowPass[100] < -40);
-            Assert.True(highPass[0] < -40);
-            Assert.Equal(0, highPass[100], 1);
+            // Point 0 is 10 Hz, a decade below the high pass (12 dB per octave: -40 dB); point 100
+            // is about 3225 Hz, above the low pass (-20.44 dB for the 96000 Hz biquad).
+            Assert.Equal(0, lowPass[0], 2);
+            Assert.Equal(-20.44, lowPass[100], 2);
+            Assert.Equal(-40.00, highPass[0], 2);
+            Assert.Equal(0, highPass[100], 2);
             for (int i = 0; i < 146; i++)
                 Assert.Equal(-1 + lowPass[i] + highPass[i], bandPass[i], 9);
+        }
+
+        /// <summary>
+        /// Grid point i lies at 10 * 2^(i/12) Hz: point 36 is 80 Hz and point 84 is 1280 Hz. At its
+        /// corner a biquad with Q 0.707 has gain 0.707, which is -3.01 dB.
+        /// </summary>
+        [Fact]
+        public void LowPassAndHighPassReadTheirQInDecibelsAtTheirCornerPoints()
+        {
+            Plot plot = new Plot();
+            double[] lowPass, highPass;
+
+            plot.BuildLowPassFilter(0, 0.707, 1280);
+            plot.BuildHighPassFilter(0, 0.707, 80);
+            plot.GetFilterPlotData(ChannelFilter.FilterTypes.LPF, 146, out lowPass);
+            plot.GetFilterPlotData(ChannelFilter.FilterTypes.HPF, 146, out highPass);
+
+            Assert.Equal(20 * Math.Log10(0.707), lowPass[84], 3);
+            Assert.Equal(20 * Math.Log10(0.707), highPass[36], 3);
         }
     }
 }

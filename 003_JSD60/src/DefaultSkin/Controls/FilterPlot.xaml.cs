@@ -179,9 +179,13 @@ namespace JSD60.DefaultSkin.Controls
                 mycontrol.ClearPlotData();
                 return;
             }
-            // Low cut is built from the LP values and high cut from the HP values. Band pass and
-            // notch use both sets.
-            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
+            // Low cut and the sub (LFE) are built from the LP values and high cut from the HP
+            // values. Band pass and notch use both sets.
+            if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LFE)
+            {
+                mycontrol.fltrPlot.BuildLfeFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
+            }
+            else if (mycontrol.FilterMode == JSD60Lib.Model.ChannelFilter.FilterTypes.LPF)
             {
                 mycontrol.fltrPlot.BuildLowPassFilter(mycontrol.LPGain, mycontrol.LPQ, mycontrol.LPFreq);
             }

@@ -30,7 +30,7 @@ namespace JSD60.DefaultSkin.Controls
 
         private const double M_PI = 3.14159265358979323846;
 
-        private const int SAMPLES = 20001;
+        private const int SAMPLES = 48000;
 
         private const int PlotDataPoints = 146;
 
@@ -89,13 +89,14 @@ namespace JSD60.DefaultSkin.Controls
             m_pfltFrq = new Complex[Plot.PlotDataPoints];
             m_pfltFrq2 = new Complex[Plot.PlotDataPoints];
             // One semitone, 2^(1/12) ≈ 1.0595. Across 146 points x rises by 2^(145/12), about 4300
-            // times, from 10 to roughly 43000.
+            // times, from 10 to roughly 43000 Hz.
             fstep = Math.Pow(2.0, 1.0 / 12.0);
             x = CHANNEL_DELAY_MAX;
             for (int i = 0; i < Plot.PlotDataPoints; ++i)
             {
-                // Angle is x*pi/SAMPLES, so with SAMPLES 20001 each point maps to about x/20001 of
-                // Nyquist. x starts at 10 and grows by a semitone each step.
+                // Angle is x*pi/SAMPLES, with SAMPLES 48000 the Nyquist frequency of the 96000 Hz
+                // rate the biquads are designed at, so point x is evaluated at x Hz. x starts at 10
+                // and grows by a semitone each step.
                 double rad = x * M_PI / Plot.SAMPLES;
                 m_pfltFrq[i] = new Complex((double)Math.Cos(rad), (double)-Math.Sin(rad));
                 // z^-2 is cached beside z^-1 so the biquad sums in BuildChannelFilters need only
@@ -158,9 +159,8 @@ namespace JSD60.DefaultSkin.Controls
             double gainLP = 0, gainHP = 0;
             Complex Hs1, Hs2;
 
-            // Both sections are designed at a 96000 Hz rate, while the grid in Precompute uses
-            // SAMPLES as its scale. Changing either one shifts every plotted curve along the
-            // frequency axis.
+            // Both sections are designed at a 96000 Hz rate, the same rate the grid in Precompute
+            // uses. Changing only one shifts every plotted curve along the frequency axis.
             BiQaud lpBiQaud = new BiQaud(Filters.LPF, 0.0, fltFreqLP, 96000, fltLPQ, 0);
             BiQaud hpBiQaud = new BiQaud(Filters.HPF, 0.0, fltFreqHP, 96000, fltHPQ, 0);
 
@@ -178,9 +178,9 @@ namespace JSD60.DefaultSkin.Controls
                     // before taking the magnitude. Their phases partly cancel between the two
                     // corner frequencies, which makes the dip.
                     Hs2 += Hs1;
-                    // CHANNEL_HP_MIN_FREQ is 20, so this is 20*ln|H|, not 20*log10|H|. Values come
-                    // out about 2.3 times larger than decibels; for example |H| = 0.5 gives -13.9.
-                    gainHP = Math.Log(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
+                    // CHANNEL_HP_MIN_FREQ is 20, so this is 20*log10|H| in decibels; for example
+                    // |H| = 0.5 gives -6.02.
+                    gainHP = Math.Log10(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
                 }
                 else
                 {
@@ -190,13 +190,13 @@ namespace JSD60.DefaultSkin.Controls
                     if (Band != Bands.BAND_HIGH)
                     {
                         Hs1 = (lpBiQaud.b0 + lpBiQaud.b1 * m_pfltFrq[i] + lpBiQaud.b2 * m_pfltFrq2[i]) / (lpBiQaud.a0 + lpBiQaud.a1 * m_pfltFrq[i] + lpBiQaud.a2 * m_pfltFrq2[i]);
-                        gainLP = Math.Log(Hs1.Norm) * CHANNEL_HP_MIN_FREQ;
+                        gainLP = Math.Log10(Hs1.Norm) * CHANNEL_HP_MIN_FREQ;
                     }
 
                     if (Band != Bands.BAND_LOW)
                     {
                         Hs2 = (hpBiQaud.b0 + hpBiQaud.b1 * m_pfltFrq[i] + hpBiQaud.b2 * m_pfltFrq2[i]) / (hpBiQaud.a0 + hpBiQaud.a1 * m_pfltFrq[i] + hpBiQaud.a2 * m_pfltFrq2[i]);
-                        gainHP = Math.Log(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
+                        gainHP = Math.Log10(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
                     }
                 }
                 avtmpdata[i] = fltGain + gainLP + gainHP;

@@ -54,9 +54,7 @@ namespace JSD60.DefaultSkin.Controls {
                 return (double)GetValue(CenterXProperty);
             }
             set {
-                // Stores half of the assigned value, so the getter returns value / 2, not what was
-                // set.
-                SetValue(CenterXProperty, (double)value / 2);
+                SetValue(CenterXProperty, value);
             }
         }
 
@@ -68,8 +66,7 @@ namespace JSD60.DefaultSkin.Controls {
                 return (double)GetValue(CenterYProperty);
             }
             set {
-                // Halved on set in the same way as CenterX.
-                SetValue(CenterYProperty, (double)value / 2);
+                SetValue(CenterYProperty, value);
             }
         }
 
@@ -121,8 +118,7 @@ namespace JSD60.DefaultSkin.Controls {
         /// <param name="e"></param>
         private void vuReflect_LayoutUpdated(object sender, EventArgs e) {
             CenterX = vuReflect.ActualWidth / 2;
-            // The setter halves again, so the stored centre is a quarter of the width and a
-            // quarter of the height plus 1.
+            // Stored as assigned: half the width, and half the height plus 2.
             CenterY = vuReflect.ActualHeight / 2 + 2;
         }
 
