@@ -130,15 +130,15 @@ namespace JSD60.DefaultSkin.Controls
 
             if (double.TryParse(InputText.Text, out number))
             {
-                // Values exactly equal to MinValue or MaxValue match neither branch, so the
-                // previous colour stays.
+                // Values exactly equal to MinValue or MaxValue keep the blue of a value clamped to
+                // the limit, but clear the red of an invalid entry.
                 if ((number < MinValue) || (number > MaxValue))
                 {
                     //The value is outside the allowed range.
                     InputText.Foreground = Brushes.Red;
                     return;
                 }
-                else if ((number > MinValue) && (number < MaxValue))
+                else if (((number > MinValue) && (number < MaxValue)) || InputText.Foreground == Brushes.Red)
                 {
                     //the chosen value is higher
                     //then the minimum and lower then the maximum.

@@ -18,6 +18,7 @@ namespace JSD60.DefaultSkin.Controls
 
         SynchronizationContext _syncContext;
         Timer _updateTimer;
+        volatile bool _held;
 
         public MainFader()
         {
@@ -40,6 +41,7 @@ namespace JSD60.DefaultSkin.Controls
             // The UI thread's context is captured here because the timer callback runs on a
             // thread-pool thread.
             _syncContext = SynchronizationContext.Current;
+            _held = true;
 
             // Due time 0 pushes the value right away when the drag starts.
             _updateTimer.Change(0, -1);
@@ -49,6 +51,7 @@ namespace JSD60.DefaultSkin.Controls
         {
             // The timer is stopped first, then the final value is pushed so the release position
             // always reaches the source.
+            _held = false;
             _updateTimer.Change(-1, -1);
 
             UpdateFaderSource();
@@ -60,6 +63,7 @@ namespace JSD60.DefaultSkin.Controls
             if (!e.IsRepeat)
             {
                 _syncContext = SynchronizationContext.Current;
+                _held = true;
 
                 _updateTimer.Change(0, -1);
             }
@@ -67,6 +71,7 @@ namespace JSD60.DefaultSkin.Controls
 
         void mainFader_PreviewKeyUp(object sender, KeyEventArgs e)
         {
+            _held = false;
             _updateTimer.Change(-1, -1);
             UpdateFaderSource();
         }
@@ -74,10 +79,11 @@ namespace JSD60.DefaultSkin.Controls
         void UpdateTimer()
         {
             // Send blocks until the UI thread has updated the binding, and only then is the next
-            // tick armed.
+            // tick armed, unless the fader was released meanwhile.
             _syncContext.Send(a => UpdateFaderSource(), null);
 
-            _updateTimer.Change(UpdateInterval, -1);
+            if (_held)
+                _updateTimer.Change(UpdateInterval, -1);
         }
 
         /// <summary>

@@ -10,9 +10,9 @@ namespace JSD60.DefaultSkin.Controls
 	public partial class TimeZonePicker : UserControl
 	{
 	    /// <summary>
-	    /// Static, so the hour/minute focus choice is shared by every picker instance.
+	    /// Per picker, so each instance keeps its own hour/minute focus choice.
 	    /// </summary>
-	    private static bool _minuteSelected;
+	    private bool _minuteSelected;
         
         private static TimeSpan _currentUtcOffset;
 

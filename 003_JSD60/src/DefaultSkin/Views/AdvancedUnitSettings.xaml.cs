@@ -25,8 +25,8 @@ namespace JSD60.DefaultSkin.Views
             DependencyProperty.Register("SleepTimeoutMinute", typeof(string), typeof(AdvancedUnitSettings), new UIPropertyMetadata("00"));
 
         /// <summary>
-        /// The default collection instance is created once and shared by every AdvancedUnitSettings
-        /// that never sets this property, so items added to it show up in all of them.
+        /// The default collection instance is created once and shared; the constructor gives each
+        /// AdvancedUnitSettings its own collections, so items added to one stay in that one.
         /// </summary>
         public static readonly DependencyProperty AES1StatusColPropertry =
             DependencyProperty.Register("AES1StatusCol", typeof(ObservableCollection<AesStatus>), typeof(AdvancedUnitSettings),new PropertyMetadata(new ObservableCollection<AesStatus>()));
@@ -86,6 +86,10 @@ namespace JSD60.DefaultSkin.Views
 
         public AdvancedUnitSettings()
         {
+            AES1StatusCol = new ObservableCollection<AesStatus>();
+            AES2StatusCol = new ObservableCollection<AesStatus>();
+            AES3StatusCol = new ObservableCollection<AesStatus>();
+            AES4StatusCol = new ObservableCollection<AesStatus>();
             InitializeComponent();
         }
 

@@ -27,8 +27,10 @@ namespace JSD60.DefaultSkin.Views
 
         private void BLUlinkSettingsView_Loaded(object sender, RoutedEventArgs e)
         {
-            // Timers are created on Loaded, so edit handlers firing before that must check for
-            // null.
+            // Timers are created on the first Loaded and reused when the view loads again, so edit
+            // handlers firing before that must check for null.
+            if (OutPutAssignmentValueTimer != null)
+                return;
             OutPutAssignmentValueTimer = new Timer(valueTimeout);
             OutPutAssignmentValueTimer.Elapsed += new ElapsedEventHandler(OutputAssignmentValue_TimerCallback);
             // AutoReset false fires the commit once per restart rather than repeatedly.
@@ -189,9 +191,9 @@ namespace JSD60.DefaultSkin.Views
                         if (MonitorSlotAssignment_InEditMode == true)
                         {
                             MonitorSlotAssignment_InEditMode = false;
-                            // This stops the output timer, not the monitor slot timer; a pending
-                            // monitor countdown can still fire but finds the flag cleared.
-                            OutPutAssignmentValueTimer.Stop();
+                            // Stops the monitor slot countdown so it cannot commit an edit that
+                            // has already ended.
+                            MonitorSlotAssignmentValueTimer.Stop();
                             // Refreshes the monitor list so it reflects the slot just edited.
                             MonitorSelectList.Items.Refresh();
                         }

@@ -151,10 +151,12 @@ namespace JSD60.DefaultSkin.Views
         /// </summary>
         private void ipManualRemoveAll_Click(object sender, RoutedEventArgs e)
         {
-            // The remove-all prompt only appears when some entry is selected; Clear also removes
-            // auto-detected entries.
+            // The remove-all prompt only appears when some entry is selected; auto-detected entries
+            // are kept.
             if (netDeviceList.SelectedIndex > -1 && MessageBox.Show(Properties.Resources.PromptDeleteNetDeviceAll, Properties.Resources.PromptDeleteNetDeviceCaption, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
-                JSDDataSource.Instance.NetDeviceList.Clear();
+                for (int i = JSDDataSource.Instance.NetDeviceList.Count - 1; i >= 0; i--)
+                    if (!JSDDataSource.Instance.NetDeviceList[i].AutoDetected)
+                        JSDDataSource.Instance.NetDeviceList.RemoveAt(i);
         }
 
          /// <summary>
@@ -289,6 +291,14 @@ namespace JSD60.DefaultSkin.Views
         #endregion Basic Button Commands
 
         #region Usb Controls
+
+        /// <summary>
+        /// Select the current UsbDevice 
+        /// </summary>
+        private void usbDeviceList_Loaded(object sender, RoutedEventArgs e)
+        {
+            usbDeviceList.SelectedItem = _connection.UsbDevice;
+        }
 
         /// <summary>
         /// Called to display Advance USB Settings

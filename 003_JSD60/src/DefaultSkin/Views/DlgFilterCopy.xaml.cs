@@ -146,8 +146,7 @@ namespace JSD60.DefaultSkin.Views
 
         private void SourceChannelSelectionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // May be -1 if the source selection is cleared; the copy loop would then treat every
-            // destination as different.
+            // May be -1 if the source selection is cleared; the copy handler then copies nothing.
             nSelSourceChnl = sourceChannelSelectList.SelectedIndex;
 
             //Unselect all items in destination list.
@@ -186,7 +185,7 @@ namespace JSD60.DefaultSkin.Views
             FilterCopyBtn.Visibility = Visibility.Hidden;
             int selectedDest = destChannelSelectList.SelectedItems.Count;
             // Allow multiple destinations for filter copy
-            if (selectedDest > 0)
+            if (selectedDest > 0 && nSelSourceChnl >= 0)
             {
                 for (int channel = 0; channel < selectedDest; channel++)
                 {

@@ -17,7 +17,7 @@ namespace JSD60.DefaultSkin.Views
     {
         /// <summary>
         /// Kept in a field so the timer stays referenced while the dialog ticks the displayed
-        /// clock.
+        /// clock; disposed when the dialog unloads.
         /// </summary>
         private Timer _timer;
 
@@ -71,14 +71,22 @@ namespace JSD60.DefaultSkin.Views
             #endregion
 
             // Advances the shown time by one second each second so the dialog tracks a running
-            // clock. The callback runs on a pool thread, and each DataContext change starts
-            // another timer, so several can add seconds at once.
+            // clock. The callback runs on a pool thread and adds the second on the UI thread, and
+            // a DataContext change replaces the previous timer, so only one adds seconds.
+            if (_timer != null)
+                _timer.Dispose();
             _timer = new Timer((a) =>
             {
-                // TimeSpan does not wrap at midnight; past 24 hours the Hours part on OK drops the
-                // whole days, so the date is not moved forward.
-                Time += new TimeSpan(0, 0, 1);
+                // TimeSpan does not wrap at midnight; past 24 hours OK adds the whole days to the
+                // date.
+                Dispatcher.BeginInvoke(new Action(() => Time += new TimeSpan(0, 0, 1)));
             }, null, 1000, 1000);
+        }
+
+        private void DSDT_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (_timer != null)
+                _timer.Dispose();
         }
 
         private void RaisePropertyChanged(string info)
@@ -190,8 +198,9 @@ namespace JSD60.DefaultSkin.Views
         {
             UnitControl udto = (this.DataContext as UnitControl);
 
-            // Combines the edited day with the ticking time; fractions of a second are dropped.
-            udto.DateTime = new DateTime(_date.Year, _date.Month, _date.Day, _time.Hours, _time.Minutes, _time.Seconds);
+            // Combines the edited day with the ticking time; fractions of a second are dropped and
+            // days the clock ran past midnight move the date forward.
+            udto.DateTime = new DateTime(_date.Year, _date.Month, _date.Day, _time.Hours, _time.Minutes, _time.Seconds).AddDays(_time.Days);
 
             #region TimeZone Save
 

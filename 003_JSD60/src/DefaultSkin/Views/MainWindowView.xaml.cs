@@ -100,7 +100,7 @@ namespace JSD60.DefaultSkin.Views
         /// <summary>
         /// Acts only when the parent window is larger than the primary screen in both width and
         /// height. Example: screen 1920x1080 and window 2400x1200 give scaleFactor
-        /// (1920/2400)/(1080/1200) = 0.8/0.9 ≈ 0.889, so the window becomes about 2133x1067.
+        /// min(1920/2400, 1080/1200) = min(0.8, 0.9) = 0.8, so the window becomes 1920x960.
         /// </summary>
         private void MainWinView_Loaded(object sender, RoutedEventArgs e)
         {
@@ -112,7 +112,7 @@ namespace JSD60.DefaultSkin.Views
                 double widthScaleFactor = primaryScreenWidth / parentWindowWidth;
                 double heightScaleFactor = primaryScreenHeight / parentWindowHeight;
 
-                double scaleFactor = (primaryScreenWidth / parentWindowWidth) / (primaryScreenHeight / parentWindowHeight);
+                double scaleFactor = Math.Min(widthScaleFactor, heightScaleFactor);
 
                 double newWidth = (parentWindowWidth * scaleFactor);
                 double newHeight = (parentWindowHeight * scaleFactor);
