@@ -156,9 +156,10 @@ namespace JSD60Lib {
             while (true) {
                 try {
 
-                    // Returns without setting _ev or _success and without raising
-                    // ResponseReceived.
+                    // Returns without sending and without raising ResponseReceived. _success is
+                    // still false, so the waiter released by _ev sees the failure.
                     if (!_connection.Connected) {
+                        _ev.Set();
                         return;
                     }
 

@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using JSD60Lib;
 using JSD60Lib.Model;
 using Xunit;
@@ -34,6 +37,41 @@ namespace JSD60.Tests
             JSDCommand cmd = new JSDCommand(null, "jsd60.sys.display_refresh");
             cmd.GetResponseParams("\r");
             Assert.Equal(new[] { "" }, cmd.Result);
+        }
+
+        [Fact]
+        public async Task CommandSentWhileDisconnectedReleasesItsWaiterWithFailure()
+        {
+            JSDCommand cmd = new JSDCommand(new Connection(null), "jsd60.sys.dcs");
+            cmd.SendCommand();
+            Task<bool> wait = Task.Run(() => cmd.WaitForResponse());
+            Assert.Same(wait, await Task.WhenAny(wait, Task.Delay(5000)));   // else it never returns
+            Assert.False(await wait);
+        }
+    }
+
+    public class DiagnosticsTests
+    {
+        [Fact]
+        public void StopLoggingKeepsTheTraceLinesWrittenBeforeIt()
+        {
+            // Built without its constructor: the constructor starts a timer that needs
+            // JSDDataSource, which cannot start here.
+            Diagnostics diag = (Diagnostics)RuntimeHelpers.GetUninitializedObject(typeof(Diagnostics));
+            GC.SuppressFinalize(diag);
+            string path = Path.GetTempFileName();
+            try
+            {
+                Assert.True(diag.StartLogging(path));
+                Trace.WriteLine("trace line before stop");
+                diag.StopLogging();
+                Assert.False(diag.LoggingEnabled);
+                Assert.Contains("trace line before stop", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 

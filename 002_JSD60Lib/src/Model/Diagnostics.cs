@@ -94,8 +94,10 @@ namespace JSD60Lib.Model
         {
             try
             {
-                // The stream is closed before the listener is removed; if Close throws, the rest
-                // is skipped silently and logging still reads as enabled.
+                // The listener's buffered lines are flushed, then the stream is closed before the
+                // listener is removed; if Close throws, the rest is skipped silently and logging
+                // still reads as enabled.
+                _traceListener.Flush();
                 _logFile.Close();
                 Trace.Listeners.Remove(_traceListener);
                 _traceListener = null;
