@@ -13,6 +13,7 @@ namespace JSD60Lib
         {
             MemoryStream ms = new MemoryStream();
             ico.Save(ms);
+            ms.Position = 0;
             IconBitmapDecoder ibd = new IconBitmapDecoder(ms, BitmapCreateOptions.None, BitmapCacheOption.Default);
             return ibd.Frames[0];
         }
@@ -22,6 +23,7 @@ namespace JSD60Lib
             MemoryStream ms = new MemoryStream();
             // Saved as PNG so BitmapDecoder.Create can detect the format from the stream.
             bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
             BitmapDecoder bd = BitmapDecoder.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.Default);
             return bd.Frames[0];
         }

@@ -375,17 +375,17 @@ namespace JSD60Lib.Model
                         }
                         lastBytesRead += rdLen;
                        
-                        // A reply is complete only when the last byte received so far is a
-                        // carriage return (0x0D). The whole buffer is then decoded from index 0,
-                        // so the response includes the trailing "\r".
-                        if ( (byte)rdbuff.GetValue(lastBytesRead - 1) == 0x0D )
+                        // Each read fills the buffer from index 0, so every chunk is decoded on its
+                        // own and appended. A reply is complete only when the last byte of a chunk
+                        // is a carriage return (0x0D), so the response includes the trailing "\r".
+                        if ( (byte)rdbuff.GetValue(rdLen - 1) == 0x0D )
                         {
-                            response = System.Text.Encoding.UTF8.GetString(rdbuff, 0, (int)lastBytesRead);
+                            response += System.Text.Encoding.UTF8.GetString(rdbuff, 0, (int)rdLen);
                             break;
                         }
                         else
                         {
-                            response += System.Text.Encoding.UTF8.GetString(rdbuff, (int)offset, (int)lastBytesRead);
+                            response += System.Text.Encoding.UTF8.GetString(rdbuff, (int)offset, (int)rdLen);
                             offset = rdLen - 1;
                         }
                     }
