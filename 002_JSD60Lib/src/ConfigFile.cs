@@ -46,8 +46,8 @@ namespace JSD60Lib
                 _config.DeferUnitUpdate = true;
                 try
                 {
-                    // If an exception is thrown in the loop, the reader is never closed. Control
-                    // jumps straight to the catch block, and loading stops at the failing line.
+                    // If an exception is thrown in the loop, control jumps straight to the catch
+                    // block, which closes the reader, and loading stops at the failing line.
                     _configFile = new StreamReader(fileName);
 
                     _strLine = _configFile.ReadLine();
@@ -109,6 +109,8 @@ namespace JSD60Lib
                     // cmdParams, ends the whole load. Lines read before it stay applied to
                     // _config. cmdParams[0] still holds the command name of the failing line,
                     // because Clear was never reached for it.
+                    if (_configFile != null)
+                        _configFile.Close();
                     JSDDataSource.Instance.LogSystemMessage(string.Format( "Load configuration file error, command '{0}'", cmdParams.Count > 0 ? cmdParams[0] : ""));
                 }
 
@@ -1179,9 +1181,9 @@ namespace JSD60Lib
                         {
                             long eqVal;
                             IEnumerator<string> eqBand = cmdParams.GetEnumerator();
-                            // Three MoveNext calls leave the enumerator on cmdParams[1], the
-                            // channel. The loop's first MoveNext then reaches the first band value
-                            // at cmdParams[2].
+                            // Three MoveNext calls leave the enumerator on cmdParams[2], the start
+                            // index 0 that the writer puts before the values. The loop's first
+                            // MoveNext then reaches the first band value at cmdParams[3].
                             eqBand.MoveNext();
                             eqBand.MoveNext();
                             eqBand.MoveNext();  // Skip over out channelId and the eq command
@@ -1385,9 +1387,9 @@ namespace JSD60Lib
                             break;
                     }
 
-                    // Only PEQ slots 0..8 are written. Id 28, which maps to slot 9, and ids 8 and
-                    // above, which map to slot 9 or higher, update only the graphic EQ.
-                    if (peqIndex >= 0 && peqIndex <= 8)
+                    // PEQ slots 0..8 are written, and slot 9, the treble, from id 28 only. Ids 8 to
+                    // 26, which map to slot 9 or higher, update only the graphic EQ.
+                    if ((peqIndex >= 0 && peqIndex <= 8) || geq_id == 28)
                     {
                         switch (cmdParams[3])
                         {

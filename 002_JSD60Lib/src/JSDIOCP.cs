@@ -72,7 +72,7 @@ namespace JSD60Lib
 
         public long QueuedObjectCount
         {
-            get { return _ioCP.QueuedObjectCount; }
+            get { return _ioCP == null ? 0 : _ioCP.QueuedObjectCount; }
         }
 
         public long ActiveThreads
