@@ -227,7 +227,7 @@ namespace JSD60Lib.Model {
         /// <summary>
         /// Only culture names longer than four characters are considered. A shorter name, or a
         /// satellite assembly that fails to load, falls back to the built-in resources. The
-        /// satellite path is relative to the working directory.
+        /// satellite is loaded from the program's own folder, whatever the working directory.
         /// </summary>
         public void SetLangauge(string language)
         {
@@ -239,15 +239,15 @@ namespace JSD60Lib.Model {
                     switch (language)
                     {
                         case "de-DE":
-                            assembly = Assembly.LoadFrom("de-DE\\JSD60Lib.resources.dll");
+                            assembly = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "de-DE", "JSD60Lib.resources.dll"));
                             _resourceManager = new ResourceManager("JSD60Lib.Properties.Resource.de-DE", assembly);
                             break;
                         case "es-ES":
-                            assembly = Assembly.LoadFrom("es-ES\\JSD60Lib.resources.dll");
+                            assembly = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "es-ES", "JSD60Lib.resources.dll"));
                             _resourceManager = new ResourceManager("JSD60Lib.Properties.Resource.es-ES", assembly);
                             break;
                         case "fr-FR":
-                            assembly = Assembly.LoadFrom("fr-FR\\JSD60Lib.resources.dll");
+                            assembly = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fr-FR", "JSD60Lib.resources.dll"));
                             _resourceManager = new ResourceManager("JSD60Lib.Properties.Resource.fr-FR", assembly);
                             break;
                         default:
