@@ -138,8 +138,8 @@ namespace JSD60.Tests
         [Fact]
         public void UnresolvedHostNameDoesNotStopTheQueriesToLaterDevices()
         {
-            // The query that the code broadcasts goes to 127.0.0.1 here, through the setting.
-            Environment.SetEnvironmentVariable("JSD60_DISCOVERY_ADDRESS", "127.0.0.1");
+            // The query that the code broadcasts goes to 127.0.0.1 here, through the setting
+            // (test.runsettings sets it for every test, before the type reads it).
             Assert.Equal("127.0.0.1", typeof(NetDeviceDiscovery).GetField("_discoveryAddress", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
             NetDevice named = new NetDevice();
