@@ -98,7 +98,7 @@ namespace JSD60.DefaultSkin.Controls
                 // rate the biquads are designed at, so point x is evaluated at x Hz. x starts at 10
                 // and grows by a semitone each step.
                 double rad = x * M_PI / Plot.SAMPLES;
-                m_pfltFrq[i] = new Complex((double)Math.Cos(rad), (double)-Math.Sin(rad));
+                m_pfltFrq[i] = new Complex(Math.Cos(rad), -Math.Sin(rad));
                 // z^-2 is cached beside z^-1 so the biquad sums in BuildChannelFilters need only
                 // multiplies and adds per point.
                 m_pfltFrq2[i] = Complex.Pow(m_pfltFrq[i], 2);
@@ -129,7 +129,7 @@ namespace JSD60.DefaultSkin.Controls
         {
             // The zero high-pass arguments are never read, because BAND_LOW skips the high-pass
             // evaluation.
-            BuildChannelFilters(/*fltGain*/lpgain, /*fltLPQ*/lpq, /*fltFreqLP*/(double)lpFreq, 0, 0, out m_pfltLowBand, Bands.BAND_LOW);
+            BuildChannelFilters(/*fltGain*/lpgain, /*fltLPQ*/lpq, /*fltFreqLP*/lpFreq, 0, 0, out m_pfltLowBand, Bands.BAND_LOW);
         }
 
         public void BuildHighPassFilter(double hpgain, double hpq, int hpFreq)
