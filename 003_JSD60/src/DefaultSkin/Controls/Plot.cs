@@ -91,7 +91,7 @@ namespace JSD60.DefaultSkin.Controls
             // One semitone, 2^(1/12) ≈ 1.0595. Across 146 points x rises by 2^(145/12), about 4300
             // times, from 10 to roughly 43000 Hz.
             fstep = Math.Pow(2.0, 1.0 / 12.0);
-            x = CHANNEL_DELAY_MAX;
+            x = 10;
             for (int i = 0; i < Plot.PlotDataPoints; ++i)
             {
                 // Angle is x*pi/SAMPLES, with SAMPLES 48000 the Nyquist frequency of the 96000 Hz
@@ -178,9 +178,8 @@ namespace JSD60.DefaultSkin.Controls
                     // before taking the magnitude. Their phases partly cancel between the two
                     // corner frequencies, which makes the dip.
                     Hs2 += Hs1;
-                    // CHANNEL_HP_MIN_FREQ is 20, so this is 20*log10|H| in decibels; for example
-                    // |H| = 0.5 gives -6.02.
-                    gainHP = Math.Log10(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
+                    // 20*log10|H| in decibels; for example |H| = 0.5 gives -6.02.
+                    gainHP = Math.Log10(Hs2.Norm) * 20;
                 }
                 else
                 {
@@ -190,13 +189,13 @@ namespace JSD60.DefaultSkin.Controls
                     if (Band != Bands.BAND_HIGH)
                     {
                         Hs1 = (lpBiQaud.b0 + lpBiQaud.b1 * m_pfltFrq[i] + lpBiQaud.b2 * m_pfltFrq2[i]) / (lpBiQaud.a0 + lpBiQaud.a1 * m_pfltFrq[i] + lpBiQaud.a2 * m_pfltFrq2[i]);
-                        gainLP = Math.Log10(Hs1.Norm) * CHANNEL_HP_MIN_FREQ;
+                        gainLP = Math.Log10(Hs1.Norm) * 20;
                     }
 
                     if (Band != Bands.BAND_LOW)
                     {
                         Hs2 = (hpBiQaud.b0 + hpBiQaud.b1 * m_pfltFrq[i] + hpBiQaud.b2 * m_pfltFrq2[i]) / (hpBiQaud.a0 + hpBiQaud.a1 * m_pfltFrq[i] + hpBiQaud.a2 * m_pfltFrq2[i]);
-                        gainHP = Math.Log10(Hs2.Norm) * CHANNEL_HP_MIN_FREQ;
+                        gainHP = Math.Log10(Hs2.Norm) * 20;
                     }
                 }
                 avtmpdata[i] = fltGain + gainLP + gainHP;
