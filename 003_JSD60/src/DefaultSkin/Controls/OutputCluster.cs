@@ -130,8 +130,7 @@ namespace JSD60.DefaultSkin.Controls {
             // DataContext is ignored.
             Channel dataContext = fe.DataContext as Channel;
             if(dataContext != null) {
-                Auditorium a = dataContext.Auditorium;
-                a.Config.ChannelsCol.ChangeActiveGeneratorChannel(dataContext);
+                dataContext.Auditorium.Config.ChannelsCol.ChangeActiveGeneratorChannel(dataContext);
             }
         }
 
