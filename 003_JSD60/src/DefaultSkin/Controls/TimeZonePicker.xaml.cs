@@ -250,10 +250,10 @@ namespace JSD60.DefaultSkin.Controls
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            var intValue = value as string;
+            var text = value as string;
 
             int x;
-            if (!int.TryParse(intValue, out x))
+            if (!int.TryParse(text, out x))
                 return new ValidationResult(false, null);
             if (x > 12 || x < -12)
                 return new ValidationResult(false, null);
@@ -267,10 +267,10 @@ namespace JSD60.DefaultSkin.Controls
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            var intValue = value as string;
+            var text = value as string;
 
             int x;
-            if (!int.TryParse(intValue, out x))
+            if (!int.TryParse(text, out x))
                 return new ValidationResult(false, null);
             if (x > 59 || x < 0)
                 return new ValidationResult(false, null);
