@@ -32,12 +32,12 @@ namespace JSD60.DefaultSkin.Controls
 		{
 			for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
 			{
-				var objChild2 = VisualTreeHelper.GetChild(element, i) as FrameworkElement;
-				if (objChild2.GetType() == type)
-					return objChild2;
-				var objSubChild2 = FindFrameworkChild(objChild2, type);
-				if (objSubChild2 != null)
-					return objSubChild2;
+				var child = VisualTreeHelper.GetChild(element, i) as FrameworkElement;
+				if (child.GetType() == type)
+					return child;
+				var match = FindFrameworkChild(child, type);
+				if (match != null)
+					return match;
 			}
 			return null;
 		}
