@@ -610,9 +610,7 @@ namespace JSD60.Controllers
 
             if (dialog.ShowOpen(_mainWindow))
             {
-                string fileName = null;
-
-                fileName = dialog.FileName;
+                string fileName = dialog.FileName;
                 if (fileName != null)
                     _auditorium.UnitControl.AutoEQ.MicLibReadFile(fileName);
 
