@@ -92,12 +92,11 @@ namespace JSD60.DefaultSkin.Views
         // ReSharper disable once UnusedParameter.Local
         private void UnitTabViewSelectionChange(object sender, SelectionChangedEventArgs e)
         {
-            // The visibility rule uses raw indexes 2, 3 and 4, which match Equalizer, Filters and
-            // Crossovers in UnitViewTabs; reordering the tabs in XAML breaks this mapping.
+            // The tab indexes follow UnitViewTabs; reordering the tabs in XAML breaks this mapping.
             selectedTab = UnitTabView.SelectedIndex;
-            if (selectedTab == 2 || // GEQ Tab
-                selectedTab == 3 || // PEQ Tab
-                selectedTab == 4)   // Crossover Tab
+            if (selectedTab == (int)UnitViewTabs.Equalizer ||
+                selectedTab == (int)UnitViewTabs.Filters ||
+                selectedTab == (int)UnitViewTabs.Crossovers)
             {
                 // The cp panel is hidden on the equalizer, filter and crossover tabs and shown on
                 // every other tab.
