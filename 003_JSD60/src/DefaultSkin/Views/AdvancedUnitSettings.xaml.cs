@@ -14,14 +14,14 @@ namespace JSD60.DefaultSkin.Views
     public partial class AdvancedUnitSettings : UserControl
     {
         /// <summary>
-        /// The registered name differs from the field name; XAML bindings and GetValue lookups use
-        /// "SleepTimerDisable", so keep the string in step with the CLR property.
+        /// XAML bindings use the registered name "SleepTimerDisable", so keep the string in step
+        /// with the CLR property.
         /// </summary>
-        public static readonly DependencyProperty DisableSleepTimeoutChkBoxProperty =
+        public static readonly DependencyProperty SleepTimerDisableProperty =
             DependencyProperty.Register("SleepTimerDisable", typeof(bool?), typeof(AdvancedUnitSettings));
-        public static readonly DependencyProperty TimeoutHourBoxProperty =
+        public static readonly DependencyProperty SleepTimeoutHourProperty =
             DependencyProperty.Register("SleepTimeoutHour", typeof(string), typeof(AdvancedUnitSettings), new UIPropertyMetadata("00"));
-        public static readonly DependencyProperty TimeoutMinuteBoxProperty =
+        public static readonly DependencyProperty SleepTimeoutMinuteProperty =
             DependencyProperty.Register("SleepTimeoutMinute", typeof(string), typeof(AdvancedUnitSettings), new UIPropertyMetadata("00"));
 
         /// <summary>
@@ -65,23 +65,19 @@ namespace JSD60.DefaultSkin.Views
 
         public bool? SleepTimerDisable
         {
-            get { return (bool?)GetValue(DisableSleepTimeoutChkBoxProperty); }
-            set { SetValue(DisableSleepTimeoutChkBoxProperty, value); }
+            get { return (bool?)GetValue(SleepTimerDisableProperty); }
+            set { SetValue(SleepTimerDisableProperty, value); }
         }
 
         public string SleepTimeoutHour
         {
-            get { return (string)GetValue(TimeoutHourBoxProperty); }
-            set { SetValue(TimeoutHourBoxProperty, value); }
+            get { return (string)GetValue(SleepTimeoutHourProperty); }
+            set { SetValue(SleepTimeoutHourProperty, value); }
         }
-        /// <summary>
-        /// This wrapper reads and writes the minute value, registered as "SleepTimeoutMinute", even
-        /// though its CLR name is SleepTimeout.
-        /// </summary>
-        public string SleepTimeout
+        public string SleepTimeoutMinute
         {
-            get { return (string)GetValue(TimeoutMinuteBoxProperty); }
-            set { SetValue(TimeoutMinuteBoxProperty, value); }
+            get { return (string)GetValue(SleepTimeoutMinuteProperty); }
+            set { SetValue(SleepTimeoutMinuteProperty, value); }
         }
 
         public AdvancedUnitSettings()
