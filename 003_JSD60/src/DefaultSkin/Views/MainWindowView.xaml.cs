@@ -137,7 +137,7 @@ namespace JSD60.DefaultSkin.Views
         private void CalculateScale()
         {
 
-            PresentationSource source = PresentationSource.FromVisual((Visual)this);
+            PresentationSource source = PresentationSource.FromVisual(this);
             // These stay 0 when the view has no presentation source; 96/0 is then positive
             // infinity, which the coercion passes through unchanged.
             double dpiXFactor = 0;
