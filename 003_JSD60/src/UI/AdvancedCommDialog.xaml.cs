@@ -142,8 +142,7 @@ namespace JSD60.UI
         /// </summary>
         private void CloseDialog_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            string param = (string)e.Parameter;
-            if (bool.Parse(param))
+            if (bool.Parse((string)e.Parameter))
             {
                 SaveParams();
             }

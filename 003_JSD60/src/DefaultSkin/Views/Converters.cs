@@ -458,8 +458,7 @@ namespace JSD60.DefaultSkin.Views
             double val = (double)value;
             // F2 always gives two decimals and rounds, e.g. 3.14159 becomes "3.14" and 2 becomes
             // "2.00". It uses the current thread culture, so the decimal separator can be a comma.
-            string sVal = val.ToString("F2");
-            return sVal;
+            return val.ToString("F2");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -35,8 +35,7 @@ namespace JSD60.DefaultSkin.Views
                 _config.SpkrLibFilePathName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Properties.Resources.SpeakerFolderTriamp + @"\TriampDefault.ini";
             }
 
-	        var chnl = this._config.SelectedChannel;
-			var chnlid = chnl.ChannelId;
+			var chnlid = this._config.SelectedChannel.ChannelId;
            
             this.DestinationChnlList.ItemsSource = _config.CrossoverCol;
 
