@@ -147,7 +147,7 @@ namespace JSD60.DefaultSkin.Adoners
             // React when DataContext is changed so the bindings
             // follow the new data source.
 
-            this.DataContextChanged += new DependencyPropertyChangedEventHandler(AuditoriumAdorner_DataContextChanged);; ;
+            this.DataContextChanged += new DependencyPropertyChangedEventHandler(AuditoriumAdorner_DataContextChanged);
         }
 
 
@@ -225,9 +225,7 @@ namespace JSD60.DefaultSkin.Adoners
                     _logicalChildren.Add(_container);
                 }
 
-                IEnumerator result = _logicalChildren.GetEnumerator();
-
-                return result;
+                return _logicalChildren.GetEnumerator();
             }
         }
     }
