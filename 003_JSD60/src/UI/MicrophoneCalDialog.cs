@@ -41,8 +41,7 @@ namespace JSD60.UI {
             dlg.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Properties.Resources.MicLibraryFolder;
 
             if(dlg.ShowOpen(f.Owner)) {
-                string FileName = null;
-                FileName = dlg.FileName;
+                string FileName = dlg.FileName;
 
                 if(FileName != null) {
                     // The chosen calibration file is read into the AutoEQ model.
@@ -64,8 +63,7 @@ namespace JSD60.UI {
             dlg.DefaultExtension = Properties.Resources.IniFileType;
             dlg.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Properties.Resources.MicLibraryFolder;
             if(dlg.ShowSave(f.Owner)) {
-                string FileName = null;
-                FileName = dlg.FileName;
+                string FileName = dlg.FileName;
 
                 if(FileName != null) {
                     // Writes the current microphone calibration to the chosen file.
@@ -80,7 +78,7 @@ namespace JSD60.UI {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void CloseDialog_Executed(object sender, ExecutedRoutedEventArgs e) {
-            // Re-enables AutoEQ before the window closes.
+            // Recomputes whether AutoEQ is available before the window closes.
             _UnitControl.SetAutoEqEnable();
             Close();
         }
