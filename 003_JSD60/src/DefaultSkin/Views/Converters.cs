@@ -140,8 +140,8 @@ namespace JSD60.DefaultSkin.Views
             Format.LcRcSources nSource = (Format.LcRcSources)values[0];
             Format format = values[1] as Format;
 
-            // None is always hidden, whatever the format. Because this check comes before format
-            // is read, a null format does not throw for None. Any other source with a null format
+            // Silent is always hidden, whatever the format. Because this check comes before format
+            // is read, a null format does not throw for Silent. Any other source with a null format
             // throws NullReferenceException at the switch.
             if(nSource == Format.LcRcSources.Silent)
             {
@@ -159,8 +159,8 @@ namespace JSD60.DefaultSkin.Views
                     return Visibility.Visible;
                 case Format.Formats.FormatAnalog2:
                 case Format.Formats.FormatAnalog3:
-                    // On the ANA_2 and ANA_3 formats every Lc/Rc source shows except Discrete.
-                    // ANA_1 and all the digital formats show every source but None.
+                    // On FormatAnalog2 and FormatAnalog3 every Lc/Rc source shows except CH_7_8.
+                    // FormatAnalog1 and all the digital formats show every source but Silent.
                     if(nSource == Format.LcRcSources.CH_7_8)
                     {
                         return Visibility.Collapsed;
@@ -190,8 +190,8 @@ namespace JSD60.DefaultSkin.Views
             Format.BSSources nSource = (Format.BSSources)values[0];
             Format format = values[1] as Format;
 
-            // Unlike the Lc/Rc converter, None is shown here on every listed format. DIG_SRR shows
-            // every source, and ANA_1 also allows Phantom. Formats not listed fall through to
+            // CH_7_8 and LS_RS show on every listed format. FormatDig4 shows every source, and
+            // FormatAnalog1 also allows EX. Formats not listed fall through to
             // Collapsed, as do sources rejected by a case's break.
             switch (format.FormatType)
             {
