@@ -103,7 +103,7 @@ namespace JSD60.UI
 
         public bool Channels7_1DS
         {
-            get { return _channelConfig == ChannelConfiguration.ChConfig7_1DS; ; }
+            get { return _channelConfig == ChannelConfiguration.ChConfig7_1DS; }
             set
             {
                 if (value)
