@@ -446,11 +446,9 @@ namespace JSD60Lib.Model
                 if (value != _dateTime)
                 {
                     lock (_dateTimeLock) _dateTime = value;
-                    double s = _dateTime.ToUnixTime();
-                    _unitDateTime = (long)s;
+                    _unitDateTime = (long)_dateTime.ToUnixTime();
                     JsdDate = _dateTime.ToString("MM/dd/yyyy");
-                    TimeSpan t = _dateTime.TimeOfDay;
-                    JsdTime = t.ToString();
+                    JsdTime = _dateTime.TimeOfDay.ToString();
                     RaisePropertyChanged("DateTime");
                     if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
                     {
@@ -517,21 +515,18 @@ namespace JSD60Lib.Model
                     int index = 0;
                     foreach (double curveValue in ResponseCurve)
                     {
-                        double aVal = (double)curveValue;
-                        _rtaData[index++].CurveValue = aVal + _rtaCurveOffset;
+                        _rtaData[index++].CurveValue = curveValue + _rtaCurveOffset;
                     }
                     index = 0;
                     foreach (double curveValue in ResponseCurveUpper)
                     {
-                        double aVal = (double)curveValue;
-                        _rtaData[index++].CurveUpperLimit = aVal + _rtaCurveOffset;
+                        _rtaData[index++].CurveUpperLimit = curveValue + _rtaCurveOffset;
                     }
 
                     index = 0;
                     foreach (double curveValue in ResponseCurveLower)
                     {
-                        double aVal = (double)curveValue;
-                        _rtaData[index++].CurveLowerLimit = aVal + _rtaCurveOffset;
+                        _rtaData[index++].CurveLowerLimit = curveValue + _rtaCurveOffset;
                     }
                     RaisePropertyChanged("RTACurveOffset");
                 }
@@ -699,7 +694,7 @@ namespace JSD60Lib.Model
         {
             // Bit value 2 flags a fader change and 512 a mute change. If the fader read times out,
             // the method returns before checking mute.
-            if ((delta & 2L) != 0)  // fader changed
+            if ((delta & (long)Connection.DeltaFlags.FaderLevel) != 0)  // fader changed
             {
                 JSDCommand cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.fader");
                 JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -707,7 +702,7 @@ namespace JSD60Lib.Model
                     return;
                 GetFaderResp(cmd);
             }
-            if ((delta & 512L) != 0)  // mute changed
+            if ((delta & (long)Connection.DeltaFlags.Mute) != 0)  // mute changed
             {
                 JSDCommand cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.mute");
                 JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -738,7 +733,7 @@ namespace JSD60Lib.Model
                     _mainPicVer = 0;
 
                 // handle version-dependent features
-                int mainPicVer = System.Convert.ToInt32(_mainPicVer);
+                int mainPicVer = _mainPicVer;
                 if (mainPicVer >= JSDolphinVersion.JSD60_140424)
                     _supportsFadeUpFadeDown = true;
                 else
@@ -882,8 +877,7 @@ namespace JSD60Lib.Model
             _unitDateTime = (long)time;
             lock (_dateTimeLock) _dateTime = time.ToDateTime();
             JsdDate = _dateTime.ToString("MM/dd/yyyy");
-            TimeSpan t = _dateTime.TimeOfDay;
-            JsdTime = t.ToString();
+            JsdTime = _dateTime.TimeOfDay.ToString();
             RaisePropertyChanged("DateTime");
 
         }
@@ -1106,7 +1100,7 @@ namespace JSD60Lib.Model
                                   cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
             }
             _unitMicGain = l;
-            _micGain = (double)(l.FromUnitLong());
+            _micGain = l.FromUnitLong();
             RaisePropertyChanged("MicGain");
         }
 
@@ -1136,11 +1130,11 @@ namespace JSD60Lib.Model
                 // ChannelId doubles as the meter index, so channel ids must stay inside 0..13.
                 OutputLevels[i] = 0;
             }
-            foreach (RTAData chnl in _rtaData)
+            foreach (RTAData bin in _rtaData)
             {
                 // -100 is below the -60 that new bins start at, so cleared bars drop fully out of
                 // view.
-                chnl.Value = -100.0;
+                bin.Value = -100.0;
             }
         }
         public bool CrossoverRtaView
@@ -1317,14 +1311,13 @@ namespace JSD60Lib.Model
             }
             set
             {
-                bool? val = value; bool? bC = _autoEqRun;
-                if (val != bC)
+                if (value != _autoEqRun)
                 {
                     _autoEqRun = value;
                     // Starting needs a connection; otherwise the request is reverted to false. The
                     // dialog answer is passed to AutoEqStart, and both answers start the run and
                     // lock the generator frequency controls.
-                    if (_autoEqRun == true && true == _autoEqRun)
+                    if (_autoEqRun == true)
                     {
                         if (_auditorium.Connection.Connected)
                         {
