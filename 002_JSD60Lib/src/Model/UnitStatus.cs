@@ -569,7 +569,7 @@ namespace JSD60Lib.Model
         internal void UpdateDelta(long delta)
         {
             // Only bit 0 of the delta mask concerns PEQ data; other bits are ignored here.
-            if ((delta & 1L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.Equalization) != 0)
             {
                 foreach (PEQ peq in this)
                 {
