@@ -208,7 +208,7 @@ namespace JSD60Lib.Model
 
             // This waits at most 100 ms. While a download thread is running it holds the mutex, so
             // a second request gets no lock and reports that an operation is in progress.
-            if (_downloadMutex.WaitOne(_numOfLatest))
+            if (_downloadMutex.WaitOne(100))
             {
                 _auditorium.Connection.PollStatus = false;
 
@@ -527,22 +527,22 @@ namespace JSD60Lib.Model
         private string GetTimeZoneName()
         {
             string fullName;
-            TimeZone localTime = TimeZone.CurrentTimeZone;
+            TimeZone localZone = TimeZone.CurrentTimeZone;
             DateTime date = DateTime.Now;
-            if (localTime.IsDaylightSavingTime(date))
+            if (localZone.IsDaylightSavingTime(date))
             {
-                fullName = localTime.DaylightName;
+                fullName = localZone.DaylightName;
             }
             else
             {
-                fullName = localTime.StandardName;
+                fullName = localZone.StandardName;
             }
             // The zone name is shortened to its word initials, skipping words that start with '('.
             // For example, "Pacific Standard Time" becomes "PST".
-            string[] shortName = fullName.Split(new char[] { ' ' });
+            string[] words = fullName.Split(new char[] { ' ' });
             string initials = string.Empty;
 
-            foreach (string s in shortName)
+            foreach (string s in words)
             {
                 if (s[0] != '(')
                 {
