@@ -62,14 +62,14 @@ namespace JSD60Lib.Model {
             // Version must hold at least seven entries, or the indexing throws
             // ArgumentOutOfRangeException. Index 0 is the main board, 1 the bootloader, 2 the PIC,
             // 3 the DSP, 4 the front panel and 6 the rear board.
-            List<string> bob = _auditorium.UnitControl.Version;
+            List<string> versions = _auditorium.UnitControl.Version;
 
-            _picVersion = bob[2].ToUpper();
-            _frontPanelPicVer = bob[4].ToUpper();
-            _mainBoardHwVer = bob[0].ToUpper();
-            _rearBoardHwVer = bob[6].ToUpper();
-            _bootloaderVer = bob[1].ToUpper();
-            _dspVersion = bob[3].ToUpper();           
+            _picVersion = versions[(int)UnitControl.VersionItem.MainPIC].ToUpper();
+            _frontPanelPicVer = versions[(int)UnitControl.VersionItem.FrontPIC].ToUpper();
+            _mainBoardHwVer = versions[(int)UnitControl.VersionItem.MainPCB].ToUpper();
+            _rearBoardHwVer = versions[(int)UnitControl.VersionItem.RearPCB].ToUpper();
+            _bootloaderVer = versions[(int)UnitControl.VersionItem.Bootloader].ToUpper();
+            _dspVersion = versions[(int)UnitControl.VersionItem.DSP].ToUpper();           
             // A blank or single-space rear board version is shown as "None".
             if (String.IsNullOrEmpty(_rearBoardHwVer) || _rearBoardHwVer == " ") {
                 _rearBoardHwVer = "None";
