@@ -795,9 +795,7 @@ namespace JSD60Lib
                             JSDCommand cmd = new JSDCommand(_auditorium.Connection, markup);
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 
-                            // 219 is the same number as BarPosition.Bar_None. Keep the two equal
-                            // if either one changes.
-                            markup = string.Format("jsd60.sys.bar_x\t{0}\t{1}", i, (int)219);
+                            markup = string.Format("jsd60.sys.bar_x\t{0}\t{1}", i, (int)BarPosition.Bar_None);
                             cmd = new JSDCommand(_auditorium.Connection, markup);
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
                         }
