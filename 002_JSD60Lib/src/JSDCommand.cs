@@ -93,8 +93,7 @@ namespace JSD60Lib {
 
                 // A reply made only of CRs yields exactly one empty result.
                 if (split.Length == 0) {
-                    string emptystring = "";
-                    _result.Add(emptystring);  //either SET command was successful, or it was a READ command that returned blank
+                    _result.Add("");  //either SET command was successful, or it was a READ command that returned blank
                     return;
                 }
 
