@@ -32,13 +32,13 @@ namespace JSD60Lib.Model
         public void AssignAuditorium(Auditorium auditorium)
         {
             _auditorium = auditorium;
-            foreach (BLUlinkSourceChannel dcp in _BLUlinkSourceChannelCol)
+            foreach (BLUlinkSourceChannel source in _BLUlinkSourceChannelCol)
             {
-                dcp.AssignAuditorium(auditorium, this);
+                source.AssignAuditorium(auditorium, this);
             }
-            foreach (BLUlinkMonitor dcp in _BLUlinkMonitorCol)
+            foreach (BLUlinkMonitor monitor in _BLUlinkMonitorCol)
             {
-                dcp.AssignAuditorium(auditorium);
+                monitor.AssignAuditorium(auditorium);
             }
         }
 
@@ -49,15 +49,15 @@ namespace JSD60Lib.Model
             if (_auditorium.UnitControl.OutputBoard == UnitControl.OutputBoards.BLUlink)
             {
                 res = res + "jsd60.sys.blu_link_assign";
-                foreach (BLUlinkSourceChannel dcp in _BLUlinkSourceChannelCol)
+                foreach (BLUlinkSourceChannel source in _BLUlinkSourceChannelCol)
                 {
-                    res = res + "\t" + dcp.BlulinkChannel.ToBluLinkUnitValue();
+                    res = res + "\t" + source.BlulinkChannel.ToBluLinkUnitValue();
                 }
                 res = res + "\r\n";
-                foreach (BLUlinkMonitor dcp in _BLUlinkMonitorCol)
+                foreach (BLUlinkMonitor monitor in _BLUlinkMonitorCol)
                 {
-                    res = res + string.Format("jsd60.sys.blu_link_monitor_name\t{0}\t{1}\r\n", dcp.Entry.ToString(), dcp.Name);
-                    res = res + string.Format("jsd60.sys.blu_link_monitor_slot\t{0}\t{1}\r\n", dcp.Entry.ToString(), dcp.Slot.ToBluLinkUnitValue());
+                    res = res + string.Format("jsd60.sys.blu_link_monitor_name\t{0}\t{1}\r\n", monitor.Entry.ToString(), monitor.Name);
+                    res = res + string.Format("jsd60.sys.blu_link_monitor_slot\t{0}\t{1}\r\n", monitor.Entry.ToString(), monitor.Slot.ToBluLinkUnitValue());
                 }
                 res = res + string.Format("jsd60.sys.blu_link_monitor_select\t{0}\r\n", _BluLinkMonitorOutSelection.ToString());
             }
@@ -172,9 +172,9 @@ namespace JSD60Lib.Model
                 if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
                 {
                     string commandString = "jsd60.sys.blu_link_assign";
-                    foreach (BLUlinkSourceChannel dcp in _BLUlinkSourceChannelCol)
+                    foreach (BLUlinkSourceChannel source in _BLUlinkSourceChannelCol)
                     {
-                        commandString = commandString + "\t" + dcp.BlulinkChannel.ToBluLinkUnitValue();
+                        commandString = commandString + "\t" + source.BlulinkChannel.ToBluLinkUnitValue();
                     }
                     JSDCommand cmd = new JSDCommand(_auditorium.Connection, commandString);
                     JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -273,9 +273,9 @@ namespace JSD60Lib.Model
         private string SetBluLinkAssignmentParameters()
         {
             string bluLinkAssignment = "";
-            foreach (BLUlinkSourceChannel dcp in _BLUlinkSourceChannelCol)
+            foreach (BLUlinkSourceChannel source in _BLUlinkSourceChannelCol)
             {
-                bluLinkAssignment = bluLinkAssignment + "\t" + dcp.BlulinkChannel.ToBluLinkUnitValue();
+                bluLinkAssignment = bluLinkAssignment + "\t" + source.BlulinkChannel.ToBluLinkUnitValue();
             }
             return bluLinkAssignment;
         }
@@ -347,9 +347,9 @@ namespace JSD60Lib.Model
             {
                 return false;
             }
-            foreach (BLUlinkSourceChannel dcp in _BLUlinkSourceChannelCol)
+            foreach (BLUlinkSourceChannel source in _BLUlinkSourceChannelCol)
             {
-                if (dcp.BlulinkChannel == channel)
+                if (source.BlulinkChannel == channel)
                 {
                     channelInUse++;
                 }

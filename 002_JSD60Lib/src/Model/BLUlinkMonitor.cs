@@ -55,10 +55,10 @@ namespace JSD60Lib.Model {
                     // after a slot change.
                     RaisePropertyChanged("Error");
                     if (_auditorium.Config.DeferUnitUpdate) { return; }       // Do not send to unit if refreshing
-                    int temp;
+                    int slotNumber;
                     // Only slots that parse to 1 to 128 are sent; anything else stays local and
                     // shows up through the validator instead.
-                    if (_auditorium.Connection.Connected && int.TryParse(_slot, out temp) && (temp >= 1 && temp <= 128)) {      // JSD protocol works on values 0-127, instead of for example 1-128
+                    if (_auditorium.Connection.Connected && int.TryParse(_slot, out slotNumber) && (slotNumber >= 1 && slotNumber <= 128)) {      // JSD protocol works on values 0-127, instead of for example 1-128
                         // The slot is converted to the unit's own value range before sending, so
                         // slot 1 is not sent as 1.
                         JSDCommand c = new JSDCommand(_auditorium.Connection, "jsd60.sys.blu_link_monitor_slot\t" + _entry.ToString() + "\t" + _slot.ToBluLinkUnitValue());
@@ -93,11 +93,11 @@ namespace JSD60Lib.Model {
                 if (columnName == "Slot") {
                     // An empty or null slot is not an error here.
                     if (Slot != null && Slot.Length > 0) {
-                        int test;
-                        if (int.TryParse(Slot, out test)) {
+                        int slotNumber;
+                        if (int.TryParse(Slot, out slotNumber)) {
                             // Both a number outside 1 to 128 and text that is not a number give
                             // the same range message.
-                            if (test < 1 || test > 128) {
+                            if (slotNumber < 1 || slotNumber > 128) {
                                 ret = JSDDataSource.Instance.resourceManager.GetString("BLUlinkChannelRange");
                             }
                         }else{
