@@ -127,8 +127,8 @@ namespace JSD60Lib
 				{
 					// The first 11 characters are the leading MAC bytes that identify a supported
 					// unit; a field shorter than 11 characters matches no unit.
-					var val = detectMsg[1].Substring(0, Math.Min(11, detectMsg[1].Length));
-					if (val == "00-23-FC-07" || val == "00-23-A3-07")
+					var macPrefix = detectMsg[1].Substring(0, Math.Min(11, detectMsg[1].Length));
+					if (macPrefix == "00-23-FC-07" || macPrefix == "00-23-A3-07")
 					{
 						lock (_detected) // held while the UI thread merges and clears the list
 						{
@@ -188,13 +188,13 @@ namespace JSD60Lib
 					// first try to resolve to existing NetDevice rather than creating a new one
 					// this prevents checked devices from unchecking
 
-					var test = _list.Where(nd => nd.ResolvedAddress == netDev.Address);
+					var matches = _list.Where(nd => nd.ResolvedAddress == netDev.Address);
 					// A reply whose address equals the resolved address of exactly one listed
 					// entry is that entry found under its DNS name; the listed entry is kept, so
 					// its checked state stays.
-					if (test.Count() == 1)
+					if (matches.Count() == 1)
 					{
-						var first = test.First();
+						var first = matches.First();
 						netDev.Address = first.Address; // assigns address to proper format (IP, DNS)
 						netDev.ResolvedAddress = first.ResolvedAddress;
 						netDev.AddressType = first.AddressType;
@@ -216,8 +216,8 @@ namespace JSD60Lib
 				if (netDev.Available == false) // update if made unavailable then made available
 				{
 					netDev.Available = true;
-					var test = _detected.Where(a => a.Address == netDev.Address);
-					var first = test.First();
+					var matches = _detected.Where(a => a.Address == netDev.Address);
+					var first = matches.First();
 					netDev.MACAddress = first.MACAddress;
 					netDev.HostName = first.HostName;
 					netDev.TheaterName = first.TheaterName;
