@@ -180,17 +180,17 @@ namespace JSD60Lib.Model
 
                         // read the available bytes
                         start = (totalBytes > 0) ? totalBytes : 0;
-                        int lastByte = 0;
+                        int bytesRead = 0;
                         int bytesToRead = _serialPort.BytesToRead;
                         if (bytesToRead > 0)
                         {
-                            lastByte = _serialPort.Read(dataBytes, start, bytesToRead);
-                            if (lastByte < 1)
+                            bytesRead = _serialPort.Read(dataBytes, start, bytesToRead);
+                            if (bytesRead < 1)
                             {
                                 continue;
                             }
 
-                            totalBytes += lastByte;
+                            totalBytes += bytesRead;
                             // The reply is complete only when the last byte received so far is CR
                             // (13). A CR in the middle of a chunk does not end the read.
                             if (((byte)dataBytes.GetValue(totalBytes - 1)) == 13)
