@@ -46,11 +46,11 @@ namespace JSD60Lib.Model
 			var timeZoneObj = TimeZone.CurrentTimeZone;
 			var currDate = DateTime.Now;
 			DateTime utcTime = timeZoneObj.ToUniversalTime(currDate);
-			TimeSpan timeZone = timeZoneObj.GetUtcOffset(currDate);
+			TimeSpan utcOffset = timeZoneObj.GetUtcOffset(currDate);
 			// Hours keep the sign and minutes are unsigned; for UTC-03:30 this gives "-3" and
 			// "30".
-			_TimeZoneHours = timeZone.Hours.ToString();
-			_TimeZoneMinutes = Math.Abs(timeZone.Minutes).ToString("D2");
+			_TimeZoneHours = utcOffset.Hours.ToString();
+			_TimeZoneMinutes = Math.Abs(utcOffset.Minutes).ToString("D2");
 			_TimeZoneNameStd = ShortTimeZoneFormat(timeZoneObj.StandardName);
 			_TimeZoneNameDst = ShortTimeZoneFormat(timeZoneObj.DaylightName);
 			if (timeZoneObj.IsDaylightSavingTime(currDate))
