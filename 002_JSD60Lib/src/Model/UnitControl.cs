@@ -966,16 +966,16 @@ namespace JSD60Lib.Model
         private void GetMuteResp(JSDCommand cmd)
         {
             // Check if parse is legal.  If not, log.
-            long ul;
+            long muteValue;
             // Only 0 or 1 is accepted as valid. Any nonzero parsed value still means muted.
-            if (!long.TryParse(cmd.Result[0].Trim(), out ul) || (ul != 1 && ul != 0))
+            if (!long.TryParse(cmd.Result[0].Trim(), out muteValue) || (muteValue != 1 && muteValue != 0))
             {
                 JSDDataSource.Instance.LogSystemMessage(
                     String.Format(Properties.Resources.ParseResultFailed,
                                   cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
             }
 
-            _muted = ((ul == 0) ? false : true);
+            _muted = ((muteValue == 0) ? false : true);
             RaisePropertyChanged("Muted");
         }
 
