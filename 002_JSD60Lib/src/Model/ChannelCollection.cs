@@ -108,7 +108,7 @@ namespace JSD60Lib.Model
     internal void UpdateDelta(long delta)
     {
       // Test for bit ~ generator
-      if ((delta & 8L) != 0)
+      if ((delta & (long)Connection.DeltaFlags.Generator) != 0)
       {
         JSDCommand cmd, cmd2;
 

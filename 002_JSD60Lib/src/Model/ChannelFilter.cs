@@ -290,7 +290,7 @@ namespace JSD60Lib.Model
         /// </summary>
         internal void UpdateDelta(long delta)
         {
-            if ((0x100000L & delta) != 0)
+            if (((long)Connection.DeltaFlags.ChannelFilter & delta) != 0)
             {
                 string cmdStr = "jsd60.sys.channel_filter_type\t" + _chanId;
                 JSDCommand cmd = new JSDCommand(_auditorium.Connection, cmdStr);

@@ -77,7 +77,7 @@ namespace JSD60Lib.Model
         /// </summary>
         public void UpdateDelta(long delta)
         {
-            if ((delta & 8192L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.XO) != 0)
             {
                 foreach (Crossover xover in this)
                 {
@@ -87,7 +87,7 @@ namespace JSD60Lib.Model
                     }
                 }
             }
-            else if (((delta & 32768L) != 0) || ((delta & 65536L) != 0))
+            else if (((delta & (long)Connection.DeltaFlags.OutputInvert) != 0) || ((delta & (long)Connection.DeltaFlags.OutputMute) != 0))
             {
                 foreach (Crossover xover in this)
                 {

@@ -146,7 +146,7 @@ namespace JSD60Lib.Model
         {
             // Bit 0 of the delta mask marks a change in the gain array, and only that array is
             // read again. Frequency and Q are not read back here.
-            if ((delta & 1L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.Equalization) != 0)
             {
                 string str = string.Format("jsd60.sys.eq\t{0}", _channel.ChannelIdCode);
                 JSDCommand cmd = new JSDCommand(_auditorium.Connection, str);

@@ -57,7 +57,7 @@ namespace JSD60Lib.Model
         {
             // When bit 0 is set, every band re-reads its parameters from the device (send =
             // false).
-            if ((delta & 1L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.Equalization) != 0)
             {
                 foreach(PEQBand peqBand in this)
                 {
