@@ -328,9 +328,9 @@ using JSD60Lib.Properties;
                     if (value != this._chGain)
                     {
                         this._chGain = value;
-                        this._bands[0].ChannelGain = this._chGain;
-                        this._bands[1].ChannelGain = this._chGain;
-                        this._bands[2].ChannelGain = this._chGain;
+                        this._bands[(int)Bands.Low].ChannelGain = this._chGain;
+                        this._bands[(int)Bands.Mid].ChannelGain = this._chGain;
+                        this._bands[(int)Bands.High].ChannelGain = this._chGain;
                     }
                 }
             }

@@ -143,8 +143,8 @@ namespace JSD60Lib.Model
             // This reads the auditorium's configuration rather than this instance, and it needs
             // _auditorium to have been assigned first.
             Crossover xover = _auditorium.Config.CrossoverCol[ch];
-            CrossoverBand lfBand = _auditorium.Config.CrossoverCol[ch].BandCol[0];
-            CrossoverBand hfBand = _auditorium.Config.CrossoverCol[ch].BandCol[2];
+            CrossoverBand lfBand = xover.BandCol[(int)Crossover.Bands.Low];
+            CrossoverBand hfBand = xover.BandCol[(int)Crossover.Bands.High];
             
             string idSection = "HP Filter";
             // The "Low Band" section sets only the low-pass frequency, gain, delay and two PEQ

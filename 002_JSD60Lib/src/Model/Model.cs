@@ -242,9 +242,9 @@ namespace JSD60Lib.Model
             // Each line is tab-separated: command, channel id code, band index, parameter code and
             // scaled value, ending in CRLF. Freq is widened to double first so it goes through the
             // same ToUnitLong(2) scaling as Gain and Q.
-            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, "a", Gain.ToUnitLong(2));
-            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, "q", Q.ToUnitLong(2));
-            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, "f", tempFreq.ToUnitLong(2));
+            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, paramTypes.paramGain, Gain.ToUnitLong(2));
+            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, paramTypes.paramQ, Q.ToUnitLong(2));
+            configString += string.Format("{0}\t{1}\t{2}\t{3}\t{4}\r\n", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, paramTypes.paramFreq, tempFreq.ToUnitLong(2));
             
             return configString;
         }
@@ -285,7 +285,7 @@ namespace JSD60Lib.Model
             this.Freq = DefaultGraphicBandFreq[_band == peqbands.treble ? DefaultGraphicBandFreq.Length - 1 : (int)_band];
             // The bass band gets a wider Q of 0.5; every other band gets 4.31. Each property
             // setter sends its own value to the unit when the value changes.
-            if ((int)_band == 0)
+            if (_band == peqbands.bass)
                 this.Q = 0.5;
             else
                 this.Q = 4.31;

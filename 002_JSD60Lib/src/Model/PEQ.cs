@@ -18,7 +18,7 @@ namespace JSD60Lib.Model
             _channel = channel;
             // Creates the bands whose enum values run from bass up to 9; the list index therefore
             // matches the band's enum value as long as bass is 0.
-            for (PEQBand.peqbands band = PEQBand.peqbands.bass; (int)band < 10; band++)
+            for (PEQBand.peqbands band = PEQBand.peqbands.bass; band < PEQBand.peqbands.numBands; band++)
             {
                 PEQBand peqBand = new PEQBand(channel, band);
                 this.Add(peqBand);
@@ -87,7 +87,7 @@ namespace JSD60Lib.Model
         /// </summary>
         public void RestoreBandSettings()
         {
-            for( PEQBand.peqbands band = PEQBand.peqbands.band0; (int)band <= 8; band++)
+            for( PEQBand.peqbands band = PEQBand.peqbands.band0; band <= PEQBand.peqbands.band7; band++)
             {
                 this[(int)band].RestoreBandSettings();
             }
