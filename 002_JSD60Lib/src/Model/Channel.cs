@@ -570,7 +570,7 @@ namespace JSD60Lib.Model
             this._name = DefaultName[(int)channel];
             this._advanceEqSettingsAvail = false;
             // As in the constructor, only Left through LFE2 have a crossover.
-            if ((int)channel <= (int)Channels.LFE2)
+            if (channel <= Channels.LFE2)
                 this._channelXoverAvail = true;
             else
                 this._channelXoverAvail = false;

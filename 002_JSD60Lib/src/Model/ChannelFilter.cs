@@ -175,9 +175,9 @@ namespace JSD60Lib.Model
 
             cmdStr = string.Format("jsd60.sys.channel_filter_type\t{0}\t{1}\r\n", _chanId, (int)_filterType);
             cmdStr += string.Format("jsd60.sys.channel_lpf\t{0}\tf\t{1}\r\n", _chanId, ((double)_LPFreq).ToUnitLong(2));
-            cmdStr += string.Format("jsd60.sys.channel_lpf\t{0}\tq\t{1}\r\n", _chanId, ((double)_LPFQ).ToUnitLong(2));
+            cmdStr += string.Format("jsd60.sys.channel_lpf\t{0}\tq\t{1}\r\n", _chanId, _LPFQ.ToUnitLong(2));
             cmdStr += string.Format("jsd60.sys.channel_hpf\t{0}\tf\t{1}\r\n", _chanId, ((double)_HPFreq).ToUnitLong(2));
-            cmdStr += string.Format("jsd60.sys.channel_hpf\t{0}\tq\t{1}\r\n", _chanId, ((double)_HPFQ).ToUnitLong(2));
+            cmdStr += string.Format("jsd60.sys.channel_hpf\t{0}\tq\t{1}\r\n", _chanId, _HPFQ.ToUnitLong(2));
             return cmdStr;
         }
 
@@ -224,7 +224,7 @@ namespace JSD60Lib.Model
             cmdStr = "jsd60.sys.channel_lpf\t" + _chanId + "\tq";
             if (send)
             {
-                cmdStr += "\t" + ((double)_LPFQ).ToUnitLong(2).ToString();
+                cmdStr += "\t" + _LPFQ.ToUnitLong(2).ToString();
             }
             cmd = new JSDCommand(_auditorium.Connection, cmdStr);
             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -236,7 +236,7 @@ namespace JSD60Lib.Model
             cmdStr = "jsd60.sys.channel_lpf\t" + _chanId + "\ta";
             if (send)
             {
-                cmdStr += "\t" + ((double)_LPFGain).ToUnitLong(2).ToString();
+                cmdStr += "\t" + _LPFGain.ToUnitLong(2).ToString();
             }
             cmd = new JSDCommand(_auditorium.Connection, cmdStr);
             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -260,7 +260,7 @@ namespace JSD60Lib.Model
             cmdStr = "jsd60.sys.channel_hpf\t" + _chanId + "\tq";
             if (send)
             {
-                cmdStr += "\t" + ((double)_HPFQ).ToUnitLong(2).ToString();
+                cmdStr += "\t" + _HPFQ.ToUnitLong(2).ToString();
             }
             cmd = new JSDCommand(_auditorium.Connection, cmdStr);
             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -272,7 +272,7 @@ namespace JSD60Lib.Model
             cmdStr = "jsd60.sys.channel_hpf\t" + _chanId + "\ta";
             if (send)
             {
-                cmdStr += "\t" + ((double)_HPFGain).ToUnitLong(2).ToString();
+                cmdStr += "\t" + _HPFGain.ToUnitLong(2).ToString();
             }
             cmd = new JSDCommand(_auditorium.Connection, cmdStr);
             JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -829,7 +829,7 @@ namespace JSD60Lib.Model
                 int num2 = (int)value;
                 if (num1 != num2)
                 {
-                    _YMIN = (double)num2;
+                    _YMIN = num2;
                     RaisePropertyChanged("YMIN");
                 }
             }

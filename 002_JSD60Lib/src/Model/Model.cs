@@ -342,7 +342,7 @@ namespace JSD60Lib.Model
             if (!this._auditorium.Config.DeferUnitUpdate && this._auditorium.Connection.Connected)
             {
                 string cmdString = string.Format("{0}\t{1}\t{2}\t{3}\t{4}",
-                    "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, param.ToString(), (value).ToUnitLong(2));
+                    "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, param, value.ToUnitLong(2));
 
                 JSDCommand cmd = new JSDCommand(this._auditorium.Connection, cmdString);
                 JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
@@ -358,7 +358,7 @@ namespace JSD60Lib.Model
             long longValue;
             if (this._auditorium.Connection.Connected)
             {
-                string cmdString = string.Format("{0}\t{1}\t{2}\t{3}", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, param.ToString());
+                string cmdString = string.Format("{0}\t{1}\t{2}\t{3}", "jsd60.sys.geq_filter", this._channelIdCode, this._bandCmdIndex, param);
                 JSDCommand cmd = new JSDCommand(this._auditorium.Connection, cmdString);
                 JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 
