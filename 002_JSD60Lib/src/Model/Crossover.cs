@@ -73,8 +73,7 @@ using JSD60Lib.Properties;
                 _bands = new ObservableCollection<CrossoverBand>();
                 for (Bands band = Bands.Low; band < Bands.numBands; band++)
                 {
-                    CrossoverBand cb = new CrossoverBand( channel, band, crossoverAvail);
-                    this._bands.Add(cb);
+                    this._bands.Add(new CrossoverBand(channel, band, crossoverAvail));
                 }
                 _YMIN = -60; // 1/8/09
                 // Defaults are applied after the bands exist, since setDefaultSettings indexes
@@ -152,8 +151,7 @@ using JSD60Lib.Properties;
             /// </summary>
             public string ReportCrossoverConfiguration()
             {
-                int ch = (int)_channel;
-                string ret = string.Format("# Crossover channel {0}.\r\n", ch);
+                string ret = string.Format("# Crossover channel {0}.\r\n", (int)_channel);
                 foreach (CrossoverBand band in BandCol)
                 {
                     ret += band.ReportCrossoverBandConfiguration();

@@ -627,7 +627,7 @@ namespace JSD60Lib.Model {
 				jsonStr = "jsd60.sys.channel_mute_low\t";
 			else
 				jsonStr = "jsd60.sys.channel_mute_high\t";
-			jsonStr = jsonStr + _auditorium.Config.ChannelsCol[(Int32)_channel].ChannelIdCode;
+			jsonStr = jsonStr + channelIdCode;
 			if (send) {
 				jsonStr = jsonStr + '\t' + (Mute ? "1" : "0");
 			}

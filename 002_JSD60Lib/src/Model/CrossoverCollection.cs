@@ -146,10 +146,9 @@ namespace JSD60Lib.Model
             CrossoverBand lfBand = xover.BandCol[(int)Crossover.Bands.Low];
             CrossoverBand hfBand = xover.BandCol[(int)Crossover.Bands.High];
             
-            string idSection = "HP Filter";
             // The "Low Band" section sets only the low-pass frequency, gain, delay and two PEQ
             // stages of the low band.
-            idSection = "Low Band";
+            string idSection = "Low Band";
             lfBand.LPFreq = spkrFile.GetIntSetting(idSection, "LPFreq");
             lfBand.Gain = spkrFile.GetDoubleSetting(idSection, "Gain");
             lfBand.Delay = spkrFile.GetDoubleSetting(idSection, "Delay");

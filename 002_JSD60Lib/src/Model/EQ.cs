@@ -246,9 +246,8 @@ namespace JSD60Lib.Model
             // nothing until that has run.
             if (_auditorium != null)
             {  // can't call this from Constructor cause we don't have a reference then...
-                bool enable = true;
                 for (EQBand.Bands band = EQBand.Bands._Bass; band <= EQBand.Bands._Treble; band++)
-                    _bands[(int)band].BandEnable = enable;
+                    _bands[(int)band].BandEnable = true;
             }
         }
 

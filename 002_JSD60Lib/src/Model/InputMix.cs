@@ -1168,12 +1168,10 @@ namespace JSD60Lib.Model
         /// </summary>
         public void MixerChannelsSource(Format.InputSources Source, Format.AudioDecodes decodeSelection)
         {
-            Format.InputSources Input = Source;
-
             _inputSource = Source;
             _audioDecode = decodeSelection;
 
-            switch (Input)
+            switch (Source)
             {
                 case Format.InputSources.AES_EBU:
                     _aes1_6Avail = true;

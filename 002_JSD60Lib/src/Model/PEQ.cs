@@ -20,8 +20,7 @@ namespace JSD60Lib.Model
             // matches the band's enum value as long as bass is 0.
             for (PEQBand.peqbands band = PEQBand.peqbands.bass; band < PEQBand.peqbands.numBands; band++)
             {
-                PEQBand peqBand = new PEQBand(channel, band);
-                this.Add(peqBand);
+                this.Add(new PEQBand(channel, band));
             }
         }
 
