@@ -330,28 +330,28 @@ namespace JSD60Lib.Model {
 		/// These letters are the unit's parameter codes. An unknown parameter gives a single space.
 		/// </summary>
 		private String GetParamId(ParameterName paramName) {
-			String freqId;
+			String paramId;
 			switch (paramName) {
 				case ParameterName.Freq:
-					freqId = "f";
+					paramId = "f";
 					break;
 				case ParameterName.Gain:
-					freqId = "a";
+					paramId = "a";
 					break;
 				case ParameterName.Q:
-					freqId = "q";
+					paramId = "q";
 					break;
 				case ParameterName.Slope:
-					freqId = "s";
+					paramId = "s";
 					break;
 				case ParameterName.Delay:
-					freqId = "d";
+					paramId = "d";
 					break;
 				default:
-					freqId = " ";
+					paramId = " ";
 					break;
 			}
-			return (freqId);
+			return (paramId);
 		}
 		/// <summary>
 		/// For LFE channels the letters run in reverse order to the main channels. Low maps to "h"
@@ -389,7 +389,7 @@ namespace JSD60Lib.Model {
 		private void SendBandFilterValue(FilterName fName, ParameterName pName, Double setting) {
 			String jsonStr;
 			String regNum;
-			String freqId;
+			String paramId;
 			Int64 outValue;
 
 			//Send CC
@@ -400,14 +400,14 @@ namespace JSD60Lib.Model {
 				if (_auditorium.Config.DeferUnitUpdate == false && _auditorium.Connection.Connected) {
 					jsonStr = "";
 					regNum = GetRegNumber(fName);
-					freqId = GetParamId(pName);
+					paramId = GetParamId(pName);
 					// The setting is converted to the unit's integer scale before sending. The
 					// same conversion is used by every command in this class, and FromUnitLong is
 					// its inverse when reading.
 					outValue = setting.ToUnitLong();
 					// The command fields are tab separated: channel id, register, parameter
 					// letter, value.
-					jsonStr = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}", _chId, regNum, freqId, outValue);
+					jsonStr = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}", _chId, regNum, paramId, outValue);
 					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
@@ -540,27 +540,27 @@ namespace JSD60Lib.Model {
 		private String BandFilterCommand(FilterName fName, ParameterName param, Double fValue) {
 			String ret;
 			String regNum = GetRegNumber(fName);
-			String freqId = GetParamId(param);
+			String paramId = GetParamId(param);
 			ret = "";
 			// GetRegNumber returns "-1" for any filter this channel and band have no register for.
 			// Such filters yield an empty string, so the report script skips them without leaving
 			// a blank line.
 			if (regNum != "-1")										// any unit has applicable crossover value to be sent?
 			{
-				ret = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}\x0d\x0a", _chId, regNum, freqId, fValue.ToUnitLong());
+				ret = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}\x0d\x0a", _chId, regNum, paramId, fValue.ToUnitLong());
 			}
 			return (ret);
 		}
 
 		private Double BandFilterValue(FilterName fName, ParameterName param, Double fValue, Boolean send) {
 			String regNum;
-			String freqId;
+			String paramId;
 			String jsonStr;
 			Int64 outValue;
 
 			regNum = GetRegNumber(fName);
-			freqId = GetParamId(param);
-			jsonStr = "jsd60.sys.xofilter\t" + _chId + '\t' + regNum + '\t' + freqId;
+			paramId = GetParamId(param);
+			jsonStr = "jsd60.sys.xofilter\t" + _chId + '\t' + regNum + '\t' + paramId;
 			// A "-1" register means the unit has no such filter here, so nothing is sent and the
 			// caller's value comes back unchanged.
 			if (regNum != "-1")	// any unit has applicable crossover that value to be sent?
