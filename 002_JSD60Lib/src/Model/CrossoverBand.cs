@@ -387,7 +387,7 @@ namespace JSD60Lib.Model {
 		/// not awaited.
 		/// </summary>
 		private void SendBandFilterValue(FilterName fName, ParameterName pName, Double setting) {
-			String jsonStr;
+			String cmdString;
 			String regNum;
 			String paramId;
 			Int64 outValue;
@@ -398,7 +398,7 @@ namespace JSD60Lib.Model {
 				// up. Otherwise only the model changes, and the values reach the unit later
 				// through ExchangeDeviceParams or the report script.
 				if (_auditorium.Config.DeferUnitUpdate == false && _auditorium.Connection.Connected) {
-					jsonStr = "";
+					cmdString = "";
 					regNum = GetRegNumber(fName);
 					paramId = GetParamId(pName);
 					// The setting is converted to the unit's integer scale before sending. The
@@ -407,15 +407,15 @@ namespace JSD60Lib.Model {
 					outValue = setting.ToUnitLong();
 					// The command fields are tab separated: channel id, register, parameter
 					// letter, value.
-					jsonStr = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}", _chId, regNum, paramId, outValue);
-					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+					cmdString = String.Format("jsd60.sys.xofilter\t{0}\t{1}\t{2}\t{3}", _chId, regNum, paramId, outValue);
+					var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
 			}
 		}
 
 		private void SendBandGainValue(Double setting) {
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 
 			//Send CC
@@ -427,10 +427,10 @@ namespace JSD60Lib.Model {
 					// The unit has only low and high trim commands, so Mid and High bands both use
 					// the high one.
 					if (_band == Crossover.Bands.Low)
-						jsonStr = String.Format("jsd60.sys.channel_output_trim_low\t{0}\t{1}", _chId, outValue);
+						cmdString = String.Format("jsd60.sys.channel_output_trim_low\t{0}\t{1}", _chId, outValue);
 					else
-						jsonStr = String.Format("jsd60.sys.channel_output_trim_high\t{0}\t{1}", _chId, outValue);
-					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+						cmdString = String.Format("jsd60.sys.channel_output_trim_high\t{0}\t{1}", _chId, outValue);
+					var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
 			}
@@ -443,20 +443,20 @@ namespace JSD60Lib.Model {
 		/// it needs _auditorium to be set.
 		/// </summary>
 		public void BandGainValue(Boolean send) {
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 
 			if (_band == Crossover.Bands.Low)
-				jsonStr = "jsd60.sys.channel_output_trim_low\t";
+				cmdString = "jsd60.sys.channel_output_trim_low\t";
 			else
-				jsonStr = "jsd60.sys.channel_output_trim_high\t";
-			jsonStr = jsonStr + _chId;
+				cmdString = "jsd60.sys.channel_output_trim_high\t";
+			cmdString = cmdString + _chId;
 			if (send == true) {
 				outValue = Gain.ToUnitLong();
-				jsonStr = jsonStr + '\t' + outValue.ToString();
+				cmdString = cmdString + '\t' + outValue.ToString();
 			}
 
-			var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+			var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 			JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 			// The reply is only used for a query that got a response. A reply with other than
 			// exactly one item leaves Gain unchanged.
@@ -480,7 +480,7 @@ namespace JSD60Lib.Model {
 		/// configuration, indexed by the channel's numeric value.
 		/// </summary>
 		private void SendBandDelayValue(Double setting) {
-			String jsonStr;
+			String cmdString;
 			String channelIdCode;
 			Int64 outValue;
 
@@ -490,10 +490,10 @@ namespace JSD60Lib.Model {
 					channelIdCode = _auditorium.Config.ChannelsCol[(Int32)_channel].ChannelIdCode;
 					outValue = setting.ToUnitLong();
 					if (_band == Crossover.Bands.Low)
-						jsonStr = String.Format("jsd60.sys.channel_delay_low\t{0}\t{1}", channelIdCode, outValue);
+						cmdString = String.Format("jsd60.sys.channel_delay_low\t{0}\t{1}", channelIdCode, outValue);
 					else
-						jsonStr = String.Format("jsd60.sys.channel_delay_high\t{0}\t{1}", channelIdCode, outValue);
-					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+						cmdString = String.Format("jsd60.sys.channel_delay_high\t{0}\t{1}", channelIdCode, outValue);
+					var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
 			}
@@ -504,20 +504,20 @@ namespace JSD60Lib.Model {
 		/// reply goes straight into _delay.
 		/// </summary>
 		public void BandDelayValue(Boolean send) {
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 
 			if (_band == Crossover.Bands.Low)
-				jsonStr = "jsd60.sys.channel_delay_low\t";
+				cmdString = "jsd60.sys.channel_delay_low\t";
 			else
-				jsonStr = "jsd60.sys.channel_delay_high\t";
-			jsonStr = jsonStr + _chId;
+				cmdString = "jsd60.sys.channel_delay_high\t";
+			cmdString = cmdString + _chId;
 			if (send == true) {
 				outValue = Delay.ToUnitLong();
-				jsonStr = jsonStr + '\t' + outValue.ToString();
+				cmdString = cmdString + '\t' + outValue.ToString();
 			}
 
-			var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+			var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 			JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 			if (cmd.WaitForResponse() == true && send == false) {
 				if (cmd.Result.Count == 1) {
@@ -555,21 +555,21 @@ namespace JSD60Lib.Model {
 		private Double BandFilterValue(FilterName fName, ParameterName param, Double fValue, Boolean send) {
 			String regNum;
 			String paramId;
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 
 			regNum = GetRegNumber(fName);
 			paramId = GetParamId(param);
-			jsonStr = "jsd60.sys.xofilter\t" + _chId + '\t' + regNum + '\t' + paramId;
+			cmdString = "jsd60.sys.xofilter\t" + _chId + '\t' + regNum + '\t' + paramId;
 			// A "-1" register means the unit has no such filter here, so nothing is sent and the
 			// caller's value comes back unchanged.
 			if (regNum != "-1")	// any unit has applicable crossover that value to be sent?
 			{
 				if (send == true) {
 					outValue = fValue.ToUnitLong();
-					jsonStr = jsonStr + '\t' + outValue.ToString();
+					cmdString = cmdString + '\t' + outValue.ToString();
 				}
-				var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+				var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 				JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				// A reply is only read when querying. When sending, the value passed in is
 				// returned, so the setter sees no change and does not echo a second write.
@@ -596,18 +596,18 @@ namespace JSD60Lib.Model {
 		//  - Set never critical nor time sensitive
 		//  - Get never occurs for designer control
 		public void SendMuteValue() {
-			String jsonStr;
+			String cmdString;
 
 			//Send CC
 			if (_auditorium != null) {
 				if (_crossoverAvail && _auditorium.Config.DeferUnitUpdate == false && _auditorium.Connection.Connected) {
 					if (_band == Crossover.Bands.Low)
-						jsonStr = "jsd60.sys.channel_mute_low\t";
+						cmdString = "jsd60.sys.channel_mute_low\t";
 					else
-						jsonStr = "jsd60.sys.channel_mute_high\t";
-					jsonStr = jsonStr + _chId;
-					jsonStr = jsonStr + '\t' + (Mute ? "1" : "0");
-					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+						cmdString = "jsd60.sys.channel_mute_high\t";
+					cmdString = cmdString + _chId;
+					cmdString = cmdString + '\t' + (Mute ? "1" : "0");
+					var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
 			}
@@ -620,18 +620,18 @@ namespace JSD60Lib.Model {
 		public Boolean MuteValue(Boolean send) {
 			String channelIdCode = _auditorium.Config.ChannelsCol[(Int32)_channel].ChannelIdCode;
 
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 
 			if (_band == Crossover.Bands.Low)
-				jsonStr = "jsd60.sys.channel_mute_low\t";
+				cmdString = "jsd60.sys.channel_mute_low\t";
 			else
-				jsonStr = "jsd60.sys.channel_mute_high\t";
-			jsonStr = jsonStr + channelIdCode;
+				cmdString = "jsd60.sys.channel_mute_high\t";
+			cmdString = cmdString + channelIdCode;
 			if (send) {
-				jsonStr = jsonStr + '\t' + (Mute ? "1" : "0");
+				cmdString = cmdString + '\t' + (Mute ? "1" : "0");
 			}
-			var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+			var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 			JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 			if (cmd.WaitForResponse() == true && send == false) {
 				if (cmd.Result.Count == 1) {
@@ -653,20 +653,20 @@ namespace JSD60Lib.Model {
 		//  - Set never critical nor time sensitive
 		//  - Get never occurs for designer control
 		public void SendInvertValue() {
-			String jsonStr;
+			String cmdString;
 
 			//Send CC
 			if (_auditorium != null) {
 				if (_crossoverAvail && _auditorium.Config.DeferUnitUpdate == false && _auditorium.Connection.Connected) {
 					if (_band == Crossover.Bands.Low)
-						jsonStr = "jsd60.sys.channel_phase_low\t";
+						cmdString = "jsd60.sys.channel_phase_low\t";
 					else
-						jsonStr = "jsd60.sys.channel_phase_high\t";
-					jsonStr = jsonStr + _chId;
+						cmdString = "jsd60.sys.channel_phase_high\t";
+					cmdString = cmdString + _chId;
 					// Phase goes to the unit as -1 when inverted and 1 otherwise, not as 0/1 like
 					// mute.
-					jsonStr = jsonStr + '\t' + (Invert ? "-1" : "1");
-					var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+					cmdString = cmdString + '\t' + (Invert ? "-1" : "1");
+					var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 					JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 				}
 			}
@@ -676,17 +676,17 @@ namespace JSD60Lib.Model {
 		/// caller.
 		/// </summary>
 		public Boolean InvertValue(Boolean send) {
-			String jsonStr;
+			String cmdString;
 			Int64 outValue;
 			if (_band == Crossover.Bands.Low)
-				jsonStr = "jsd60.sys.channel_phase_low\t";
+				cmdString = "jsd60.sys.channel_phase_low\t";
 			else
-				jsonStr = "jsd60.sys.channel_phase_high\t";
-			jsonStr = jsonStr + _chId;
+				cmdString = "jsd60.sys.channel_phase_high\t";
+			cmdString = cmdString + _chId;
 			if (send) {
-				jsonStr = jsonStr + '\t' + (Invert ? "-1" : "1");
+				cmdString = cmdString + '\t' + (Invert ? "-1" : "1");
 			}
-			var cmd = new JSDCommand(_auditorium.Connection, jsonStr);
+			var cmd = new JSDCommand(_auditorium.Connection, cmdString);
 			JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
 			if (cmd.WaitForResponse() == true && send == false) {
 				if (cmd.Result.Count == 1) {
