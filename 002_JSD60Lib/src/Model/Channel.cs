@@ -329,29 +329,29 @@ namespace JSD60Lib.Model
 
         private void GetMuteResp(JSDCommand cmd)
         {
-            long ch;
-            if (!long.TryParse(cmd.Result[0].Trim(), out ch) ||
-                (ch != 0x01 && ch != 0x00))
+            long reply;
+            if (!long.TryParse(cmd.Result[0].Trim(), out reply) ||
+                (reply != 0x01 && reply != 0x00))
             {
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd(new char[] { '\r' })));
             }
 
             // Any value other than 0, including one that was rejected above, is taken as muted.
-            this._mute = (ch == 0x00) ? false : true;
+            this._mute = (reply == 0x00) ? false : true;
             RaisePropertyChanged("Mute");
         }
 
         private void GetInvertResp(JSDCommand cmd)
         {
-            long ch;
-            if (!long.TryParse(cmd.Result[0].Trim(), out ch) ||
-                ( ch != 1 && ch != -1))
+            long reply;
+            if (!long.TryParse(cmd.Result[0].Trim(), out reply) ||
+                ( reply != 1 && reply != -1))
             {
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd(new char[] { '\r' })));
             }
 
             // Only -1 means inverted; a bad reply reads as normal polarity.
-            this._invert = (ch == -1);
+            this._invert = (reply == -1);
             RaisePropertyChanged("Invert");
         }
 

@@ -217,18 +217,18 @@ namespace JSD60Lib.Model
       using System.Drawing.Bitmap obitmap = icon.ToBitmap();
 
       // if any are on, disable them unless the new channel is an LFE channel
-      var channel = from c in _auditorium.Config.ChannelsCol
+      var activeChannels = from c in _auditorium.Config.ChannelsCol
                     where c.GeneratorActive == true
                     select c;
 
       // If no channel is active yet, nothing changes here, and newChannel is not switched on
       // either.
-      if (channel.Count() > 0)
+      if (activeChannels.Count() > 0)
       {
         // Deferring unit updates while the flags change stops the setters from sending anything to
         // the unit until the switch-over is finished.
         _auditorium.Config.DeferUnitUpdate = true;
-        foreach (var c in channel)
+        foreach (var c in activeChannels)
         {
           // When the new channel is LFE1 or LFE2, the channels already on stay on and are named in
           // the warning. Any other new channel switches them all off, leaving only itself on.

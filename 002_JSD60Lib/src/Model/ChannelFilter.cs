@@ -825,11 +825,11 @@ namespace JSD60Lib.Model
             get { return _YMIN; }
             set
             {
-                int num1 = (int)_YMIN;
-                int num2 = (int)value;
-                if (num1 != num2)
+                int oldValue = (int)_YMIN;
+                int newValue = (int)value;
+                if (oldValue != newValue)
                 {
-                    _YMIN = num2;
+                    _YMIN = newValue;
                     RaisePropertyChanged("YMIN");
                 }
             }

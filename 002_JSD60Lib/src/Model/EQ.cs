@@ -280,7 +280,7 @@ namespace JSD60Lib.Model
             long max = 600;
             long min = -600;
             double val;
-            bool flag = false;
+            bool rising = false;
 
             if (_channel.ChannelId == Channel.Channels.LFE1 || _channel.ChannelId == Channel.Channels.LFE2)
                 return;
@@ -327,10 +327,10 @@ namespace JSD60Lib.Model
                                 // each graphic band. It turns around when it reaches either
                                 // converted limit. This relies on the stepped value landing
                                 // exactly on that limit under double equality.
-                                val = flag ? val + 1 : val - 1;
+                                val = rising ? val + 1 : val - 1;
                                 band.Value = val;
                                 if (val == min.FromUnitLong() || val == max.FromUnitLong())
-                                    flag = !flag;
+                                    rising = !rising;
                             }
                         }
                         break;
