@@ -77,7 +77,7 @@ namespace JSD60Lib.Model
         /// </summary>
         public void UpdateDelta(long delta)
         {
-            if ((delta & 8192L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.XO) != 0)
             {
                 foreach (Crossover xover in this)
                 {
@@ -87,7 +87,7 @@ namespace JSD60Lib.Model
                     }
                 }
             }
-            else if (((delta & 32768L) != 0) || ((delta & 65536L) != 0))
+            else if (((delta & (long)Connection.DeltaFlags.OutputInvert) != 0) || ((delta & (long)Connection.DeltaFlags.OutputMute) != 0))
             {
                 foreach (Crossover xover in this)
                 {
@@ -143,13 +143,12 @@ namespace JSD60Lib.Model
             // This reads the auditorium's configuration rather than this instance, and it needs
             // _auditorium to have been assigned first.
             Crossover xover = _auditorium.Config.CrossoverCol[ch];
-            CrossoverBand lfBand = _auditorium.Config.CrossoverCol[ch].BandCol[0];
-            CrossoverBand hfBand = _auditorium.Config.CrossoverCol[ch].BandCol[2];
+            CrossoverBand lfBand = xover.BandCol[(int)Crossover.Bands.Low];
+            CrossoverBand hfBand = xover.BandCol[(int)Crossover.Bands.High];
             
-            string idSection = "HP Filter";
             // The "Low Band" section sets only the low-pass frequency, gain, delay and two PEQ
             // stages of the low band.
-            idSection = "Low Band";
+            string idSection = "Low Band";
             lfBand.LPFreq = spkrFile.GetIntSetting(idSection, "LPFreq");
             lfBand.Gain = spkrFile.GetDoubleSetting(idSection, "Gain");
             lfBand.Delay = spkrFile.GetDoubleSetting(idSection, "Delay");

@@ -146,7 +146,7 @@ namespace JSD60Lib.Model
         {
             // Bit 0 of the delta mask marks a change in the gain array, and only that array is
             // read again. Frequency and Q are not read back here.
-            if ((delta & 1L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.Equalization) != 0)
             {
                 string str = string.Format("jsd60.sys.eq\t{0}", _channel.ChannelIdCode);
                 JSDCommand cmd = new JSDCommand(_auditorium.Connection, str);
@@ -246,9 +246,8 @@ namespace JSD60Lib.Model
             // nothing until that has run.
             if (_auditorium != null)
             {  // can't call this from Constructor cause we don't have a reference then...
-                bool enable = true;
                 for (EQBand.Bands band = EQBand.Bands._Bass; band <= EQBand.Bands._Treble; band++)
-                    _bands[(int)band].BandEnable = enable;
+                    _bands[(int)band].BandEnable = true;
             }
         }
 
@@ -281,7 +280,7 @@ namespace JSD60Lib.Model
             long max = 600;
             long min = -600;
             double val;
-            bool flag = false;
+            bool rising = false;
 
             if (_channel.ChannelId == Channel.Channels.LFE1 || _channel.ChannelId == Channel.Channels.LFE2)
                 return;
@@ -328,10 +327,10 @@ namespace JSD60Lib.Model
                                 // each graphic band. It turns around when it reaches either
                                 // converted limit. This relies on the stepped value landing
                                 // exactly on that limit under double equality.
-                                val = flag ? val + 1 : val - 1;
+                                val = rising ? val + 1 : val - 1;
                                 band.Value = val;
                                 if (val == min.FromUnitLong() || val == max.FromUnitLong())
-                                    flag = !flag;
+                                    rising = !rising;
                             }
                         }
                         break;
