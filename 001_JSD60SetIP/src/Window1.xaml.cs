@@ -383,11 +383,11 @@ namespace JSD60SetIP
         private void SetName(object sender, RoutedEventArgs e)
         {
             string result = null;
-            string resultTrimmed = null;
+            string upperHostName = null;
             // The name is made upper case before sending and written back into the box, so the UI
             // shows what the unit gets.
-            resultTrimmed = this.HostName.ToUpper();
-            this.HostName = resultTrimmed;
+            upperHostName = this.HostName.ToUpper();
+            this.HostName = upperHostName;
 
             JSD60Lib.Model.UsbDevice device = this.usbDeviceList.SelectedItem as JSD60Lib.Model.UsbDevice;
 
@@ -397,7 +397,7 @@ namespace JSD60SetIP
             {
                 device.ReadTimeout = cUsbReadtimeout;
                 String sndPayload = String.Format("{0}{1}", "jsd60.sys.host", '\t');
-                sndPayload = String.Format("{0}{1}", sndPayload, resultTrimmed);
+                sndPayload = String.Format("{0}{1}", sndPayload, upperHostName);
                 sndPayload = String.Format("{0}{1}", sndPayload, '\r');
                 device.Send(sndPayload);
                 device.Read(ref result);
