@@ -420,7 +420,7 @@ namespace JSD60SetIP
         // Event handler  on "form" "Set Serial" button click
         private void SetSerial(object sender, RoutedEventArgs e)
         {
-            int i;
+            int lastOctetStart;
             string newIp;
             string result = null;
             string resultTrimmed = null;
@@ -468,8 +468,8 @@ namespace JSD60SetIP
                 }
 
                 // Setup Ip address to only reflect last 2 digits of Serial number
-                i = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
-                newIp = this._AutoIP.Remove(i); // remove last octet
+                lastOctetStart = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
+                newIp = this._AutoIP.Remove(lastOctetStart); // remove last octet
                 // The padding above guarantees at least six characters, so Substring(Length - 2)
                 // cannot go negative. If the read returns null, though, Trim throws first.
                 newIp = String.Format("{0}{1}{2}", newIp, '1', this.UnitSerialNumber.Substring(this.UnitSerialNumber.Length - 2));
@@ -504,7 +504,7 @@ namespace JSD60SetIP
             string serialNumberResult = null;
             string res = null;
             string resultTrimmed = null;
-            int x;
+            int lastOctetStart;
 
             JSD60Lib.Model.UsbDevice device = this.usbDeviceList.SelectedItem as JSD60Lib.Model.UsbDevice;
 
@@ -579,8 +579,8 @@ namespace JSD60SetIP
                 }
 
                 // Setup Ip address to only reflect last 2 digits of Serial number
-                x = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
-                ipResult = this._AutoIP.Remove(x);
+                lastOctetStart = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
+                ipResult = this._AutoIP.Remove(lastOctetStart);
                 ipResult = String.Format("{0}{1}{2}", ipResult, '1', this.UnitSerialNumber.Substring(this.UnitSerialNumber.Length - 2));
                 // _AutoIP is rebuilt from its own previous value, so only the last octet changes;
                 // the first three octets always stay those of csDefaultIP.
