@@ -648,8 +648,8 @@ namespace JSD60SetIP
 
                 // 0 means success; 1 to 5 map to the specific SD card failures below, and any
                 // other value, including the -1 parse fallback, is reported as unknown.
-                int tempRes = this.GetIntValue(ref respStr);
-                if (tempRes == 0)
+                int copyResult = this.GetIntValue(ref respStr);
+                if (copyResult == 0)
                 {
                     TestResultTxtBlk.Foreground = Brushes.Blue;
                     TestResultTxtBlk.Text = "Copied To SD";
@@ -657,7 +657,7 @@ namespace JSD60SetIP
                 else
                 {
                     TestResultTxtBlk.Foreground = Brushes.Red;
-                    switch (tempRes)
+                    switch (copyResult)
                     {
                         case 1:
                             this.TestResultTxtBlk.Text = "Copy To SD Fail: Not Present";
