@@ -501,7 +501,6 @@ namespace JSD60SetIP
             string subResult = null;
             string gateResult = null;
             string resultHostName = null;
-            string serialNumberResult = null;
             string res = null;
             string resultTrimmed = null;
             int lastOctetStart;
