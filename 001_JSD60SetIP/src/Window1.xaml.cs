@@ -63,21 +63,21 @@ namespace JSD60SetIP
             "IPAddress",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("192.168.7.220"));
+            new UIPropertyMetadata(csDefaultIP));
 
         // Using a DependencyProperty as the backing store for SubMask.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty SubMaskProperty = DependencyProperty.Register(
             "SubMask",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("255.255.255.0"));
+            new UIPropertyMetadata(csDefaultSubMask));
 
         // Using a DependencyProperty as the backing store for Gateway.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty GatewayProperty = DependencyProperty.Register(
             "Gateway",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("192.168.1.1"));
+            new UIPropertyMetadata(csDefaultGateway));
 
         // Using a DependencyProperty as the backing store for UnitSerialNumber.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty UnitSerialNumberProperty =
