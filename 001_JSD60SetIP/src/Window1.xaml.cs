@@ -63,21 +63,21 @@ namespace JSD60SetIP
             "IPAddress",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("192.168.7.220"));
+            new UIPropertyMetadata(csDefaultIP));
 
         // Using a DependencyProperty as the backing store for SubMask.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty SubMaskProperty = DependencyProperty.Register(
             "SubMask",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("255.255.255.0"));
+            new UIPropertyMetadata(csDefaultSubMask));
 
         // Using a DependencyProperty as the backing store for Gateway.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty GatewayProperty = DependencyProperty.Register(
             "Gateway",
             typeof(string),
             typeof(Window1),
-            new UIPropertyMetadata("192.168.1.1"));
+            new UIPropertyMetadata(csDefaultGateway));
 
         // Using a DependencyProperty as the backing store for UnitSerialNumber.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty UnitSerialNumberProperty =
@@ -383,11 +383,11 @@ namespace JSD60SetIP
         private void SetName(object sender, RoutedEventArgs e)
         {
             string result = null;
-            string resultTrimmed = null;
+            string upperHostName = null;
             // The name is made upper case before sending and written back into the box, so the UI
             // shows what the unit gets.
-            resultTrimmed = this.HostName.ToUpper();
-            this.HostName = resultTrimmed;
+            upperHostName = this.HostName.ToUpper();
+            this.HostName = upperHostName;
 
             JSD60Lib.Model.UsbDevice device = this.usbDeviceList.SelectedItem as JSD60Lib.Model.UsbDevice;
 
@@ -397,7 +397,7 @@ namespace JSD60SetIP
             {
                 device.ReadTimeout = cUsbReadtimeout;
                 String sndPayload = String.Format("{0}{1}", "jsd60.sys.host", '\t');
-                sndPayload = String.Format("{0}{1}", sndPayload, resultTrimmed);
+                sndPayload = String.Format("{0}{1}", sndPayload, upperHostName);
                 sndPayload = String.Format("{0}{1}", sndPayload, '\r');
                 device.Send(sndPayload);
                 device.Read(ref result);
@@ -420,7 +420,7 @@ namespace JSD60SetIP
         // Event handler  on "form" "Set Serial" button click
         private void SetSerial(object sender, RoutedEventArgs e)
         {
-            int i;
+            int lastOctetStart;
             string newIp;
             string result = null;
             string resultTrimmed = null;
@@ -468,8 +468,8 @@ namespace JSD60SetIP
                 }
 
                 // Setup Ip address to only reflect last 2 digits of Serial number
-                i = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
-                newIp = this._AutoIP.Remove(i); // remove last octet
+                lastOctetStart = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
+                newIp = this._AutoIP.Remove(lastOctetStart); // remove last octet
                 // The padding above guarantees at least six characters, so Substring(Length - 2)
                 // cannot go negative. If the read returns null, though, Trim throws first.
                 newIp = String.Format("{0}{1}{2}", newIp, '1', this.UnitSerialNumber.Substring(this.UnitSerialNumber.Length - 2));
@@ -501,10 +501,9 @@ namespace JSD60SetIP
             string subResult = null;
             string gateResult = null;
             string resultHostName = null;
-            string serialNumberResult = null;
             string res = null;
             string resultTrimmed = null;
-            int x;
+            int lastOctetStart;
 
             JSD60Lib.Model.UsbDevice device = this.usbDeviceList.SelectedItem as JSD60Lib.Model.UsbDevice;
 
@@ -579,8 +578,8 @@ namespace JSD60SetIP
                 }
 
                 // Setup Ip address to only reflect last 2 digits of Serial number
-                x = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
-                ipResult = this._AutoIP.Remove(x);
+                lastOctetStart = this._AutoIP.LastIndexOf('.') + 1; // Finds the last '.' in AutoIp string
+                ipResult = this._AutoIP.Remove(lastOctetStart);
                 ipResult = String.Format("{0}{1}{2}", ipResult, '1', this.UnitSerialNumber.Substring(this.UnitSerialNumber.Length - 2));
                 // _AutoIP is rebuilt from its own previous value, so only the last octet changes;
                 // the first three octets always stay those of csDefaultIP.
@@ -648,8 +647,8 @@ namespace JSD60SetIP
 
                 // 0 means success; 1 to 5 map to the specific SD card failures below, and any
                 // other value, including the -1 parse fallback, is reported as unknown.
-                int tempRes = this.GetIntValue(ref respStr);
-                if (tempRes == 0)
+                int copyResult = this.GetIntValue(ref respStr);
+                if (copyResult == 0)
                 {
                     TestResultTxtBlk.Foreground = Brushes.Blue;
                     TestResultTxtBlk.Text = "Copied To SD";
@@ -657,7 +656,7 @@ namespace JSD60SetIP
                 else
                 {
                     TestResultTxtBlk.Foreground = Brushes.Red;
-                    switch (tempRes)
+                    switch (copyResult)
                     {
                         case 1:
                             this.TestResultTxtBlk.Text = "Copy To SD Fail: Not Present";
