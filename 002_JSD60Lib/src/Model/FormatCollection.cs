@@ -72,13 +72,13 @@ using JSD60Lib.Properties;
                 // Channels 4 and 5 both take the Ls/Rs delay, so one converted value is written
                 // for the pair.
                 long UnitValue = this._surroundDelayLsRs.ToUnitLong();
-                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", 4, UnitValue);
-                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", 5, UnitValue);
+                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", (int)Channel.ChannelIds.LS, UnitValue);
+                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", (int)Channel.ChannelIds.RS, UnitValue);
 
                 // Channels 6 and 7 both take the Bsl/Bsr delay.
                 UnitValue = this._surroundDelayBslBsr.ToUnitLong();
-                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", 6, UnitValue);
-                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", 7, UnitValue);
+                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", (int)Channel.ChannelIds.BSL, UnitValue);
+                ret += string.Format("jsd60.sys.channel_delay\t{0}\t{1}\r\n", (int)Channel.ChannelIds.BSR, UnitValue);
 
                 // Poweup level is not in the config file
                 foreach (Format format in this)
@@ -106,7 +106,7 @@ using JSD60Lib.Properties;
 
                 // Without a value appended the command is a query; with one it is a set.
                 cmd_str =
-                    (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 4));
+                    (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.LS));
                 if (send)
                 {
                     long UnitValue = this._surroundDelayLsRs.ToUnitLong();
@@ -126,7 +126,7 @@ using JSD60Lib.Properties;
                     // The unit keeps one delay per channel, so the Ls/Rs value must also be
                     // written to channel 5 or the two sides would differ.
                     cmd_str =
-                        (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 5));
+                        (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.RS));
                     long UnitDelayValue = this._surroundDelayLsRs.ToUnitLong();
                     cmd_str += "\t" + (UnitDelayValue).ToString();
                     cmd = new JSDCommand(_auditorium.Connection, cmd_str);
@@ -137,7 +137,7 @@ using JSD60Lib.Properties;
                 }
 
                 cmd_str =
-                    (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 6));
+                    (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.BSL));
                 if (send)
                 {
                     long UnitValue = this._surroundDelayBslBsr.ToUnitLong();
@@ -156,7 +156,7 @@ using JSD60Lib.Properties;
                     // Channel 7 gets the same Bsl/Bsr value as channel 6 for the same reason as
                     // channel 5.
                     cmd_str =
-                        (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 7));
+                        (string.Format("{0}\t{1}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.BSR));
                     long UnitValue = this._surroundDelayBslBsr.ToUnitLong();
                     cmd_str += "\t" + (UnitValue).ToString();
                     cmd = new JSDCommand(_auditorium.Connection, cmd_str);
@@ -207,12 +207,12 @@ using JSD60Lib.Properties;
                 {
                     // Only channels 4 and 6 are queried; their partners 5 and 7 are taken to hold
                     // the same values.
-                    cmd = new JSDCommand(_auditorium.Connection, JSDDevice.JSDCommands.jsd60_sys_channel_delay + "\t" + 4.ToString());
+                    cmd = new JSDCommand(_auditorium.Connection, JSDDevice.JSDCommands.jsd60_sys_channel_delay + "\t" + ((int)Channel.ChannelIds.LS).ToString());
                     JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
                     if (!cmd.WaitForResponse())
                         return; // bail.
                     GetRsLsSurDelayResp(cmd);
-                    cmd = new JSDCommand(_auditorium.Connection, JSDDevice.JSDCommands.jsd60_sys_channel_delay + "\t" + 6.ToString());
+                    cmd = new JSDCommand(_auditorium.Connection, JSDDevice.JSDCommands.jsd60_sys_channel_delay + "\t" + ((int)Channel.ChannelIds.BSL).ToString());
                     JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
                     if (!cmd.WaitForResponse())
                         return; // bail.
@@ -362,10 +362,10 @@ using JSD60Lib.Properties;
                             // command has no fraction.
                             Value = _surroundDelayLsRs.ToUnitLong();
                             string cmd_str =
-                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 4, Value));
+                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.LS, Value));
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, cmd_str));
                             cmd_str =
-                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 5, Value));
+                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.RS, Value));
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, cmd_str));
                         }
                     }
@@ -391,10 +391,10 @@ using JSD60Lib.Properties;
                             double Value;
                             Value = _surroundDelayBslBsr.ToUnitLong();
                             string cmd_str =
-                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 6, Value));
+                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.BSL, Value));
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, cmd_str));
                             cmd_str =
-                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, 7, Value));
+                                (string.Format("{0}\t{1}\t{2}", JSDDevice.JSDCommands.jsd60_sys_channel_delay, (int)Channel.ChannelIds.BSR, Value));
                             JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection, cmd_str));
                         }
 
