@@ -307,7 +307,7 @@ namespace JSD60Lib.Model
 		public string ReportFormatConfiguration()
 		{
 			// add the configuration comment line
-			string s = String.Format("# Format {0} configuration.\r\n", _format.ToFormatName()); ;
+			string s = String.Format("# Format {0} configuration.\r\n", _format.ToFormatName());
 
 			int i = (int)_format;
 
@@ -689,7 +689,7 @@ namespace JSD60Lib.Model
 			{
 				JSDDataSource.Instance.LogSystemMessage(String.Format(Properties.Resources.ParseResultFailed, cmd.Result[1], cmd.ToCommandString().TrimEnd('\r')));
 			}
-			_presetLevel = ((long)_unitPresetLevel).FromUnitLong();
+			_presetLevel = _unitPresetLevel.FromUnitLong();
 			RaisePropertyChanged("FaderPresetSel");
 			RaisePropertyChanged("PresetLevel");
 		}
@@ -708,7 +708,7 @@ namespace JSD60Lib.Model
 		private void GetFadeUpTimeResp(JSDCommand cmd)
 		{
 			int i;
-			bool b = true;
+			bool valid = true;
 			// A fade time is accepted only from 0 to 100. Anything else is logged and the previous
 			// local value is kept.
 			if (int.TryParse(cmd.Result[0].Trim(), out i))
@@ -721,14 +721,14 @@ namespace JSD60Lib.Model
 				}
 				else
 				{
-					b = false;
+					valid = false;
 				}
 			}
 			else
 			{
-				b = false;
+				valid = false;
 			}
-			if (!b)
+			if (!valid)
 			{
 				JSDDataSource.Instance.LogSystemMessage(String.Format(Properties.Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
 			}
@@ -737,7 +737,7 @@ namespace JSD60Lib.Model
 		private void GetFadeDownTimeResp(JSDCommand cmd)
 		{
 			int i;
-			bool b = true;
+			bool valid = true;
 			if (int.TryParse(cmd.Result[0].Trim(), out i))
 			{
 				if (i >= 0 && i <= 100)
@@ -747,14 +747,14 @@ namespace JSD60Lib.Model
 				}
 				else
 				{
-					b = false;
+					valid = false;
 				}
 			}
 			else
 			{
-				b = false;
+				valid = false;
 			}
-			if (!b)
+			if (!valid)
 			{
 				JSDDataSource.Instance.LogSystemMessage(String.Format(Properties.Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
 			}
@@ -814,14 +814,14 @@ namespace JSD60Lib.Model
 		/// </summary>
 		private void ChannelMixImage()
 		{
-			Config.ChannelConfiguration channel = Config.ChannelConfiguration.ChConfig5_1;
+			Config.ChannelConfiguration channelConfig = Config.ChannelConfiguration.ChConfig5_1;
 
 			if (_auditorium != null)
 			{
-				channel = _auditorium.Config.ChannelConfig;
+				channelConfig = _auditorium.Config.ChannelConfig;
 			}
 
-			if (channel != Config.ChannelConfiguration.chConfigDriveIn)
+			if (channelConfig != Config.ChannelConfiguration.chConfigDriveIn)
 			{
 				switch (_inputSource)
 				{
@@ -1077,7 +1077,7 @@ namespace JSD60Lib.Model
 					_inputDelay = value;
 					RaisePropertyChanged("InputDelay");
 					// Compared in unit steps, so sub-step changes are not sent.
-					if ((Int64)_unitInputDelay != value.ToUnitLong(0))
+					if (_unitInputDelay != value.ToUnitLong(0))
 					{
 						_unitInputDelay = value.ToUnitLong(0);
 						if (!_auditorium.Config.DeferUnitUpdate)
@@ -1217,7 +1217,7 @@ namespace JSD60Lib.Model
 						{
 							// Changing the source resets the mixer settings on the unit, so the
 							// user is warned before the command is sent.
-							_auditorium.ShowStatusMessage((string)JSDDataSource.Instance.resourceManager.GetString("WarningMixerSettings"),
+							_auditorium.ShowStatusMessage(JSDDataSource.Instance.resourceManager.GetString("WarningMixerSettings"),
 								Properties.Resources.mixer_warning_64x64, 8000);
 
 							JSDDataSource.Instance.IOCP.DispatchJSDCommand(new JSDCommand(_auditorium.Connection,
