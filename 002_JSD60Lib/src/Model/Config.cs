@@ -169,8 +169,7 @@ namespace JSD60Lib.Model
             // writes FormatsCol[5] and [6], so the count must stay at least 7.
             for (Format.Formats fmt = Format.Formats.FormatDig1; (int)fmt <= 6; fmt++)
             {
-                var format = new Format(fmt);
-                _formats.Add(format);
+                _formats.Add(new Format(fmt));
             }
 
             _eqs = Array.CreateInstance(typeof(EQ), 9); 
@@ -315,18 +314,18 @@ namespace JSD60Lib.Model
         {
             if (!_auditorium.Config.DeferUnitUpdate && _auditorium.Connection.Connected)
             {
-                int genret = 0;
+                int generatorMask = 0;
                 int nthChnl = 0;
                 foreach (var chl in _channels)
                 {
                     if (chl.GeneratorActive)
                     {
                         // SetBit is applied to nthChnl, which stays 0, and its result is OR'ed
-                        // into genret.
-                        genret |= nthChnl.SetBit(Convert.ToInt32(chl.ChannelIdCode));
+                        // into generatorMask.
+                        generatorMask |= nthChnl.SetBit(Convert.ToInt32(chl.ChannelIdCode));
                     }
                 }
-                var cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.generator\t" + genret);
+                var cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.generator\t" + generatorMask);
                 JSDDataSource.Instance.IOCP.DispatchJSDCommand(cmd);
             }
         }
@@ -472,9 +471,9 @@ namespace JSD60Lib.Model
             stream.Seek(56, SeekOrigin.Current);
             byte[] buffer4 = new byte[4];
             stream.Read(buffer4, 0, 4);
-            double outputTrim = BitConverter.ToInt32(buffer4, 0);
-            cfg.FormatsCol.SurroundDelayLsRs = outputTrim;
-            cfg.FormatsCol.SurroundDelayBslBsr = outputTrim;
+            double surroundDelay = BitConverter.ToInt32(buffer4, 0);
+            cfg.FormatsCol.SurroundDelayLsRs = surroundDelay;
+            cfg.FormatsCol.SurroundDelayBslBsr = surroundDelay;
             
             // Skips 48 bytes (16 + 4 + 12 + 16) before the input trim entries.
             stream.Seek(16 + 4 + 12 + 16, SeekOrigin.Current);
@@ -768,9 +767,9 @@ namespace JSD60Lib.Model
             {
                 // get current format
                 cmdStr = "jsd60.sys.input_mode";
-                var format = new JSDCommand(_auditorium.Connection, cmdStr);
-                JSDDataSource.Instance.IOCP.DispatchJSDCommand(format);
-                if (format.WaitForResponse() && !send) GetInputModeResp(format);
+                var inputMode = new JSDCommand(_auditorium.Connection, cmdStr);
+                JSDDataSource.Instance.IOCP.DispatchJSDCommand(inputMode);
+                if (inputMode.WaitForResponse() && !send) GetInputModeResp(inputMode);
              }
 
             cmdStr = "jsd60.sys.power_up_input_mode";
@@ -843,7 +842,7 @@ namespace JSD60Lib.Model
         {
             JSDCommand cmd;
 
-            if ((delta & 16L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.Headroom) != 0)
             {
                 // headroom
                 cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.headroom");
@@ -873,7 +872,7 @@ namespace JSD60Lib.Model
                 _auditorium.UnitControl.SetBarGraphOuputs(_channelConfig);
             }
 
-            if ((delta & 32L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.InputMode) != 0)
             {
                 // current input mode
                 cmd = new JSDCommand(_auditorium.Connection, "jsd60.sys.input_mode");
@@ -894,7 +893,7 @@ namespace JSD60Lib.Model
             }
             _crossovers.UpdateDelta(delta); // updates device parameters associated with crossovers.
 
-            if ((delta & 4194304L) != 0)
+            if ((delta & (long)Connection.DeltaFlags.BLUlink) != 0)
             {
                 _bluLink.UpdateDelta();
             }
@@ -1016,8 +1015,7 @@ namespace JSD60Lib.Model
                 JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[0], cmd.ToCommandString().TrimEnd('\r')));
                 return;
             }
-            var newformat = (Format.Formats)inputFormat;
-            SetCurrentFormat(newformat);
+            SetCurrentFormat((Format.Formats)inputFormat);
         }
 
         // starts a thread that backs up the unit configuration to the SD card
@@ -1508,10 +1506,10 @@ namespace JSD60Lib.Model
         {
             get
             {
-                double hltmp = -20.0;
-                hltmp = hltmp + _headroom;
-                hltmp = hltmp * -1;
-                return hltmp.ToString() + " dB";
+                double level = -20.0;
+                level = level + _headroom;
+                level = level * -1;
+                return level.ToString() + " dB";
             }
         }
 
@@ -2009,9 +2007,9 @@ namespace JSD60Lib.Model
         /// </summary>
         private void CopyGraphicEqChnl(int ChnlDest, int ChnlSource)
         {
-            var oldEqes = _auditorium.Config.EQs;
-            var srceq = oldEqes.GetValue(ChnlSource) as EQ;
-            var desteq = oldEqes.GetValue(ChnlDest) as EQ;
+            var eqs = _auditorium.Config.EQs;
+            var srceq = eqs.GetValue(ChnlSource) as EQ;
+            var desteq = eqs.GetValue(ChnlDest) as EQ;
             foreach (var band in srceq.Bands)
             {
                 desteq.Bands[(int)band.Band].Value = srceq.Bands[(int)band.Band].Value;
@@ -2075,8 +2073,7 @@ namespace JSD60Lib.Model
             get
             {
                 int start = _spkrLibFileName.LastIndexOf('\\');
-                string result = _spkrLibFileName.Substring(start + 1);
-                return result;
+                return _spkrLibFileName.Substring(start + 1);
                  
             }
         }
@@ -2087,7 +2084,7 @@ namespace JSD60Lib.Model
         /// </summary>
         public void CrossoverCoypyAll()
         {
-            var selectedChannel = SelectedChannel as Channel;
+            var selectedChannel = SelectedChannel;
             var SrceChnl = selectedChannel.ChannelId;
             for (var DestChnl = Channel.Channels.Left; (int)DestChnl < 5; DestChnl++)
             {
