@@ -528,11 +528,11 @@ namespace JSD60Lib
             /// </summary>
             private void Config_headroom()
             {
-                long headroce;
+                long headroom;
                 // Values in the file are stored as scaled integers and converted with
                 // FromUnitLong. The same pattern is used in the other handlers.
-                if (long.TryParse(cmdParams[1], out headroce))
-                    _config.Headroom = headroce.FromUnitLong();
+                if (long.TryParse(cmdParams[1], out headroom))
+                    _config.Headroom = headroom.FromUnitLong();
             }
 
             /// <summary>
@@ -598,25 +598,25 @@ namespace JSD60Lib
             {
                 int channelIndex = cmdParams[1].FromChannelIntString("channel_surround_delay");
 
-                long dbl;
+                long unitDelay;
                 if (channelIndex != (int)Channel.ChannelIds.INVALID)
                 {
                     // The bound of 0..15000 is checked on the raw file value, before unit
                     // conversion.
-                    if (long.TryParse(cmdParams[2], out dbl) && (dbl >= 0 && dbl <= 15000))
+                    if (long.TryParse(cmdParams[2], out unitDelay) && (unitDelay >= 0 && unitDelay <= 15000))
                     {
-                        double fValue = dbl.FromUnitLong();
+                        double delay = unitDelay.FromUnitLong();
                         // Only surround channels have a surround delay. LS and RS share one value,
                         // and BSL and BSR share another. Other channel ids are ignored.
                         switch (channelIndex)
                         {
                             case (int)Channel.ChannelIds.LS:   
                             case (int)Channel.ChannelIds.RS:
-                                _config.FormatsCol.SurroundDelayLsRs = fValue;
+                                _config.FormatsCol.SurroundDelayLsRs = delay;
                                 break;
                             case (int)Channel.ChannelIds.BSL:
                             case (int)Channel.ChannelIds.BSR:
-                                _config.FormatsCol.SurroundDelayBslBsr = fValue;
+                                _config.FormatsCol.SurroundDelayBslBsr = delay;
                                 break;
                         }
                     }
@@ -637,10 +637,10 @@ namespace JSD60Lib
                 if (formatIndex >= 0 && formatIndex <= (int)Format.AudioFormat.UNKNOWN)
                     _config.FormatsCol[formatIndex].FaderPresetSel = (Format.FaderPresets)Convert.ToInt32( cmdParams[2]);
 
-                long sp;
+                long unitLevel;
                 if (formatIndex >= 0 && formatIndex <= (int)Format.AudioFormat.UNKNOWN)
-                    if (long.TryParse(cmdParams[3], out sp) && (sp >= 0 && sp <= 1000))
-                        _config.FormatsCol[formatIndex].PresetLevel = sp.FromUnitLong();
+                    if (long.TryParse(cmdParams[3], out unitLevel) && (unitLevel >= 0 && unitLevel <= 1000))
+                        _config.FormatsCol[formatIndex].PresetLevel = unitLevel.FromUnitLong();
             }
 
             /// <summary>
@@ -658,11 +658,11 @@ namespace JSD60Lib
             /// </summary>
             private void Config_sync_delay()
             {
-                long dl;
+                long unitDelay;
                 int formatIndex = cmdParams[1].FromIntString("sync_delay");
                 if (formatIndex >= 0 && formatIndex <= (int)Format.AudioFormat.UNKNOWN)
-                    if (long.TryParse(cmdParams[2], out dl) && (dl >= 0 && dl <= 20000))
-                        _config.FormatsCol[formatIndex].InputDelay = dl.FromUnitLong();
+                    if (long.TryParse(cmdParams[2], out unitDelay) && (unitDelay >= 0 && unitDelay <= 20000))
+                        _config.FormatsCol[formatIndex].InputDelay = unitDelay.FromUnitLong();
             }
 
             /// <summary>
@@ -680,11 +680,11 @@ namespace JSD60Lib
             /// </summary>
             private void Config_input_trim()
             {
-                long tm;
+                long unitTrim;
                 int formatIndex = cmdParams[1].FromIntString("input_trim");
                 if (formatIndex >= 0 && formatIndex <= (int)Format.AudioFormat.UNKNOWN)
-                    if (long.TryParse(cmdParams[2], out tm) && (tm >= -2400 && tm <= 1200))
-                        _config.FormatsCol[formatIndex].InputTrim = tm.FromUnitLong();
+                    if (long.TryParse(cmdParams[2], out unitTrim) && (unitTrim >= -2400 && unitTrim <= 1200))
+                        _config.FormatsCol[formatIndex].InputTrim = unitTrim.FromUnitLong();
             }
 
             /// <summary>
@@ -760,7 +760,7 @@ namespace JSD60Lib
                 int rate;
                 if (formatIndex >= 0 && formatIndex <= (int)Format.AudioFormat.UNKNOWN)
                     if (int.TryParse(cmdParams[2], out rate))
-                        _config.FormatsCol[formatIndex].FadeDownRate = (int)rate;
+                        _config.FormatsCol[formatIndex].FadeDownRate = rate;
             }
 
 
@@ -783,7 +783,7 @@ namespace JSD60Lib
                 int channelId = cmdParams[1].FromChannelIntString("channel_output_trim");
                 if (channelId != (int)Channel.ChannelIds.INVALID)
                     if (long.TryParse(cmdParams[2], out gain) && (gain >= -2400 && gain <= 600))
-                        _config.ChannelsCol[channelId].Gain = (double)gain.FromUnitLong();
+                        _config.ChannelsCol[channelId].Gain = gain.FromUnitLong();
             }
 
             /// <summary>
@@ -827,38 +827,38 @@ namespace JSD60Lib
                     switch (cmdParams[2])
                     {
                         case "f":      // frequency
-                            long flf;
-                            int frl;
-                            if (long.TryParse(cmdParams[3], out flf))
+                            long unitFreq;
+                            int freq;
+                            if (long.TryParse(cmdParams[3], out unitFreq))
                             {
                                 // The frequency is cut to an integer after conversion, before it
                                 // is compared with the filter's limits.
-                                frl = (int)flf.FromUnitLong();
+                                freq = (int)unitFreq.FromUnitLong();
                                 // Values outside the filter's own min and max are ignored, and the
                                 // current setting stays. The Q and gain branches below follow the
                                 // same rule.
-                                if (frl >= _config.ChannelsCol[channelId].ChannelFilter.LPFreqMin && frl <= _config.ChannelsCol[channelId].ChannelFilter.LPFreqMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.LPFreq = (int)frl;
+                                if (freq >= _config.ChannelsCol[channelId].ChannelFilter.LPFreqMin && freq <= _config.ChannelsCol[channelId].ChannelFilter.LPFreqMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.LPFreq = freq;
                             }
                             break;
                         case "q":      // Q
-                            long dQlf;
-                            double dql;
-                            if (long.TryParse(cmdParams[3], out dQlf))
+                            long unitQ;
+                            double q;
+                            if (long.TryParse(cmdParams[3], out unitQ))
                             {
-                                dql = dQlf.FromUnitLong();
-                                if (dql >= _config.ChannelsCol[channelId].ChannelFilter.LPFQMin && dql <= _config.ChannelsCol[channelId].ChannelFilter.LPFQMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.LPFQ = dql;
+                                q = unitQ.FromUnitLong();
+                                if (q >= _config.ChannelsCol[channelId].ChannelFilter.LPFQMin && q <= _config.ChannelsCol[channelId].ChannelFilter.LPFQMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.LPFQ = q;
                             }
                             break;
                         case "a":      // gain
-                            long gnLf;
-                            double dgnLf;
-                            if (long.TryParse(cmdParams[3], out gnLf))
+                            long unitGain;
+                            double gain;
+                            if (long.TryParse(cmdParams[3], out unitGain))
                             {
-                                dgnLf = gnLf.FromUnitLong();
-                                if (dgnLf >= _config.ChannelsCol[channelId].ChannelFilter.LPFGainMin && dgnLf <= _config.ChannelsCol[channelId].ChannelFilter.LPFGainMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.LPFGain = dgnLf;
+                                gain = unitGain.FromUnitLong();
+                                if (gain >= _config.ChannelsCol[channelId].ChannelFilter.LPFGainMin && gain <= _config.ChannelsCol[channelId].ChannelFilter.LPFGainMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.LPFGain = gain;
                             }
                             break;
                     }
@@ -876,33 +876,33 @@ namespace JSD60Lib
                     switch (cmdParams[2])
                     {
                         case "f":      // frequency
-                            long flHr;
-                            int frHp;
-                            if (long.TryParse(cmdParams[3], out flHr))
+                            long unitFreq;
+                            int freq;
+                            if (long.TryParse(cmdParams[3], out unitFreq))
                             {
-                                frHp = (int)flHr.FromUnitLong();
-                                if (frHp >= _config.ChannelsCol[channelId].ChannelFilter.HPFreqMin && frHp <= _config.ChannelsCol[channelId].ChannelFilter.HPFreqMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.HPFreq = (int)frHp;
+                                freq = (int)unitFreq.FromUnitLong();
+                                if (freq >= _config.ChannelsCol[channelId].ChannelFilter.HPFreqMin && freq <= _config.ChannelsCol[channelId].ChannelFilter.HPFreqMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.HPFreq = freq;
                             }
                             break;
                         case "q":      // Q
-                            long dQlHr;
-                            double dqlHp;
-                            if (long.TryParse(cmdParams[3], out dQlHr))
+                            long unitQ;
+                            double q;
+                            if (long.TryParse(cmdParams[3], out unitQ))
                             {
-                                dqlHp = dQlHr.FromUnitLong();
-                                if (dqlHp >= _config.ChannelsCol[channelId].ChannelFilter.HPFQMin && dqlHp <= _config.ChannelsCol[channelId].ChannelFilter.HPFQMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.HPFQ = dqlHp;
+                                q = unitQ.FromUnitLong();
+                                if (q >= _config.ChannelsCol[channelId].ChannelFilter.HPFQMin && q <= _config.ChannelsCol[channelId].ChannelFilter.HPFQMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.HPFQ = q;
                             }
                             break;
                         case "a":      // gain
-                            long gnLhr;
-                            double dgnHr;
-                            if (long.TryParse(cmdParams[3], out gnLhr))
+                            long unitGain;
+                            double gain;
+                            if (long.TryParse(cmdParams[3], out unitGain))
                             {
-                                dgnHr = gnLhr.FromUnitLong();
-                                if (dgnHr >= _config.ChannelsCol[channelId].ChannelFilter.HPFGainMin && dgnHr <= _config.ChannelsCol[channelId].ChannelFilter.HPFGainMax)
-                                    _config.ChannelsCol[channelId].ChannelFilter.HPFGain = dgnHr;
+                                gain = unitGain.FromUnitLong();
+                                if (gain >= _config.ChannelsCol[channelId].ChannelFilter.HPFGainMin && gain <= _config.ChannelsCol[channelId].ChannelFilter.HPFGainMax)
+                                    _config.ChannelsCol[channelId].ChannelFilter.HPFGain = gain;
                             }
                             break;
                     }
@@ -918,12 +918,12 @@ namespace JSD60Lib
 
                 if (speakerIndex != (int)Channel.ChannelIds.INVALID)
                 {
-                    int CompParam = cmdParams[2].FromIntString("xofilter");
+                    int subFilter = cmdParams[2].FromIntString("xofilter");
 
                     // Crossover sub-filters 0-2 set band 0, the low band, and 4-8 set band 2, the
                     // high band. Sub-filter 3, and anything unknown, is ignored. These values are
                     // written without a range check.
-                    switch (CompParam)
+                    switch (subFilter)
                     {
                         case 0:      // low pass filter
                             switch (cmdParams[3])
@@ -1007,7 +1007,7 @@ namespace JSD60Lib
                 if (channelId != (int)Channel.ChannelIds.INVALID)
                     if (long.TryParse(cmdParams[2], out gn))
                     {
-                        double gainLow = (double)gn.FromUnitLong();
+                        double gainLow = gn.FromUnitLong();
                         if (gainLow >= _config.CrossoverCol[channelId].BandCol[0].GainMin && gainLow <= _config.CrossoverCol[channelId].BandCol[0].GainMax)
                             _config.CrossoverCol[channelId].BandCol[0].Gain = gainLow;
                     }
@@ -1024,7 +1024,7 @@ namespace JSD60Lib
                 if (channelId != (int)Channel.ChannelIds.INVALID)
                     if (long.TryParse(cmdParams[2], out gn))
                     {
-                        double gainHigh = (double)gn.FromUnitLong();
+                        double gainHigh = gn.FromUnitLong();
                         // The range check always uses band 2's limits, even when the value is
                         // stored in band 1.
                         if (gainHigh >= _config.CrossoverCol[channelId].BandCol[2].GainMin && gainHigh <= _config.CrossoverCol[channelId].BandCol[2].GainMax)
@@ -1049,7 +1049,7 @@ namespace JSD60Lib
                 if (channelId != (int)Channel.ChannelIds.INVALID)
                     if (long.TryParse(cmdParams[2], out gn))
                     {
-                        double delayLow = (double)gn.FromUnitLong();
+                        double delayLow = gn.FromUnitLong();
                         if (delayLow >= _config.CrossoverCol[channelId].BandCol[0].DelayMin && delayLow <= _config.CrossoverCol[channelId].BandCol[0].DelayMax)
                             _config.CrossoverCol[channelId].BandCol[0].Delay = delayLow;
                     }
@@ -1066,7 +1066,7 @@ namespace JSD60Lib
                 if (channelId != (int)Channel.ChannelIds.INVALID)
                     if (long.TryParse(cmdParams[2], out gn))
                     {
-                        double delayHigh = (double)gn.FromUnitLong();
+                        double delayHigh = gn.FromUnitLong();
                         if (delayHigh >= _config.CrossoverCol[channelId].BandCol[2].DelayMin && delayHigh <= _config.CrossoverCol[channelId].BandCol[2].DelayMax)
                         {
                             // low only speakers use next higher band crossover index
@@ -1371,7 +1371,7 @@ namespace JSD60Lib
                         peqIndex = 9;
                     }
                     else if (geq_id >= 0)
-                        geqIndex = peqIndex = (int)geq_id + 1;
+                        geqIndex = peqIndex = geq_id + 1;
 
                     switch (cmdParams[3])
                     {
