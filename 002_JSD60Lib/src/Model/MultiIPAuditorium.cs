@@ -182,7 +182,7 @@ namespace JSD60Lib.Model {
                     } else {
                         // A write that does not become ready in time is reported as a connection
                         // timeout, then wrapped as JSDIOException.
-                        throw new SocketException(10060);                   // SocketException(ConnectionTimedOut)
+                        throw new SocketException((int)SocketError.TimedOut);
                     }
                 }
             } catch (SocketException e) {
@@ -224,7 +224,7 @@ namespace JSD60Lib.Model {
                     if (readResp) {
                         int offset = (rxIdx == 0 ? 0 : rxIdx);              // Defining the offset in receive seems to make a difference, since the internal socket counter is not being reset per receive call
                         int byteCount = _sock.Receive(buffer, offset, buffer.Length - rxIdx, SocketFlags.None);
-                        if (byteCount < 1) { throw new SocketException(rxIdx == buffer.Length ? 10040 : 10054); }   // 0 bytes: the buffer is full (MessageSize) or the peer closed (ConnectionReset)
+                        if (byteCount < 1) { throw new SocketException(rxIdx == buffer.Length ? (int)SocketError.MessageSize : (int)SocketError.ConnectionReset); }   // 0 bytes: the buffer is full (MessageSize) or the peer closed (ConnectionReset)
                         rxIdx += byteCount;
                         // The end check looks only at the last byte of each chunk, so a CR in the
                         // middle of a chunk does not end the reply.
@@ -235,7 +235,7 @@ namespace JSD60Lib.Model {
                             retry = _retryCount;                            // reset the failure counter here - we want to keep going until we hit the actual end of line
                         }
                     } else {
-                        throw new SocketException(10060);                   // SocketException.ConnectionTimedOut
+                        throw new SocketException((int)SocketError.TimedOut);
                     }
                 } catch (SocketException e) {
                     retry--;
@@ -263,8 +263,7 @@ namespace JSD60Lib.Model {
             }
         }
         private void SocketOperation_Completed(object sender, SocketAsyncEventArgs e) {
-            SocketAsyncOperation op = e.LastOperation;
-            switch (op) {
+            switch (e.LastOperation) {
                 case SocketAsyncOperation.Connect:
                     if (e.SocketError != SocketError.Success) {
                         // A failed connect throws on the UI context, separately from the
