@@ -88,12 +88,12 @@ namespace JSD60Lib.Model
 			{
 				_subnet = "";
 				i = 0;
-				foreach (string octet2 in jc.Result)
+				foreach (string octet in jc.Result)
 				{
 					if (i < 3)
-						_subnet += octet2 + ".";
+						_subnet += octet + ".";
 					else if (i == 3) // append last octet
-						_subnet += octet2;
+						_subnet += octet;
 					++i;
 				}
 
@@ -109,12 +109,12 @@ namespace JSD60Lib.Model
 			{
 				_gateway = "";
 				i = 0;
-				foreach (string octet3 in jc.Result)
+				foreach (string octet in jc.Result)
 				{
 					if (i < 3)
-						_gateway += octet3 + ".";
+						_gateway += octet + ".";
 					else if (i == 3) // append last octet
-						_gateway += octet3;
+						_gateway += octet;
 					++i;
 				}
 
