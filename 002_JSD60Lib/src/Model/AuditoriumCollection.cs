@@ -31,13 +31,12 @@ namespace JSD60Lib.Model
 		public object Clone()
 		{
 			// Each auditorium is cloned, and the copy keeps its own view of its own items.
-			var curr = this as AuditoriumCollection;
-			var n = new AuditoriumCollection();
-			foreach (var a in curr)
-				n.Add(a.Clone() as Auditorium);
+			var clone = new AuditoriumCollection();
+			foreach (var a in this)
+				clone.Add(a.Clone() as Auditorium);
 
-			n.DefaultView = CollectionViewSource.GetDefaultView(n) as ListCollectionView;
-			return n;
+			clone.DefaultView = CollectionViewSource.GetDefaultView(clone) as ListCollectionView;
+			return clone;
 		}
 
 		public ListCollectionView DefaultView

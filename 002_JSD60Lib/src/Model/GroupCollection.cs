@@ -24,9 +24,8 @@ namespace JSD60Lib.Model {
         public object Clone() {
             // Each group is copied with the Group copy constructor, so the clone does not share
             // Group objects with the original.
-            GroupCollection list = this;
             GroupCollection clone = new GroupCollection();
-            foreach (Group grp in list) {
+            foreach (Group grp in this) {
                 clone.Add(new Group(grp));
             }
             return clone;
