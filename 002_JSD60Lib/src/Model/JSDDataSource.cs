@@ -760,9 +760,9 @@ namespace JSD60Lib.Model {
         /// description each time, so it relies on EnableGrouping only calling it when the value
         /// changes.
         /// </summary>
-        private void ApplyGrouping(bool b)
+        private void ApplyGrouping(bool enable)
         {
-            if (b)
+            if (enable)
             {
                 PropertyGroupDescription groupDescription = new PropertyGroupDescription();
                 groupDescription.PropertyName = "Group";
@@ -781,8 +781,8 @@ namespace JSD60Lib.Model {
         /// </summary>
         public void UnassignGroup(Group grp)
         {
-            IEnumerable<Auditorium> complist = from a in _auditoriums where a.Group == grp select a;
-            foreach (Auditorium a in complist)
+            IEnumerable<Auditorium> members = from a in _auditoriums where a.Group == grp select a;
+            foreach (Auditorium a in members)
             {
                 a.Group = null;
             }
