@@ -375,11 +375,11 @@ namespace JSD60Lib.Model
             // auditorium must point at the new object before any value is written.
             _serializingAuditorium.Config = cfg; // necessary since AssignAuditorium expects this to be set.
 
-            byte[] major = new byte[4];
-            stream.Read(major, 0, 4);
+            byte[] versionBytes = new byte[4];
+            stream.Read(versionBytes, 0, 4);
             // The first four bytes are read as a little-endian Int32 version. When the marker bits
             // are present they are XOR'ed away. The value is not used after that.
-            int version = BitConverter.ToInt32(major, 0);
+            int version = BitConverter.ToInt32(versionBytes, 0);
             if ((version & 0x12340000) == 0x12340000)
             {
                 version ^= 0x12340000;
@@ -490,9 +490,9 @@ namespace JSD60Lib.Model
             stream.Read(buffer16, 0, 16);
             cfg.FormatsCol[6].InputTrim = BitConverter.ToDouble(buffer16, 0);
 
-            byte[] buffer2Val = new byte[4];
-            stream.Read(buffer2Val, 0, 4);
-            long inputStates = BitConverter.ToInt32(buffer2Val, 0);
+            byte[] inputStateBytes = new byte[4];
+            stream.Read(inputStateBytes, 0, 4);
+            long inputStates = BitConverter.ToInt32(inputStateBytes, 0);
             // When bit 0x80 of the input state word is set, the power-on format becomes the first
             // entry in the power-on list.
             if ((inputStates & 0x80) == 0x80)
