@@ -290,7 +290,7 @@ using JSD60Lib.Properties;
             /// </summary>
             private void GetAESErrorResp(JSDCommand cmd)
             {
-                byte ret = 0x80;
+                byte status = 0x80;
                 // Fewer than four fields is logged as malformed, and the AESError flags are then
                 // left as they were.
                 if (cmd.Result.Count >= 4)
@@ -304,11 +304,11 @@ using JSD60Lib.Properties;
 
                     // A parse failure leaves every format cleared, since the reset above already
                     // ran.
-                    if (!byte.TryParse(cmd.Result[3], out ret))
+                    if (!byte.TryParse(cmd.Result[3], out status))
                         JSDDataSource.Instance.LogSystemMessage(string.Format(Resources.ParseResultFailed, cmd.Result[3], cmd.ToCommandString().TrimEnd(new char[] { '\r' })));
                     else
                     {
-                        if ((ret & 0x80) > 0)
+                        if ((status & 0x80) > 0)
                         {
                             // Indexing assumes the collection holds at least four formats; fewer
                             // would throw.
