@@ -128,8 +128,7 @@ namespace JSD60Lib
                 // Each handler indexes cmdParams directly without checking its length. Many of
                 // them throw ArgumentOutOfRangeException when a line has too few parameters, and
                 // that ends the load in LoadConfiguration's catch block.
-                string cmd = cmdParams[0];
-                switch (cmd)
+                switch (cmdParams[0])
                 {
                     case "theater_name":
                         Config_theater_name();
